@@ -1,0 +1,31 @@
+using System;
+using Business.DataAccess.Interfaces;
+using Entity;
+using System.Management;
+
+namespace Business.DataAccess
+{
+    public class ConfigurationHistoryData : Data, IConfigurationHistoryData
+    {
+        /// <summary>
+        /// Reports disabled unless WMI returns at least one SystemRestore instance. A failed query
+        /// also counts as disabled.
+        /// </summary>
+        public bool IsSystemRestoreDisabled()
+        {
+            bool result = true;	//Assume System Restore is disabled
+            try
+            {
+                //Retrieve information from System Restore WMI
+                string query = "SELECT * FROM SystemRestore ";
+                ManagementObjectSearcher map = new ManagementObjectSearcher(@"root\DEFAULT", query);
+                if (map.Get().Count > 0) result = false; //System Restore is enabled
+            }
+            catch (Exception e)
+            {
+                ErrorHandler.getInstance().Handle(e);
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Management;
+using Util;
+using Spy;
+
+namespace Business.SystemInfo
+{
+    /// <summary>
+    /// Classe CDRomDriveBusiness
+    /// </summary>
+    public class CdRomDrive
+    {
+        /// <summary>
+        /// Retorna informações do CD-ROM
+        /// </summary>
+        /// <returns></returns>
+        public static List<Dictionary<String, String>> GetDiskDrive()
+        {
+            // One entry per optical drive. Fields not available from WMI are kept as empty
+            // placeholders so every entry has the same keys.
+            List<Dictionary<String, String>> listEntity = new List<Dictionary<String, String>>();
+            String requestWMI = "SELECT * FROM Win32_CDROMDrive";
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", requestWMI);
+
+            ManagementObjectCollection collection = searcher.Get();
+
+            foreach (ManagementObject info in collection)
+            {
+                Dictionary<String, String> properties = new Dictionary<string, string>();
+                properties["Identification"] = Util.Util.GetValue(info["Caption"]);
+                properties["ModelNumber"] = Util.Util.GetValue(info["Name"]);
+                properties["DriveSerialNumber"] = Util.Util.GetValue(info["SerialNumber"]);                
+                properties["FirmwareRevision"] = Util.Util.GetValue(info["MfrAssignedRevisionLevel"]);
+                properties["SupportedStandards"] = String.Empty;
+                properties["DriveLetter"] = Util.Util.GetValue(Util.Util.GetValue(info["Drive"]));
+                properties["ReadableMedia"] = Util.Util.GetValue(string.Empty);
+                properties["WritableMedia"] = Util.Util.GetValue(string.Empty);
+                properties["WriteStrategy"] = Util.Util.GetValue(string.Empty);
+                GetDriverInformation(Util.Util.GetValue(info["DeviceID"]), properties);
+                properties["DIV"] = "DIV";
+                listEntity.Add(properties);
+            }
+            return listEntity;
+        }
+
+        /// <summary>
+        /// Adds "SpecificationVersion" as the driver version plus a date in MM-dd-yyyy form, taken
+        /// from the first matching driver record only.
+        /// </summary>
+        private static void GetDriverInformation(String deviceId, Dictionary<String, String> properties)
+        {
+            ManagementObjectCollection collection = Util.Util.GetDriverInformationById(deviceId);
+            if (collection != null)
+            {
+                foreach (ManagementObject info in collection)
+                {
+                    String driverDate = Util.Util.GetValue(info["DriverDate"]);
+                    // DriverDate is in CIM datetime form, whose first 8 characters are yyyyMMdd,
+                    // for example "20150310000000.******+000" becomes 03-10-2015. A value of 8
+                    // characters or fewer falls back to the current date.
+                    DateTime driver = (driverDate.Length > 8 ? DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US")) : DateTime.Now);
+
+                    properties["SpecificationVersion"] = Util.Util.GetValue(info["DriverVersion"]) + " " + driver.ToString("MM-dd-yyyy");                    
+                    break;
+                }
+            }
+        }
+    }
+}
