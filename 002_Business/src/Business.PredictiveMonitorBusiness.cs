@@ -82,7 +82,7 @@ namespace Business
         /// <returns> predictive flag</returns>
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.Predictive;
+            return CustomFlagsEnum.Checkup_ShowPredictiveMonitoring;
         }
 
         private const int MAX_BUSY_CHECKS = 1;
@@ -325,13 +325,13 @@ namespace Business
         private void GetReturnCode(PredictiveInfo predictiveInfo)
         {
             if (!predictiveInfo.ShowPredictiveScreen)
-                predictiveInfo.ReturnCode |= PredictiveInfo.PredictiveInfoReturnCode.ShowPredictiveScreenFailed;
+                predictiveInfo.ReturnCode |= PredictiveInfo.PredictiveInfoReturnCode.NOT_ALLOWED;
 
             if (!base.IsValid())
-                predictiveInfo.ReturnCode |= PredictiveInfo.PredictiveInfoReturnCode.IsValidFailed;
+                predictiveInfo.ReturnCode |= PredictiveInfo.PredictiveInfoReturnCode.DISABLED_BY_ADMINISTRATOR;
 
-            // Clears the Success bit, whether or not a failure bit was set above.
-            predictiveInfo.ReturnCode &= ~PredictiveInfo.PredictiveInfoReturnCode.Success;
+            // Clears the INVALID bit, whether or not a failure bit was set above.
+            predictiveInfo.ReturnCode &= ~PredictiveInfo.PredictiveInfoReturnCode.INVALID;
         }
 
         public Alert GetAlert(PredictiveDeviceInfo predictiveDeviceInfo)

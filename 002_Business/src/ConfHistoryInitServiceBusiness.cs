@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Management;
 using System.IO;
-using Lenovo.Tvt.Util;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Windows;
@@ -107,12 +106,12 @@ namespace Business
                 lstCurrentInitService = GetListinitServiceCurrent(managementObjectCollection).OrderBy(o => o.Name).ToList();
                 lstLastInitService = GetListInitServiceLast().OrderBy(o => o.Name).ToList();
 
-                DifferencesList = lstCurrentInitService.Where(x => !lstLastInitService.Any(x1 => Business.StringUtil.Equals(x1.Name, x.Name)
-                                                                                           && Business.StringUtil.Equals(x1.State, x.State)
-                                                                                           && Business.StringUtil.Equals(x1.Command, x.Command)))
-                                                       .Union(lstLastInitService.Where(x => !lstCurrentInitService.Any(x1 => Business.StringUtil.Equals(x1.Name, x.Name)
-                                                                                                                           && Business.StringUtil.Equals(x1.State, x.State)
-                                                                                                                           && Business.StringUtil.Equals(x1.Command, x.Command)))).ToList();
+                DifferencesList = lstCurrentInitService.Where(x => !lstLastInitService.Any(x1 => StringUtil.Equals(x1.Name, x.Name)
+                                                                                           && StringUtil.Equals(x1.State, x.State)
+                                                                                           && StringUtil.Equals(x1.Command, x.Command)))
+                                                       .Union(lstLastInitService.Where(x => !lstCurrentInitService.Any(x1 => StringUtil.Equals(x1.Name, x.Name)
+                                                                                                                           && StringUtil.Equals(x1.State, x.State)
+                                                                                                                           && StringUtil.Equals(x1.Command, x.Command)))).ToList();
 
                 SaveNewList(lstCurrentInitService, lstLastInitService, DifferencesList);
             }
@@ -143,9 +142,9 @@ namespace Business
                 foreach (var item in DifferencesList)
                 {
                     InitialServicesLOG log = new InitialServicesLOG();
-                    InitialServices current = lstCurrentInitService.FirstOrDefault(c => Business.StringUtil.Equals(c.Name, item.Name));
-                    InitialServices last = lstLastInitService.FirstOrDefault(c => Business.StringUtil.Equals(c.Name, item.Name));
-                    InitialServices dif = DifferencesList.FirstOrDefault(c => Business.StringUtil.Equals(c.Name, item.Name));
+                    InitialServices current = lstCurrentInitService.FirstOrDefault(c => StringUtil.Equals(c.Name, item.Name));
+                    InitialServices last = lstLastInitService.FirstOrDefault(c => StringUtil.Equals(c.Name, item.Name));
+                    InitialServices dif = DifferencesList.FirstOrDefault(c => StringUtil.Equals(c.Name, item.Name));
 
                     // The entry takes the display caption, not the service key. Duplicate checks
                     // and the history view both use this text.
@@ -181,8 +180,8 @@ namespace Business
                     // Duplicates are matched to the minute. Runs at 14:05:10 and 14:05:50 both
                     // format as "...1405", so the second run adds no entry for the same caption
                     // and command.
-                    if (!listlog.Exists(l => (Business.StringUtil.Equals(l.Name, log.Name) && Business.StringUtil.Equals(l.Command, log.Command)) && 
-                                              Business.StringUtil.Equals(l.Date.ToString("ddMMyyyyHHmm"), log.Date.ToString("ddMMyyyyHHmm"))))
+                    if (!listlog.Exists(l => (StringUtil.Equals(l.Name, log.Name) && StringUtil.Equals(l.Command, log.Command)) && 
+                                              StringUtil.Equals(l.Date.ToString("ddMMyyyyHHmm"), log.Date.ToString("ddMMyyyyHHmm"))))
                     {
                         listlog.Add(log);
                     }

@@ -23,7 +23,7 @@ namespace Business
 		/// </summary>
 		public DeviceManagerBusiness()
 		{
-            data = new DeviceManagerData();
+            cx = new DeviceManagerData();
 		}
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Business
         /// <returns>DeviceManager flag</returns>
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.UPDATE_DEVICEMANAGER_CLASS;
+            return CustomFlagsEnum.Checkup_ShowDeviceManager;
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Business
 		public override List<DeviceManagerInfo> GetInformation()
 		{
             // Each returned row gets an alert before return codes are computed.
-            List<DeviceManagerInfo> results = ErrorHandler.getInstance().TryExecute<List<DeviceManagerInfo>>(data.GetDeviceManager, new List<DeviceManagerInfo>());
+            List<DeviceManagerInfo> results = ErrorHandler.getInstance().TryExecute<List<DeviceManagerInfo>>(cx.GetDeviceManager, new List<DeviceManagerInfo>());
 
             foreach (DeviceManagerInfo row in results)
             {
@@ -116,15 +116,15 @@ namespace Business
             foreach (DeviceManagerInfo info in list)
             {
                 if(string.IsNullOrEmpty(info.DeviceId))
-                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.DEVICEMANAGER_DEVICEID_EMPTY;
+                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.UNABLE_TO_READ_DEVICE_ID;
                 if(string.IsNullOrEmpty(info.Name))
-                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.DEVICEMANAGER_NAME_EMPTY;
+                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.UNABLE_TO_READ_DEVICE_NAME;
                 if(string.IsNullOrEmpty(info.Status))
-                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.DEVICEMANAGER_STATUS_EMPTY;
-		        // Calls base.IsValid, so SETTING_BLOCK reflects only the base checks and not the
+                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.UNABLE_TO_READ_DEVICE_STATUS;
+		        // Calls base.IsValid, so DISABLED_BY_ADMINISTRATOR reflects only the base checks and not the
 		        // monitor setting tested in IsValid.
 		        if(!base.IsValid())
-                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.SETTING_BLOCK;
+                    info.ReturnCode |= DeviceManagerInfo.DeviceManagerReturnCode.DISABLED_BY_ADMINISTRATOR;
 		
                 // Masking with int.MaxValue clears the top bit and keeps only the low 31 bits of
                 // the code.

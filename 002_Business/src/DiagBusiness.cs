@@ -7,7 +7,6 @@ using Data;
 using System.IO;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using Util;
 using System.Management;
 using System.Net;
 using System.Threading;
@@ -104,7 +103,7 @@ namespace Business
 
         private const string LOG_FILE_NAME = "ldiag.log";
         private const string LOG_ERROR_FILE_NAME = "ldiag_errors.log";
-        private static string LOG_DIRECTORY = Util.Util.ProgramDataLDiagPath;
+        private static string LOG_DIRECTORY = Util.ProgramDataLDiagPath;
 
         private const string LOG_FAILURE = "FAILURE";
         private const string LOG_FAILURE_2 = "FAILED";
@@ -132,7 +131,7 @@ namespace Business
 
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.DiagnosticFlag;
+            return CustomFlagsEnum.Checkup_ShowHardwareScan;
         }
 
         /// <summary>
@@ -150,7 +149,7 @@ namespace Business
             {
                 // A missing or badly formatted stored date is only logged. LastScanDate then stays
                 // empty, and the flag below is raised.
-                toReturn.LastScanDate = Util.Util.GetFormattedDate(Util.Util.ConvertToDateDefaultCulture(settings.HardwareCheckLastScan));
+                toReturn.LastScanDate = Util.GetFormattedDate(Util.ConvertToDateDefaultCulture(settings.HardwareCheckLastScan));
             }
             catch (Exception ex)
             {
@@ -160,29 +159,29 @@ namespace Business
             string result = DiagBusiness.GetLastHardwareScanStatus(true);
             if(StringUtil.Equals(result, LOG_SUCCESS))
             {
-                toReturn.ScanResult = HWScanResultCode.Success;
+                toReturn.ScanResult = HWScanResultCode.PASSED;
             }
             else if(StringUtil.Equals(result, LOG_ABORTED))
             {
-                toReturn.ScanResult = HWScanResultCode.Aborted;
+                toReturn.ScanResult = HWScanResultCode.CANCELLED;
             }
             else if(StringUtil.Equals(result, LOG_FAILURE) || StringUtil.Equals(result, LOG_FAILURE_2))
             {
-                toReturn.ScanResult = HWScanResultCode.Failure;
+                toReturn.ScanResult = HWScanResultCode.FAILED;
             }
 
             if(String.IsNullOrEmpty(toReturn.LastScanDate))
             {
-                toReturn.ReturnCode |= HWScanInfo.HWScanReturnCode.LastScanDateIsEmpty;
+                toReturn.ReturnCode |= HWScanInfo.HWScanReturnCode.NEVER_EXECUTED;
             }
 
             if(!base.IsValid())
             {
-                toReturn.ReturnCode |= HWScanInfo.HWScanReturnCode.InvalidAlert;
+                toReturn.ReturnCode |= HWScanInfo.HWScanReturnCode.DISABLED_BY_ADMINISTRATOR;
             }
 
             // Remove possible flags
-            toReturn.ReturnCode &= ~HWScanInfo.HWScanReturnCode.ClientStatusIsInvalidScenario;
+            toReturn.ReturnCode &= ~HWScanInfo.HWScanReturnCode.INVALID;
 
             return toReturn;
         }
@@ -516,7 +515,7 @@ namespace Business
             // After 5 tries discard this try, it's probably a severe error regarding CLI
             do
             {
-                output = Util.Util.RunApplicationAndGetOutput(GetCLIPath(), PARAMETER_LSC_PROTOCOL_FORMAT + " " + PARAMETER_LIST_ALL_MODULES);
+                output = Util.RunApplicationAndGetOutput(GetCLIPath(), PARAMETER_LSC_PROTOCOL_FORMAT + " " + PARAMETER_LIST_ALL_MODULES);
                 Logger.getInstance().info("Tried to get modules from CLI. Try number:", tries, "Seconds left before timeout:", 
                                           (requestTimeoutLimit - DateTime.Now).TotalSeconds, "Returned:", output ?? "NULL");
             }
@@ -563,7 +562,7 @@ namespace Business
         {
             List<DiagnosticDevice> result = new List<DiagnosticDevice>();
 
-            String output = Util.Util.RunApplicationAndGetOutput(GetCLIPath(), PARAMETER_LSC_PROTOCOL_FORMAT + " -M" + (moduleToken ?? String.Empty) + " " + PARAMETER_LIST_ALL_DEVICES);
+            String output = Util.RunApplicationAndGetOutput(GetCLIPath(), PARAMETER_LSC_PROTOCOL_FORMAT + " -M" + (moduleToken ?? String.Empty) + " " + PARAMETER_LIST_ALL_DEVICES);
             // Splits at each "ID:::" that starts the output or follows a line break. The first
             // line of each chunk is then the device ID.
             String[] devices = Regex.Split(output, "(^|[\\r\\n]{1,2})ID:::");
@@ -665,7 +664,7 @@ namespace Business
         {
             List<DiagnosticTest> result = new List<DiagnosticTest>();
 
-            String output = Util.Util.RunApplicationAndGetOutput(GetCLIPath(), PARAMETER_LSC_PROTOCOL_FORMAT + " -M" + moduleToken + " " + PARAMETER_LIST_ALL_TESTS);
+            String output = Util.RunApplicationAndGetOutput(GetCLIPath(), PARAMETER_LSC_PROTOCOL_FORMAT + " -M" + moduleToken + " " + PARAMETER_LIST_ALL_TESTS);
             
             String[] tests = output.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
@@ -1066,7 +1065,7 @@ namespace Business
                 }
                 else if(name.Contains(LSC_CULTURE_PREFIX))
                 {
-                    Util.Util.RunApplication(GetLSCPath(), LSC_HW_SCAN_ARGS, false);
+                    Util.RunApplication(GetLSCPath(), LSC_HW_SCAN_ARGS, false);
                 }
                 else if(name.Contains(LSC_UPDATE_STATUS_ARGS) || name.Contains(LSC_REBOOT_COUNT_ARGS) || name.Contains(LSC_CAN_UPDATE_ARGS))
                 {
@@ -1077,7 +1076,7 @@ namespace Business
                         // Only the first matching process is waited on.
                         processes[0].WaitForExit();
                     }
-                    Util.Util.RunApplication(GetLSCPath(), LSC_HW_SCAN_ARGS, false);
+                    Util.RunApplication(GetLSCPath(), LSC_HW_SCAN_ARGS, false);
                 }
             }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using Business.Properties;
 using DataInterface;
 using Entity;
 using Entity.Attribute;

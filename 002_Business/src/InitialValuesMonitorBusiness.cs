@@ -60,7 +60,7 @@ namespace Business
                 var smbiosBIOSVersion = GetBIOSVersion();
 
                 // Any value other than x86 is reported as "x64".
-                if (machineInfo.OSArchitecture == CPUArchitectureEnum.CpuArch_x86)
+                if (machineInfo.OSArchitecture == CPUArchitectureEnum.OS_32_Bits)
                 {
                     initialValues.Platform = "x86";
                 }

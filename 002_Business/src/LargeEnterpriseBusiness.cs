@@ -181,8 +181,8 @@ namespace Business
                 if (!batteryMonitorBsn.IsEnergyManagerInstalled())
                 {
                     Logger.getInstance().info("Energy Manager is not installed");
-                    FlagUtil.SetFlag(ref customFlags, (long)CustomFlagsEnum.AlertBattery, false);
-                    FlagUtil.SetFlag(ref customFlags, (long)CustomFlagsEnum.BatteryPerformance, false);
+                    FlagUtil.SetFlag(ref customFlags, (long)CustomFlagsEnum.System_ShowBatteryAlert_SA, false);
+                    FlagUtil.SetFlag(ref customFlags, (long)CustomFlagsEnum.System_ShowBattery, false);
                 }
             }
 
@@ -262,7 +262,7 @@ namespace Business
                 #endregion
 
                 // Status data is deleted when this flag is clear.
-                if (!FlagUtil.IsFlagEnabled(customFlags, (long)CustomFlagsEnum.StatusPowerfulPCInformation))
+                if (!FlagUtil.IsFlagEnabled(customFlags, (long)CustomFlagsEnum.System_ShowSystemInformation))
                 {
                     StatusBusiness statusBusiness = new StatusBusiness();
                     
@@ -295,72 +295,72 @@ namespace Business
 
             var lstStatus = new List<CustomFlagsEnum>();
 
-            lstStatus.Add(CustomFlagsEnum.AlertHDFreeSpace);
-            lstStatus.Add(CustomFlagsEnum.HDFreeSpace);
-            lstStatus.Add(CustomFlagsEnum.AlertMemoryPerformance);
-            lstStatus.Add(CustomFlagsEnum.MemoryPerformance);
-            lstStatus.Add(CustomFlagsEnum.AlertBackupPerformance);
-            lstStatus.Add(CustomFlagsEnum.BackupPerformance);
-            lstStatus.Add(CustomFlagsEnum.AlertRecoveryMediaPerformance);
-            lstStatus.Add(CustomFlagsEnum.RecoveryMediaPerformance);
-            lstStatus.Add(CustomFlagsEnum.AlertSoftwareUpdatePerformance);
-            lstStatus.Add(CustomFlagsEnum.SoftwareUpdatePerformance);
-            lstStatus.Add(CustomFlagsEnum.AlertBattery);
-            lstStatus.Add(CustomFlagsEnum.BatteryPerformance);
-            lstStatus.Add(CustomFlagsEnum.BottomStatusPrimaryHardDiskStatus);
-            lstStatus.Add(CustomFlagsEnum.BottomStatusEnergyManagerShortcut);
+            lstStatus.Add(CustomFlagsEnum.System_ShowStorageDeviceAlert_SA);
+            lstStatus.Add(CustomFlagsEnum.System_ShowStorageDevices);
+            lstStatus.Add(CustomFlagsEnum.System_ShowMemoryAlert_SA);
+            lstStatus.Add(CustomFlagsEnum.System_ShowMemory);
+            lstStatus.Add(CustomFlagsEnum.System_ShowBackupAlert_SA);
+            lstStatus.Add(CustomFlagsEnum.System_ShowBackup);
+            lstStatus.Add(CustomFlagsEnum.System_ShowRecoveryMediaAlert_SA);
+            lstStatus.Add(CustomFlagsEnum.System_ShowRecoveryMedia);
+            lstStatus.Add(CustomFlagsEnum.System_ShowSoftwareUpdateAlert_SA);
+            lstStatus.Add(CustomFlagsEnum.System_ShowSoftwareUpdates);
+            lstStatus.Add(CustomFlagsEnum.System_ShowBatteryAlert_SA);
+            lstStatus.Add(CustomFlagsEnum.System_ShowBattery);
+            lstStatus.Add(CustomFlagsEnum.System_ShowBottomStatusPrimaryHardDiskStatus);
+            lstStatus.Add(CustomFlagsEnum.System_ShowBottomStatusEnergyManagerShortcut);
 
-            ret.Add(CustomFlagsEnum.TabStatus, lstStatus);
+            ret.Add(CustomFlagsEnum.System_ShowSystem, lstStatus);
 
             #endregion
 
             #region TabSecurity Hierarquia
 
             var lstSecurity = new List<CustomFlagsEnum>();
-            lstSecurity.Add(CustomFlagsEnum.AlertVirusProtectionPerformance);
-            lstSecurity.Add(CustomFlagsEnum.VirusProtectionPerformance);
-            lstSecurity.Add(CustomFlagsEnum.AlertDefenderManaged);
-            lstSecurity.Add(CustomFlagsEnum.AlertFirewallPerformance);
-            lstSecurity.Add(CustomFlagsEnum.FirewallPerformance);
-            lstSecurity.Add(CustomFlagsEnum.BottomStatusEvritraShield);
-            lstSecurity.Add(CustomFlagsEnum.BottomStatusEvritraCatcher);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowVirusProtectionAlert_SA);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowVirusProtection);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowDefenderManagedAlert_SA);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowFirewallAlert_SA);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowFirewall);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowBottomStatusEvritraShield);
+            lstSecurity.Add(CustomFlagsEnum.Security_ShowBottomStatusEvritraCatcher);
 
-            ret.Add(CustomFlagsEnum.TabSecurity, lstSecurity);
+            ret.Add(CustomFlagsEnum.Security_ShowSecurity, lstSecurity);
 
             #endregion
 
             #region TabToolsAndDevices Hierarquia
 
             var lstToolsAndDevices = new List<CustomFlagsEnum>();
-            lstToolsAndDevices.Add(CustomFlagsEnum.AlertDiagnosticPerformance);
-            lstToolsAndDevices.Add(CustomFlagsEnum.DiagnosticPerformance);
-            lstToolsAndDevices.Add(CustomFlagsEnum.AlertDeviceManager);
-            lstToolsAndDevices.Add(CustomFlagsEnum.DeviceManager);
-            lstToolsAndDevices.Add(CustomFlagsEnum.AlertHardwareScanPerformance);
-            lstToolsAndDevices.Add(CustomFlagsEnum.HardwareScanPerformance);
-            lstToolsAndDevices.Add(CustomFlagsEnum.BottomStatusDiagnosticTools);
-            lstToolsAndDevices.Add(CustomFlagsEnum.AlertSystemMonitorPerformance);
-            lstToolsAndDevices.Add(CustomFlagsEnum.SystemMonitorPerformance);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowHardwareScanAlert_SA);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowHardwareScan);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowDeviceManagerAlert_SA);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowDeviceManager);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowHardwareScanPerformanceAlert_SA);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowHardwareScanPerformance);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowBottomStatusDiagnosticTools);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowSystemMonitorAlert_SA);
+            lstToolsAndDevices.Add(CustomFlagsEnum.Checkup_ShowSystemMonitor);
 
-            // The key is TabToolsAndDevicesAlt, not a TabToolsAndDevices flag, so this is the bit
+            // The key is Checkup_ShowCheckup, the Checkup tab flag, so this is the bit
             // that decides the children.
-            ret.Add(CustomFlagsEnum.TabToolsAndDevicesAlt, lstToolsAndDevices);
+            ret.Add(CustomFlagsEnum.Checkup_ShowCheckup, lstToolsAndDevices);
             #endregion
 
             #region TabConnectEvritra Hierarquia
 
             var lstConnectEvritra = new List<CustomFlagsEnum>();
-            lstConnectEvritra.Add(CustomFlagsEnum.ConnectEvritraLearn);
-            lstConnectEvritra.Add(CustomFlagsEnum.AlertWarrantyPerformance);
-            lstConnectEvritra.Add(CustomFlagsEnum.WarrantyPerformance);
-            lstConnectEvritra.Add(CustomFlagsEnum.ConnectEvritraMyProducts);
-            lstConnectEvritra.Add(CustomFlagsEnum.AlertProductRegistrationPerformance);
-            lstConnectEvritra.Add(CustomFlagsEnum.ProductRegistrationPerformance);
-            lstConnectEvritra.Add(CustomFlagsEnum.ConnectEvritraSocialMedia);
-            lstConnectEvritra.Add(CustomFlagsEnum.ConnectEvritraServices);
-            lstConnectEvritra.Add(CustomFlagsEnum.ConnectEvritraStory);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowConnectEvritraLearn);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowWarrantyAlert_SA);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowWarranty);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowConnectEvritraMyProducts);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowProductRegistrationAlert_SA);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowProductRegistration);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowConnectEvritraSocialMedia);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowConnectEvritraServices);
+            lstConnectEvritra.Add(CustomFlagsEnum.Support_ShowConnectEvritraStory);
 
-            ret.Add(CustomFlagsEnum.TabConnectEvritra, lstConnectEvritra);
+            ret.Add(CustomFlagsEnum.Support_ShowSupport, lstConnectEvritra);
 
             #endregion
 
@@ -375,20 +375,20 @@ namespace Business
         {
             var ret = new Dictionary<CustomFlagsEnum, CustomFlagsEnum>();
 
-            ret.Add(CustomFlagsEnum.AlertHDFreeSpace, CustomFlagsEnum.HDFreeSpace);
-            ret.Add(CustomFlagsEnum.AlertMemoryPerformance, CustomFlagsEnum.MemoryPerformance);
-            ret.Add(CustomFlagsEnum.AlertBackupPerformance, CustomFlagsEnum.BackupPerformance);
-            ret.Add(CustomFlagsEnum.AlertRecoveryMediaPerformance, CustomFlagsEnum.RecoveryMediaPerformance);
-            ret.Add(CustomFlagsEnum.AlertSoftwareUpdatePerformance, CustomFlagsEnum.SoftwareUpdatePerformance);
-            ret.Add(CustomFlagsEnum.AlertBattery, CustomFlagsEnum.BatteryPerformance);
-            ret.Add(CustomFlagsEnum.AlertVirusProtectionPerformance, CustomFlagsEnum.VirusProtectionPerformance);
-            ret.Add(CustomFlagsEnum.AlertFirewallPerformance, CustomFlagsEnum.FirewallPerformance);
-            ret.Add(CustomFlagsEnum.AlertDiagnosticPerformance, CustomFlagsEnum.DiagnosticPerformance);
-            ret.Add(CustomFlagsEnum.AlertDeviceManager, CustomFlagsEnum.DeviceManager);
-            ret.Add(CustomFlagsEnum.AlertHardwareScanPerformance, CustomFlagsEnum.HardwareScanPerformance);
-            ret.Add(CustomFlagsEnum.AlertSystemMonitorPerformance, CustomFlagsEnum.SystemMonitorPerformance);
-            ret.Add(CustomFlagsEnum.AlertWarrantyPerformance, CustomFlagsEnum.WarrantyPerformance);
-            ret.Add(CustomFlagsEnum.AlertProductRegistrationPerformance, CustomFlagsEnum.ProductRegistrationPerformance);
+            ret.Add(CustomFlagsEnum.System_ShowStorageDeviceAlert_SA, CustomFlagsEnum.System_ShowStorageDevices);
+            ret.Add(CustomFlagsEnum.System_ShowMemoryAlert_SA, CustomFlagsEnum.System_ShowMemory);
+            ret.Add(CustomFlagsEnum.System_ShowBackupAlert_SA, CustomFlagsEnum.System_ShowBackup);
+            ret.Add(CustomFlagsEnum.System_ShowRecoveryMediaAlert_SA, CustomFlagsEnum.System_ShowRecoveryMedia);
+            ret.Add(CustomFlagsEnum.System_ShowSoftwareUpdateAlert_SA, CustomFlagsEnum.System_ShowSoftwareUpdates);
+            ret.Add(CustomFlagsEnum.System_ShowBatteryAlert_SA, CustomFlagsEnum.System_ShowBattery);
+            ret.Add(CustomFlagsEnum.Security_ShowVirusProtectionAlert_SA, CustomFlagsEnum.Security_ShowVirusProtection);
+            ret.Add(CustomFlagsEnum.Security_ShowFirewallAlert_SA, CustomFlagsEnum.Security_ShowFirewall);
+            ret.Add(CustomFlagsEnum.Checkup_ShowHardwareScanAlert_SA, CustomFlagsEnum.Checkup_ShowHardwareScan);
+            ret.Add(CustomFlagsEnum.Checkup_ShowDeviceManagerAlert_SA, CustomFlagsEnum.Checkup_ShowDeviceManager);
+            ret.Add(CustomFlagsEnum.Checkup_ShowHardwareScanPerformanceAlert_SA, CustomFlagsEnum.Checkup_ShowHardwareScanPerformance);
+            ret.Add(CustomFlagsEnum.Checkup_ShowSystemMonitorAlert_SA, CustomFlagsEnum.Checkup_ShowSystemMonitor);
+            ret.Add(CustomFlagsEnum.Support_ShowWarrantyAlert_SA, CustomFlagsEnum.Support_ShowWarranty);
+            ret.Add(CustomFlagsEnum.Support_ShowProductRegistrationAlert_SA, CustomFlagsEnum.Support_ShowProductRegistration);
 
             return ret;
         }
@@ -424,46 +424,46 @@ namespace Business
 
             switch (flag)
             {
-                case CustomFlagsEnum.HDFreeSpace:
+                case CustomFlagsEnum.System_ShowStorageDevices:
                     ret = "AlertHDFreeSpace";
                     break;
-                case CustomFlagsEnum.MemoryPerformance:
+                case CustomFlagsEnum.System_ShowMemory:
                     ret = "AlertMemoryPerformance";
                     break;
-                case CustomFlagsEnum.BackupPerformance:
+                case CustomFlagsEnum.System_ShowBackup:
                     ret = "AlertBackupPerformance";
                     break;
-                case CustomFlagsEnum.RecoveryMediaPerformance:
+                case CustomFlagsEnum.System_ShowRecoveryMedia:
                     ret = "AlertRecoveryMediaPerformance";
                     break;
-                case CustomFlagsEnum.SoftwareUpdatePerformance:
+                case CustomFlagsEnum.System_ShowSoftwareUpdates:
                     string retTVSU = "AlertSoftwareUpdatePerformance_TVSU";
                     string retWU = "AlertSoftwareUpdatePerformance_WU";
                     // Software update has two settings keys, and both get the same value.
                     ret = retWU + "|" + retTVSU;
                     break;
-                case CustomFlagsEnum.BatteryPerformance:
+                case CustomFlagsEnum.System_ShowBattery:
                     ret = "AlertBatteryPerformance";
                     break;
-                case CustomFlagsEnum.VirusProtectionPerformance:
+                case CustomFlagsEnum.Security_ShowVirusProtection:
                     ret = "AlertVirusProtectionPerformance";
                     break;
-                case CustomFlagsEnum.FirewallPerformance:
+                case CustomFlagsEnum.Security_ShowFirewall:
                     ret = "AlertFirewallPerformance";
                     break;
-                case CustomFlagsEnum.DiagnosticPerformance:
+                case CustomFlagsEnum.Checkup_ShowHardwareScan:
                     ret = "AlertDiagnosticPerformance";
                     break;
-                case CustomFlagsEnum.SystemMonitorPerformance:
+                case CustomFlagsEnum.Checkup_ShowSystemMonitor:
                     ret = "AlertSystemMonitorPerformance";
                     break;
-                case CustomFlagsEnum.DeviceManager:
+                case CustomFlagsEnum.Checkup_ShowDeviceManager:
                     ret = "AlertDeviceManager";
                     break;
-                case CustomFlagsEnum.WarrantyPerformance:
+                case CustomFlagsEnum.Support_ShowWarranty:
                     ret = "AlertWarrantyPerformance";
                     break;
-                case CustomFlagsEnum.ProductRegistrationPerformance:
+                case CustomFlagsEnum.Support_ShowProductRegistration:
                     ret = "AlertProductRegistrationPerformance";
                     break;
                 default:

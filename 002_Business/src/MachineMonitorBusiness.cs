@@ -66,7 +66,7 @@ namespace Business
         internal bool Is64Bits()
         {
             bool ret = false;
-            if (this.GetInformation().OSArchitecture == CPUArchitectureEnum.CpuArch_x64)
+            if (this.GetInformation().OSArchitecture == CPUArchitectureEnum.OS_64_Bits)
             {
                 Logger.getInstance().info("LSC detected system as 64 bits");
                 ret = true;
@@ -92,15 +92,15 @@ namespace Business
         {
             if (this.machineData.Is64BitProcess())
             {
-                return CPUArchitectureEnum.CpuArch_x64;
+                return CPUArchitectureEnum.OS_64_Bits;
             }
             else if (ModuleContainsFunction("kernel32.dll", "IsWow64Process") && IsWow64Process())
             {
-                return CPUArchitectureEnum.CpuArch_x64;
+                return CPUArchitectureEnum.OS_64_Bits;
             }
             else
             {
-                return CPUArchitectureEnum.CpuArch_x86;
+                return CPUArchitectureEnum.OS_32_Bits;
             }
         }
 

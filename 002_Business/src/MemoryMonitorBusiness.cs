@@ -149,7 +149,7 @@ namespace Business
 
 		public override CustomFlagsEnum GetFlag()
 		{
-			return CustomFlagsEnum.MemoryScreen;
+			return CustomFlagsEnum.System_ShowMemory;
 		}
 
 
@@ -227,34 +227,34 @@ namespace Business
 			{
 				// This flag comes from base.IsValid, not the override, so the memory-alert setting
 				// does not affect it.
-				memoryInfo.ReturnCode |= MemoryInfo.MemoryInfoReturnCode.LscInactive;
+				memoryInfo.ReturnCode |= MemoryInfo.MemoryInfoReturnCode.DISABLED_BY_ADMINISTRATOR;
 			}
 			if (memoryInfo.lstPhysicalMemories.Count > 0)
 			{
 				// Empty is cleared only when at least one module remains after filtering.
-				memoryInfo.ReturnCode &= ~MemoryInfo.MemoryInfoReturnCode.Empty;
+				memoryInfo.ReturnCode &= ~MemoryInfo.MemoryInfoReturnCode.INVALID;
 			}
 		}
 
 		private void GetReturnCode(PhysicalMemoryInfo info)
 		{
 			if (info.BankLabel == null || info.BankLabel.Length == 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.MO_BANK_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_BANKLABEL;
 			if (info.Capacity <= 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.MO_CAPACITY_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_CAPACITY;
 			if (info.DeviceLocator == null || info.DeviceLocator.Length == 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.LO_DEVICE_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_DEVICELOCATOR;
 			if (info.Manufacturer == null || info.Manufacturer.Length == 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.MO_MANUFACTURER_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_MANUFACTURER;
 			if (info.MemoryType == null || info.MemoryType.Length == 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.MO_MEMORY_TYPE_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_MEMORYTYPE;
 			if (info.SerialNumber == null || info.SerialNumber.Length == 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.MO_SERIAL_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_SERIALNUMBER;
 			if (info.Speed <= 0)
-				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.MO_SPEED_NA;
+				info.ReturnCode |= PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.UNABLE_TO_READ_SPEED;
 			// Empty is cleared after the missing-detail flags are set, so every converted module
 			// has Empty cleared.
-			info.ReturnCode &= ~PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.Empty;
+			info.ReturnCode &= ~PhysicalMemoryInfo.PhysicalMemoryInfoReturnCode.INVALID;
 		}
 
 		private bool CheckOnboardMemory(FPSMBiosMemoryDevice device)
@@ -319,8 +319,8 @@ namespace Business
 				alert.Id = ALERT_ID;
 				alert.Title = ALERT_TITLE;
 				alert.Description = "";
-				alert.Category = PredefinedSetting.PredefinedSettingEnum.MemoryPerformance.ToString();
-				alert.Type = Entity.AlertHelper.AlertTypeEnum.NonCritical.ToString();
+				alert.Category = AlertCategoryType.MEMORY;
+				alert.Type = AlertType.NON_CRITICAL;
 				alert.Module = "memoryScreen";
 				alert.Menu = "system";
 				alert.Img = null;

@@ -45,7 +45,7 @@ namespace Business
 
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.MONITORAPI_SNAPSHOT;
+            return CustomFlagsEnum.Checkup_ShowSnapshot;
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace Business
             }
 
             // Flags are combined with OR, so a flag already present in a stored ReturnCode is
-            // never cleared by a later successful load. Only ReturnCodeError is removed below.
+            // never cleared by a later successful load. Only INVALID is removed below.
             snapshotInfo.ReturnCode |= LoadStorageInfo(snapshotInfo.HardDrives, isInitFile);
             snapshotInfo.ReturnCode |= LoadInstalledProgramsInfo(snapshotInfo.Programs, isInitFile);
             snapshotInfo.ReturnCode |= LoadVideocardInfo(snapshotInfo.VideoCards, isInitFile);
@@ -216,11 +216,11 @@ namespace Business
             // stop any of them from running.
             if (!IsValid())
             {
-                snapshotInfo.ReturnCode |= SnapshotInfo.SnapshotInfoReturnCode.InvalidCredentials;
+                snapshotInfo.ReturnCode |= SnapshotInfo.SnapshotInfoReturnCode.DISABLED_BY_ADMINISTRATOR;
             }
-            // This is done last, so the ReturnCodeError bit is always removed, whatever the stored
+            // This is done last, so the INVALID bit is always removed, whatever the stored
             // file or any loader set.
-            snapshotInfo.ReturnCode &= ~SnapshotInfo.SnapshotInfoReturnCode.ReturnCodeError;
+            snapshotInfo.ReturnCode &= ~SnapshotInfo.SnapshotInfoReturnCode.INVALID;
         }
 
         /// <summary>
@@ -305,11 +305,11 @@ namespace Business
             // stored entries therefore reports only OneProcessorFailed.
             if (snapshotDevicesInfo == null || snapshotDevicesInfo.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.ProcessorsNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_PROCESSORS;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneProcessorFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_PROCESSORS_DATA;
             }
             return returnCode;
         }
@@ -388,15 +388,15 @@ namespace Business
                 isAllSuccessful = false;
             }
 
-            // Only modules count toward MemoryNullOrEmpty. A total memory value alone still
+            // Only modules count toward UNABLE_TO_READ_MEMORY. A total memory value alone still
             // reports the area as empty.
             if (snapshotMemoryInfo == null || snapshotMemoryInfo.PhysicalMemories.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.MemoryNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_MEMORY;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OnePhysMemFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_MEMORY_DATA;
             }
             return returnCode;
         }
@@ -504,15 +504,15 @@ namespace Business
                 ErrorHandler.getInstance().Handle(e);
             }
             // Empty is judged on the devices reported this time, including removable ones, and not
-            // on the baseline list. An empty report flags StorageNullOrEmpty even when the
+            // on the baseline list. An empty report flags UNABLE_TO_READ_HARDDRIVES even when the
             // baseline holds drives.
             if (availableDeviceInfoList == null || availableDeviceInfoList.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.StorageNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_HARDDRIVES;
             }
             else if (availableDeviceInfoList.Any(d => ((int)d.ReturnCode & int.MinValue) == int.MinValue))
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneStorageFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_HARDDRIVES_DATA;
             }
             return returnCode;
         }
@@ -584,11 +584,11 @@ namespace Business
             }
             if (motherboards == null || motherboards.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.MotherboardNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_MOTHERBOARD;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneMotherboardFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_MOTHERBOARD_DATA;
             }
             return returnCode;
         }
@@ -658,11 +658,11 @@ namespace Business
             }
             if (videoCardList == null || videoCardList.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.VideocardNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_VIDEO_CARDS;
             }
             else if(!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneVideocardFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_VIDEO_CARDS_DATA;
             }
             return returnCode;
         }
@@ -725,11 +725,11 @@ namespace Business
             // also treat a count of zero as empty.
             if (snapshotDevicesInfo == null)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.SoundcardNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_SOUND_CARDS;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneSoundcardFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_SOUND_CARDS_DATA;
             }
 
             return returnCode;
@@ -798,11 +798,11 @@ namespace Business
             }
             if (snapshotDevicesInfo == null || snapshotDevicesInfo.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.NetworkcardNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_NETWORK;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneNetworkcardFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_NETWORK_DATA;
             }
             return returnCode;
         }
@@ -862,11 +862,11 @@ namespace Business
 
             if (programsList == null || programsList.Count <= 0)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.InstalledProgramsNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_PROGRAMS;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneInstalledProgramFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_PROGRAMS_DATA;
             }
             return returnCode;
         }
@@ -926,15 +926,15 @@ namespace Business
                 ErrorHandler.getInstance().Handle(e);
                 isAllSuccessful = false;
             }
-            // As with sound cards, only null raises StartupProgramsNullOrEmpty. An empty list does
+            // As with sound cards, only null raises UNABLE_TO_READ_STARTUP_PROGRAMS. An empty list does
             // not.
             if (snapshotDevicesInfo == null)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.StartupProgramsNullOrEmpty;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_STARTUP_PROGRAMS;
             }
             else if (!isAllSuccessful)
             {
-                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.OneStartupProgramFailed;
+                returnCode |= SnapshotInfo.SnapshotInfoReturnCode.INVALID_STARTUP_PROGRAMS_DATA;
             }
             return returnCode;
         }

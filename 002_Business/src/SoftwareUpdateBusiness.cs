@@ -49,7 +49,7 @@ namespace Business
 
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.FLAGS_SOFTWARE_UPDATE;
+            return CustomFlagsEnum.System_ShowSoftwareUpdates;
         }
         
         /// <summary>
@@ -161,7 +161,7 @@ namespace Business
         {
             if (!base.IsValid())
             {
-                info.ReturnCode |= SoftwareUpdatesInfo.SoftwareUpdatesCodeEnum.CUSTOMER_SETTINGS_NOT_AVAILABLE;
+                info.ReturnCode |= SoftwareUpdatesInfo.SoftwareUpdatesCodeEnum.DISABLED_BY_ADMINISTRATOR;
             }
 
             // Masking with Int32.MaxValue clears the sign bit, so the code is never negative.

@@ -35,7 +35,7 @@ namespace Business
 
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.StorageDevice;
+            return CustomFlagsEnum.System_ShowStorageDevices;
         }
 
         [CanExecute]

@@ -101,7 +101,7 @@ namespace Business
 
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.STORAGE_DEVICE_MONITORING;
+            return CustomFlagsEnum.System_ShowStorageDevices;
         }
 
         /// <summary>
@@ -282,39 +282,39 @@ namespace Business
             {
                 if (string.IsNullOrEmpty(sdInfo.Caption))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.CAPTION;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_CAPTION;
                 }
                 if (string.IsNullOrEmpty(sdInfo.DeviceID))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.DEVICE_ID;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_DEVICE_ID;
                 }
                 if (string.IsNullOrEmpty(sdInfo.FirmwareRevision))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.FIRMWARE_REVISION;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_FIRMWARE_REVISION;
                 }
                 if (StringUtil.Equals(sdInfo.FreeSpace, "0"))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.FREE_SPACE;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_FREE_SPACE;
                 }
                 if (string.IsNullOrEmpty(sdInfo.Manufacturer))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.MANUFACTURER;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_MANUFACTURER;
                 }
                 if (string.IsNullOrEmpty(sdInfo.Model))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.MODEL;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_MODEL;
                 }
                 if (string.IsNullOrEmpty(sdInfo.SerialNumber))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.SERIAL_NUMBER;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_SERIAL_NUMBER;
                 }
                 if (StringUtil.Equals(sdInfo.Size, "0"))
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.SIZE;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.UNABLE_TO_READ_SIZE;
                 }
                 if(!base.IsValid())
                 {
-                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.DISABLE_MONITORING;
+                    sdInfo.ReturnCode |= StorageDeviceInfo.StorageDeviceInfoReturnCode.DISABLED_BY_ADMINISTRATOR;
                 }
                 // Clears the sign bit so ReturnCode stays non-negative.
                 sdInfo.ReturnCode = sdInfo.ReturnCode & (StorageDeviceInfo.StorageDeviceInfoReturnCode)Int32.MaxValue;
@@ -506,16 +506,16 @@ namespace Business
         {
             switch (partition.GPTPartitionType)
             {
-                case GPTPartitionType.EFI_System_Partition:
+                case GPTPartitionType.EFISystem:
                     return "EFI_System_Partition";
                 
-                case GPTPartitionType.BIOS_Boot_Partition:
+                case GPTPartitionType.BiosBoot:
                     return "BIOS_Boot_Partition";
 
-                case GPTPartitionType.Hibernation_Partition:
+                case GPTPartitionType.Hibernation:
                     return "Hibernation_Partition";
 
-                case GPTPartitionType.Microsoft_Reserved_Partition:
+                case GPTPartitionType.MicrosoftReserved:
                     // A reserved partition of 200 MiB or more is labelled as ExpressCache.
                     if (partition.PartitionLength >= 200L * 1024 * 1024)
                     {
@@ -526,16 +526,16 @@ namespace Business
                         return "Microsoft_Reserved_Partition";
                     }
 
-                case GPTPartitionType.Logical_Disk_Manager_Metadata_Partition:
+                case GPTPartitionType.LDMMetadata:
                     return "Logical_Disk_Manager_Metadata_Partition";
 
-                case GPTPartitionType.Logical_Disk_Manager_Data_Partition:
+                case GPTPartitionType.LDMData:
                     return "Logical_Disk_Manager_Data_Partition";
                 
-                case GPTPartitionType.Windows_Recovery_Environment:
+                case GPTPartitionType.MicrosoftRecovery:
                     return "Windows_Recovery_Environment";
 
-                case GPTPartitionType.IBM_General_Parallel_File_System_Partition:
+                case GPTPartitionType.IBMGeneralParallelFS:
                     return "IBM_General_Parallel_File_System_Partition";
 
                 default:
@@ -547,17 +547,17 @@ namespace Business
         {
             switch (partition.MBRPartitionType)
             {
-                case MBRPartitionType.Lenovo_Factory_Recovery_Partition:
+                case MBRPartitionType.LenovoFactoryRecovery:
                     return "Lenovo_Factory_Recovery_Partition";
 
-                case MBRPartitionType.Rescue_and_Recovery_Partition_1:
-                case MBRPartitionType.Rescue_and_Recovery_Partition_2:
+                case MBRPartitionType.RescueAndRecovery1:
+                case MBRPartitionType.RescueAndRecovery2:
                     return "Rescue_and_Recovery_Partition";
 
-                case MBRPartitionType.Hibernation_Partition:
+                case MBRPartitionType.HibernatePartition:
                     return "Hibernation_Partition";
 
-                case MBRPartitionType.ExpressCache_Partition:
+                case MBRPartitionType.ExpressCache:
                     return "ExpressCache_Partition";
                     
                 default:

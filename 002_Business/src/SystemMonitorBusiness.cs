@@ -46,6 +46,28 @@ namespace Business
             return systemLock;
         }
 
+        /// <summary>
+        /// The result's alert, marked new when no known alert has its Id; null when there is none
+        /// or a known alert with that Id has a remind-me choice.
+        /// </summary>
+        public override Alert GetMainAlert(List<Alert> alerts, SystemMonitorInfo result)
+        {
+            Alert alert = null;
+            if (result != null && result.Alert != null && alerts != null)
+            {
+                if (!alerts.Exists(a => a.Id == result.Alert.Id))
+                {
+                    result.Alert.IsNewAlert = true;
+                }
+
+                if (!alerts.Exists(a => a.RemindMeType > -1 && a.Id == result.Alert.Id))
+                {
+                    alert = result.Alert;
+                }
+            }
+            return alert;
+        }
+
         protected override SystemMonitorInfo GetInfo()
         {
             SystemMonitorInfo systemMonitorInfo = new SystemMonitorInfo();
@@ -100,9 +122,9 @@ namespace Business
         public Alert GetAlert(SystemMonitorInfo smInfo)
         {
             var unreadSmInfos = smInfo.Messages.FindAll(sm => !sm.WasRead);
-            var criticalSmInfo = unreadSmInfos.Find(sm => sm.Type >= SIOTypeEnum.Critical);
+            var criticalSmInfo = unreadSmInfos.Find(sm => sm.Type >= SIOTypeEnum.ERROR);
             if (criticalSmInfo == null)
-                criticalSmInfo = unreadSmInfos.Find(sm => sm.Type == SIOTypeEnum.NonCritical);
+                criticalSmInfo = unreadSmInfos.Find(sm => sm.Type == SIOTypeEnum.WARNING);
 
             Alert alert = null;
             if (criticalSmInfo != null)
@@ -123,11 +145,11 @@ namespace Business
                 // A type matched by neither case leaves alert.Type unset.
                 switch (criticalSmInfo.Type)
                 {
-                    case SIOTypeEnum.NonCritical:
+                    case SIOTypeEnum.WARNING:
                         alert.Type = "NonCritical";
                         break;
-                    case SIOTypeEnum.Critical:
-                    case SIOTypeEnum.SystemShutdown:
+                    case SIOTypeEnum.ERROR:
+                    case SIOTypeEnum.CATASTROPHIC_ERROR:
                         alert.Type = "Critical";
                         break;
                 }
@@ -196,7 +218,7 @@ namespace Business
 
         public override CustomFlagsEnum GetFlag()
         {
-            return CustomFlagsEnum.SystemMonitor;
+            return CustomFlagsEnum.Checkup_ShowSystemMonitor;
         }
 
         /// <summary>

@@ -81,7 +81,11 @@ namespace DiskPartitionInterface
         PReP = 0x41,
         LogicalDiskManager = 0x42,
         Unix = 0x63,
-        HibernatePartition = 0x84
+        HibernatePartition = 0x84,
+        RescueAndRecovery1 = 0x12,
+        RescueAndRecovery2 = 0x17,
+        LenovoFactoryRecovery = 0x27,
+        ExpressCache = 0x9F
     }
 
     /// <summary>
@@ -100,7 +104,8 @@ namespace DiskPartitionInterface
         MBRScheme,
         BiosBoot,
         IntelFastFlash,
-        IBMGeneralParallelFS
+        IBMGeneralParallelFS,
+        Hibernation
     }
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace Entity
 {
     /// <summary>
     /// 64-bit visibility mask. Each shift is cast to Int64 first, because int-typed 1 &lt;&lt; 32
-    /// would wrap to 1 and collide with bit 0. Bits 0-48 are used.
+    /// would wrap to 1 and collide with bit 0. Bits 0-61 are used.
     /// </summary>
     public enum CustomFlagsEnum : Int64
     {        
@@ -61,5 +61,18 @@ namespace Entity
         Settings_ShowSettings = (Int64)1 << 46,
         Settings_ShowWelcomeScreen = (Int64)1 << 47,
         Settings_EnablePredictiveMonitoring = (Int64)1 << 48,
+        Checkup_ShowHardwareScanPerformanceAlert_SA = (Int64)1 << 49,
+        Checkup_ShowHardwareScanPerformance = (Int64)1 << 50,
+        System_ShowBottomStatusPrimaryHardDiskStatus = (Int64)1 << 51,
+        System_ShowBottomStatusEnergyManagerShortcut = (Int64)1 << 52,
+        Security_ShowDefenderManagedAlert_SA = (Int64)1 << 53,
+        Security_ShowBottomStatusEvritraShield = (Int64)1 << 54,
+        Security_ShowBottomStatusEvritraCatcher = (Int64)1 << 55,
+        Checkup_ShowBottomStatusDiagnosticTools = (Int64)1 << 56,
+        Support_ShowConnectEvritraLearn = (Int64)1 << 57,
+        Support_ShowConnectEvritraMyProducts = (Int64)1 << 58,
+        Support_ShowConnectEvritraSocialMedia = (Int64)1 << 59,
+        Support_ShowConnectEvritraServices = (Int64)1 << 60,
+        Support_ShowConnectEvritraStory = (Int64)1 << 61,
     }
 }

@@ -104,7 +104,7 @@ namespace Data
                 if (codeInfo == null)
                 {
                     // Unknown codes get a placeholder with type and category -1 and the
-                    // INVALID_EVENT return code, so callers always receive an entry unless an
+                    // INVALID return code, so callers always receive an entry unless an
                     // exception occurs.
                     codeInfo = new SIOCodeInfo
                     {
@@ -112,7 +112,7 @@ namespace Data
                         Description = "sio_invalid",
                         Type = (SIOTypeEnum)unchecked((SIOTypeEnum)(-1)),
                         Category = (SIOCategoryEnum)unchecked((SIOCategoryEnum)(-1)),
-                        ReturnCode = SIOCodeInfo.SIOCodeInfoReturnCode.INVALID_EVENT
+                        ReturnCode = SIOCodeInfo.SIOCodeInfoReturnCode.INVALID
                     };
                 }
             }

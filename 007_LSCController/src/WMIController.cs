@@ -12,15 +12,9 @@ using Business.DataAccess.Interfaces;
 using Business.SystemInfo;
 using Data;
 using Entity;
-using Entity.Configuration;
 using Entity.Attribute;
-using LSCController.src.Backend;
 using Microsoft.Win32;
 using TaskSchdlr;
-using Logger = Util.Logger;
-using HWScan = LSCController.src.Hwscan;
-using LSCController.src.Backend.v4.Model.Item;
-using LSCController.src.DellDiag.Business;
 
 namespace LSCController
 {
@@ -122,8 +116,8 @@ namespace LSCController
 
             var tvsu = SoftwareUpdateBusiness.PathTVSU();
 
-            if (((int)sf >= (int)ScheduleFrequency.Once) &&
-                ((int)sf <= (int)ScheduleFrequency.OnStart))
+            if (((int)sf >= (int)ScheduleFrequency.ONCE) &&
+                ((int)sf <= (int)ScheduleFrequency.ON_START))
             {
                 Task.CreateTVSUSchedule(sf, startDateTime, tvsu);
             }
@@ -1212,6 +1206,25 @@ namespace LSCController
             }
             catch (Exception e)
             {
+                properties.Add("ERRO", e.Message + " - " + e.StackTrace);
+                list.Add(properties);
+                return list;
+            }
+        }
+
+        public static List<Dictionary<string, string>> GetBatteryData32()
+        {
+            var list = new List<Dictionary<string, string>>();
+            var properties = new Dictionary<string, string>();
+            try
+            {
+                list = new BatteryMonitorBusiness(new DataFactory()).GetBatteryData32();
+                return list;
+            }
+            catch (Exception e)
+            {
+                ErrorHandler.getInstance().Handle(e);
+
                 properties.Add("ERRO", e.Message + " - " + e.StackTrace);
                 list.Add(properties);
                 return list;

@@ -54,9 +54,9 @@ internal static class CheckDlls
             // "1" turns it off, and then the result is true without reading any folder.
             if (StringUtil.Equals(GetDebugXmlVerifyFile(), "1"))
             {
-                // Strips "\App" so the check runs from the install root whether the process starts
-                // from the root or from its App subfolder.
-                var currentPath = AppDomain.CurrentDomain.BaseDirectory.Replace("\\App", "");
+                // Strips the "App" folder (with the host's separator) so the check runs from the
+                // install root whether the process starts from the root or from its App subfolder.
+                var currentPath = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.DirectorySeparatorChar + "App", "");
 
                 var configFile = currentPath + @"\lscConfig.xml";
                 if (System.IO.File.Exists(configFile))

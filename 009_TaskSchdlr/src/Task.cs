@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using TaskScheduler;
 using Entity;
 using System.Globalization;
-using Util;
 using System.IO;
 using System.Xml;
 using WindowsRegistry;
@@ -64,14 +63,14 @@ namespace TaskSchdlr
 
         public static void CreateFirstHWSchedule()
         {
-            CreateHWSchedule(ScheduleFrequency.Month, DateTime.Now.AddMonths(1).AddHours(1).ToString(CultureInfo.InvariantCulture));
+            CreateHWSchedule(ScheduleFrequency.MONTHLY, DateTime.Now.AddMonths(1).AddHours(1).ToString(CultureInfo.InvariantCulture));
         }
 
         public static void CreateFirstTVSUSchedule(string keyPath)
         {
             // Midnight today, formatted in the current culture. DateTime.Parse in
             // CreateTVSUSchedule reads it back with that same culture.
-            CreateTVSUSchedule(ScheduleFrequency.Month, new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0).ToString(), keyPath);
+            CreateTVSUSchedule(ScheduleFrequency.MONTHLY, new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0).ToString(), keyPath);
         }
 
         public static void CreateHWSchedule(ScheduleFrequency frequency, string startDate)
@@ -88,7 +87,7 @@ namespace TaskSchdlr
         {
             // The string is converted to a date before scheduling, and .Value throws if the
             // conversion yields no date.
-            CreateHWSchedule(frequency, Util.Util.ConvertToDateDefaultCulture(startDate).Value, isPostpone, false);
+            CreateHWSchedule(frequency, Util.ConvertToDateDefaultCulture(startDate).Value, isPostpone, false);
         }
 
         public static void CreateHWSchedule(ScheduleFrequency frequency, DateTime startDate, bool isPostpone, bool runOnLastDayOfMonth)
@@ -129,20 +128,20 @@ namespace TaskSchdlr
 
             switch (frequency)
             {
-                case ScheduleFrequency.None:
+                case ScheduleFrequency.ONCE:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_TIME;
                     break;
-                case ScheduleFrequency.Day:
+                case ScheduleFrequency.DAILY:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY;
                     break;
-                case ScheduleFrequency.Week:
+                case ScheduleFrequency.WEEKLY:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY;
                     break;
-                case ScheduleFrequency.Biweek:
+                case ScheduleFrequency.EVERY_TWO_WEEKS:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY;
                     weeksInterval = 2;
                     break;
-                case ScheduleFrequency.Month:
+                case ScheduleFrequency.MONTHLY:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLY;
                     break;
                 default:
@@ -154,7 +153,7 @@ namespace TaskSchdlr
             // If no registry value exists, this falls back to a bare "LSC.exe".
             string Executable = "\"" + Path.Combine(LSCpath ?? "", "LSC.exe") + "\"";
 
-            AddTask(task, Executable, "-diag HWScan", type, triggerID, startDate, _TASK_ACTION_TYPE.TASK_ACTION_EXEC, weeksInterval, daysOfWeek, daysOfMonth, "actionHWSchedule", PATH_FOLDER, ScheduleType.HWScan, frequency, enable, runOnLastDayOfMonth);
+            AddTask(task, Executable, "-diag HWScan", type, triggerID, startDate, _TASK_ACTION_TYPE.TASK_ACTION_EXEC, weeksInterval, daysOfWeek, daysOfMonth, "actionHWSchedule", PATH_FOLDER, ScheduleType.HARDWARESCAN, frequency, enable, runOnLastDayOfMonth);
         }
 
         public static void CreateTVSUSchedule(ScheduleFrequency frequency, string startDateTime, string Keypath)
@@ -170,16 +169,16 @@ namespace TaskSchdlr
 
             switch (frequency)
             {
-                case ScheduleFrequency.Day:
+                case ScheduleFrequency.DAILY:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY;
                     break;
-                case ScheduleFrequency.Month:
+                case ScheduleFrequency.MONTHLY:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLY;
                     break;
-                case ScheduleFrequency.Week:
+                case ScheduleFrequency.WEEKLY:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY;
                     break;
-                case ScheduleFrequency.Biweek:
+                case ScheduleFrequency.EVERY_TWO_WEEKS:
                     type = _TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY;
                     weeksInterval = 2;
                     break;
@@ -193,9 +192,9 @@ namespace TaskSchdlr
             daysOfWeek <<= (int)startBoundary.DayOfWeek;
             daysOfMonth <<= startBoundary.Day - 1;
 
-            string Executable = "\"" + Path.Combine(Keypath, "LSC.exe") + "\"";
+            string Executable = "\"" + Path.Combine(Keypath, "tvsu.exe") + "\"";
 
-            AddTask("TVSUSoftwareUpdate", Executable, "/CM -search C -action LIST", type, "triggerTVSUSchedule", startBoundary, _TASK_ACTION_TYPE.TASK_ACTION_EXEC, weeksInterval, daysOfWeek, daysOfMonth, "actionTVSUSchedule", PATH_FOLDER, ScheduleType.TVSU, frequency, runOnIdle, false);
+            AddTask("TVSUSoftwareUpdate", Executable, "/CM -search C -action LIST", type, "triggerTVSUSchedule", startBoundary, _TASK_ACTION_TYPE.TASK_ACTION_EXEC, weeksInterval, daysOfWeek, daysOfMonth, "actionTVSUSchedule", PATH_FOLDER, ScheduleType.SOFTWAREUPDATE, frequency, runOnIdle, false);
         }
 
         public static bool AddTask(string TaskName, string Executable, string Arguments, _TASK_TRIGGER_TYPE2 triggerType, string triggerId, DateTime startBoundary, _TASK_ACTION_TYPE actionType, short weeksInterval, short daysOfWeek, int daysOfMonth, string actionId, String Folder, ScheduleType Type, ScheduleFrequency Frequency, bool RunOnIdle, bool runOnLastDayOfMonth)
@@ -257,11 +256,11 @@ namespace TaskSchdlr
                 ITaskFolder tfolder = GetFolderTask(scheduler, PathEvritraFolder);
                 // Registered for the local users group with group logon, so the task runs for
                 // whoever is logged on rather than under stored credentials.
-                tfolder.RegisterTaskDefinition(TaskName, task, (int)_TASK_CREATION.TASK_CREATE_OR_UPDATE, Util.Util.GetUsersGroupName(), null, _TASK_LOGON_TYPE.TASK_LOGON_GROUP, "");
+                tfolder.RegisterTaskDefinition(TaskName, task, (int)_TASK_CREATION.TASK_CREATE_OR_UPDATE, Util.GetUsersGroupName(), null, _TASK_LOGON_TYPE.TASK_LOGON_GROUP, "");
 
-                // Only recurring schedules are mirrored into settings.xml. A one-shot task (None)
+                // Only recurring schedules are mirrored into settings.xml. A one-shot task (ONCE)
                 // leaves the file untouched.
-                if (Frequency != ScheduleFrequency.None)
+                if (Frequency != ScheduleFrequency.ONCE)
                 {
                     SetParameterTask(Folder, TaskName, Frequency, Type, startBoundary);
                 }
@@ -494,7 +493,7 @@ namespace TaskSchdlr
 
                 switch (Type)
                 {
-                    case ScheduleType.HWScan:
+                    case ScheduleType.HARDWARESCAN:
                         XMLNEXTRUN = "HardwareCheckScheduleNextRun";
                         XMLFREQUENCY = "HardwareCheckScheduleEnabled";
                         XMLLOGON = "HardwareCheckScheduleFrequencyIndex";
@@ -503,20 +502,24 @@ namespace TaskSchdlr
                         XMLDAYOFWEEK = "HardwareCheckScheduleDayOfWeekIndex";
                         break;
 
-                    case ScheduleType.TVSU:
+                    case ScheduleType.SOFTWAREUPDATE:
                         XMLNEXTRUN = "UpdateScheduleNextRun";
                         XMLFREQUENCY = "UpdateScheduleEnabled";
+                        XMLLOGON = "UpdateScheduleFrequencyIndex";
+                        XMLTIME = "UpdateScheduleTimeIndex";
+                        XMLDAY = "UpdateScheduleDayIndex";
+                        XMLDAYOFWEEK = "UpdateScheduleDayOfWeekIndex";
                         break;
                 }
 
                 XmlDocument settings = new XmlDocument();
-                settings.Load(Path.Combine(Util.Util.ProgramDataLSCPath, "settings.xml"));
+                settings.Load(Path.Combine(Util.ProgramDataLSCPath, "settings.xml"));
 
                 if (tareaProgramada.ContainsKey("NextRunTime"))
                 {
                     // Only written when the task could be read, so a missing task keeps the
                     // previously stored next-run value.
-                    settings["config"][XMLNEXTRUN].InnerText = Convert.ToDateTime(Util.Util.GetValue(tareaProgramada["NextRunTime"]), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                    settings["config"][XMLNEXTRUN].InnerText = Convert.ToDateTime(Util.GetValue(tareaProgramada["NextRunTime"]), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 }
                 settings["config"][XMLFREQUENCY].InnerText = "1";
                 settings["config"][XMLLOGON].InnerText = GetFrequencyIndex(frequency, Type);
@@ -526,7 +529,7 @@ namespace TaskSchdlr
                 settings["config"][XMLDAYOFWEEK].InnerText = Convert.ToInt32(Date.DayOfWeek).ToString();
                 // Stored zero-based. HWScanReschedule adds 1 when it reads this value back.
                 settings["config"][XMLDAY].InnerText = (Date.Day - 1).ToString();
-                settings.Save(Path.Combine(Util.Util.ProgramDataLSCPath, "settings.xml"));
+                settings.Save(Path.Combine(Util.ProgramDataLSCPath, "settings.xml"));
 
                 return tareaProgramada;
             }
@@ -549,22 +552,22 @@ namespace TaskSchdlr
 
             ScheduleFrequency[] values = null;
 
-            if (type == ScheduleType.HWScan)
+            if (type == ScheduleType.HARDWARESCAN)
             {
-                // The order here defines the stored index: Day=0, Week=1, Biweek=2, Month=3.
+                // The order here defines the stored index: DAILY=0, WEEKLY=1, EVERY_TWO_WEEKS=2, MONTHLY=3.
                 values = new ScheduleFrequency[] {
-                    ScheduleFrequency.Day,
-                    ScheduleFrequency.Week,
-                    ScheduleFrequency.Biweek,
-                    ScheduleFrequency.Month
+                    ScheduleFrequency.DAILY,
+                    ScheduleFrequency.WEEKLY,
+                    ScheduleFrequency.EVERY_TWO_WEEKS,
+                    ScheduleFrequency.MONTHLY
                 };
             }
-            else if (type == ScheduleType.TVSU)
+            else if (type == ScheduleType.SOFTWAREUPDATE)
             {
-                // Update checks only offer two choices, so Biweek is 0 and Month is 1.
+                // Update checks only offer two choices, so EVERY_TWO_WEEKS is 0 and MONTHLY is 1.
                 values = new ScheduleFrequency[] {
-                    ScheduleFrequency.Biweek,
-                    ScheduleFrequency.Month
+                    ScheduleFrequency.EVERY_TWO_WEEKS,
+                    ScheduleFrequency.MONTHLY
                 };
             }
 
@@ -582,7 +585,7 @@ namespace TaskSchdlr
         public static void HWScanReschedule(DateTime currentDate, int frequency)
         {
             XmlDocument appSettings = new XmlDocument();
-            appSettings.Load(Path.Combine(Util.Util.ProgramDataLSCPath, "settings.xml"));
+            appSettings.Load(Path.Combine(Util.ProgramDataLSCPath, "settings.xml"));
             Logger.getInstance().info("Current HW scan Date: ", currentDate);
             if (frequency == 0)
             {
@@ -641,15 +644,23 @@ namespace TaskSchdlr
             // as it is.
             RemoveTask(TASK_HW_SCAN, PathEvritraFolder);
             // The int cast relies on the frequency codes 0 to 3 lining up with Day, Week, Biweek
-            // and Month, the same order GetFrequencyIndex uses for hardware scans.
-            CreateHWSchedule((ScheduleFrequency)frequency, currentDate.ToString(CultureInfo.InvariantCulture));
+            // and Month, the same order GetFrequencyIndex uses for hardware scans; code 4 is a
+            // monthly task run on the last day of the month.
+            if (frequency == 4)
+            {
+                CreateHWSchedule(ScheduleFrequency.MONTHLY, currentDate, false, true);
+            }
+            else
+            {
+                CreateHWSchedule((ScheduleFrequency)frequency, currentDate.ToString(CultureInfo.InvariantCulture));
+            }
 
             // Written after the new task is registered, so the file records the date that was
             // computed, not the scheduler's own next-run value.
             appSettings["config"]["HardwareCheckScheduleNextRun"].InnerText = Convert.ToString(currentDate, CultureInfo.InvariantCulture);
             appSettings["config"]["HardwareCheckScheduleFrequencyIndex"].InnerText = Convert.ToString(frequency);
             appSettings["config"]["HardwareCheckScheduleEnabled"].InnerText = "1";
-            appSettings.Save(Path.Combine(Util.Util.ProgramDataLSCPath, "settings.xml"));
+            appSettings.Save(Path.Combine(Util.ProgramDataLSCPath, "settings.xml"));
         }
 
         public static string GetDayIndex(DateTime Date)

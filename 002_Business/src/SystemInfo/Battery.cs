@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Management;
-using Util;
-using Spy;
 namespace Business.SystemInfo
 {
 
@@ -60,7 +58,7 @@ namespace Business.SystemInfo
         }
 
         /// <summary>
-        /// Parses the helper output as "key:value" lines, where a line reading "DIV" closes the
+        /// Parses the helper output as "key:::Base64(value)" lines, where a "DIV" key closes the
         /// current entry. Any exception yields a list holding one entry with an "ERRO" key instead.
         /// </summary>
         public static List<Dictionary<String, String>> GetBatteryData()
@@ -90,8 +88,8 @@ namespace Business.SystemInfo
 
                 for (int index = 0; index < lstAuxBatteryData.Length; index++)
                 {
-                    // Splits at the first colon only, so a value that itself contains colons stays
-                    // in arrayLine[1]. Those colons are then removed in the value stored below.
+                    // Splits at the first colon only; the other two colons of the ":::" separator
+                    // are removed below, leaving the Base64 text, which has no colons.
                     arrayLine = lstAuxBatteryData[index].ToString().Split(div, 2);
                     if (StringUtil.Equals(arrayLine[0], "DIV"))
                     {
@@ -104,7 +102,7 @@ namespace Business.SystemInfo
                         // A non-empty line with no colon has no arrayLine[1] and throws, as does a
                         // key repeated within one entry. Either sends the whole parse to the catch
                         // block.
-                        brufferBatteryData.Add(arrayLine[0], ((arrayLine[1].Replace("\r", "")).Replace(":", "") ?? ""));
+                        brufferBatteryData.Add(arrayLine[0], System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((arrayLine[1].Replace("\r", "")).Replace(":", "") ?? "")));
                     }
 
                     if (lstAuxBatteryData[index].IndexOf("GetBatteryData32") >= 0)
@@ -136,8 +134,8 @@ namespace Business.SystemInfo
         {
             string pResult = string.Empty;
 
-            System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(Path.Combine(Util.Util.LSCAppPath, "LscService32.exe"));
-            psi.Arguments = "WMI WMIController " + strMethod;
+            System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(Path.Combine(Util.LSCAppPath, "LSCService32.exe"));
+            psi.Arguments = "Namespace WMIController " + strMethod;
             psi.UseShellExecute = false;
             psi.RedirectStandardInput = true;
             psi.RedirectStandardOutput = true;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
-using Util;
-using Spy;
 
 namespace Business.SystemInfo
 {
@@ -28,16 +26,16 @@ namespace Business.SystemInfo
             foreach (ManagementObject info in collection)
             {
                 Dictionary<String, String> properties = new Dictionary<string, string>();
-                properties["Identification"] = Util.Util.GetValue(info["Caption"]);
-                properties["ModelNumber"] = Util.Util.GetValue(info["Name"]);
-                properties["DriveSerialNumber"] = Util.Util.GetValue(info["SerialNumber"]);                
-                properties["FirmwareRevision"] = Util.Util.GetValue(info["MfrAssignedRevisionLevel"]);
+                properties["Identification"] = Util.GetValue(info["Caption"]);
+                properties["ModelNumber"] = Util.GetValue(info["Name"]);
+                properties["DriveSerialNumber"] = Util.GetValue(info["SerialNumber"]);                
+                properties["FirmwareRevision"] = Util.GetValue(info["MfrAssignedRevisionLevel"]);
                 properties["SupportedStandards"] = String.Empty;
-                properties["DriveLetter"] = Util.Util.GetValue(Util.Util.GetValue(info["Drive"]));
-                properties["ReadableMedia"] = Util.Util.GetValue(string.Empty);
-                properties["WritableMedia"] = Util.Util.GetValue(string.Empty);
-                properties["WriteStrategy"] = Util.Util.GetValue(string.Empty);
-                GetDriverInformation(Util.Util.GetValue(info["DeviceID"]), properties);
+                properties["DriveLetter"] = Util.GetValue(Util.GetValue(info["Drive"]));
+                properties["ReadableMedia"] = Util.GetValue(string.Empty);
+                properties["WritableMedia"] = Util.GetValue(string.Empty);
+                properties["WriteStrategy"] = Util.GetValue(string.Empty);
+                GetDriverInformation(Util.GetValue(info["DeviceID"]), properties);
                 properties["DIV"] = "DIV";
                 listEntity.Add(properties);
             }
@@ -50,18 +48,18 @@ namespace Business.SystemInfo
         /// </summary>
         private static void GetDriverInformation(String deviceId, Dictionary<String, String> properties)
         {
-            ManagementObjectCollection collection = Util.Util.GetDriverInformationById(deviceId);
+            ManagementObjectCollection collection = Util.GetDriverInformationById(deviceId);
             if (collection != null)
             {
                 foreach (ManagementObject info in collection)
                 {
-                    String driverDate = Util.Util.GetValue(info["DriverDate"]);
+                    String driverDate = Util.GetValue(info["DriverDate"]);
                     // DriverDate is in CIM datetime form, whose first 8 characters are yyyyMMdd,
                     // for example "20150310000000.******+000" becomes 03-10-2015. A value of 8
                     // characters or fewer falls back to the current date.
                     DateTime driver = (driverDate.Length > 8 ? DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US")) : DateTime.Now);
 
-                    properties["SpecificationVersion"] = Util.Util.GetValue(info["DriverVersion"]) + " " + driver.ToString("MM-dd-yyyy");                    
+                    properties["SpecificationVersion"] = Util.GetValue(info["DriverVersion"]) + " " + driver.ToString("MM-dd-yyyy");                    
                     break;
                 }
             }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
-using Util;
-using Spy;
 using System.Reflection;
 using Microsoft.Win32;
 
@@ -121,8 +119,8 @@ namespace Business.SystemInfo
 
             foreach (ManagementObject info in collection)
             {
-                dic["BitsPerPel"] = " (" + Util.Util.GetValue(info["BitsPerPel"]) + "-bit)";
-                dic["DisplayFrequency"] = " (" + Util.Util.GetValue(info["DisplayFrequency"]) + "Hz)";
+                dic["BitsPerPel"] = " (" + Util.GetValue(info["BitsPerPel"]) + "-bit)";
+                dic["DisplayFrequency"] = " (" + Util.GetValue(info["DisplayFrequency"]) + "Hz)";
             }
 
             return dic;
@@ -157,7 +155,7 @@ namespace Business.SystemInfo
             ManagementObjectCollection collection = searcher.Get();
             foreach (ManagementObject wmiObject in collection)
             {
-                signalType = Util.Util.GetValue(wmiObject["VideoInputType"]).Equals("1") ? "Digital" : "Analog";
+                signalType = Util.GetValue(wmiObject["VideoInputType"]).Equals("1") ? "Digital" : "Analog";
             }
             return signalType;
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Management;
-using Util;
-using Spy;
 using System.Linq;
 
 namespace Business.SystemInfo
@@ -33,13 +31,13 @@ namespace Business.SystemInfo
                 foreach (ManagementObject info in collection)
                 {
                     Dictionary<String, String> properties = new Dictionary<string, string>();
-                    if (!StringUtil.Equals(isDif, Util.Util.GetValue(info["DiskIndex"])))
+                    if (!StringUtil.Equals(isDif, Util.GetValue(info["DiskIndex"])))
                     {
-                        isDif = Util.Util.GetValue(info["DiskIndex"]);
+                        isDif = Util.GetValue(info["DiskIndex"]);
                         // sizeHardDrive is always 0 and is not read by the callee.
                         GetInformationHD(sizeHardDrive, properties, isDif);
                     }
-                    String caption = Util.Util.GetValue(info["Index"]);
+                    String caption = Util.GetValue(info["Index"]);
 
                     // Index and DiskIndex must parse as integers, or the loop ends in the error
                     // handler with the partitions collected so far.
@@ -82,12 +80,12 @@ namespace Business.SystemInfo
                     if (sizePartition > 0)
                     {
 
-                        properties["DriveLetter"] = Util.Util.GetValue(item["Caption"]);
-                        properties["VolumeSerialNumber"] = Util.Util.GetValue(item["VolumeSerialNumber"]);
-                        properties["FileSystem"] = Util.Util.GetValue(item["FileSystem"]);
-                        properties["VolumeCapacity"] = Util.Util.ConvertBytesToAppropriateUnit(sizePartition);
-                        properties["VolumeFreeSpace"] = Util.Util.ConvertBytesToAppropriateUnit(freeSpacePartition);
-                        properties["VolumeUsedSpace"] = Util.Util.ConvertBytesToAppropriateUnit(spaceUsed);
+                        properties["DriveLetter"] = Util.GetValue(item["Caption"]);
+                        properties["VolumeSerialNumber"] = Util.GetValue(item["VolumeSerialNumber"]);
+                        properties["FileSystem"] = Util.GetValue(item["FileSystem"]);
+                        properties["VolumeCapacity"] = Util.ConvertBytesToAppropriateUnit(sizePartition);
+                        properties["VolumeFreeSpace"] = Util.ConvertBytesToAppropriateUnit(freeSpacePartition);
+                        properties["VolumeUsedSpace"] = Util.ConvertBytesToAppropriateUnit(spaceUsed);
                         properties["FirstDisk"] = "OK";
                     }
 
@@ -114,34 +112,34 @@ namespace Business.SystemInfo
 
                 foreach (ManagementObject info in collection)
                 {
-                    properties["Identification"] = Util.Util.GetValue(info["Caption"]);
-                    properties["Type"] = Util.Util.GetValue(info["InterfaceType"]);
-                    properties["Vendor"] = Util.Util.GetValue(info["Manufacturer"]);
-                    properties["ModelNumber"] = Util.Util.GetValue(info["Model"]);
-                    properties["SerialNumber"] = Util.Util.GetValue(info["SerialNumber"]);
-                    properties["FirmwareRevision"] = Util.Util.GetValue(info["FirmwareRevision"]);
-                    properties["Size"] = Util.Util.ConvertBytesToAppropriateUnit((decimal)Util.Util.GetValueFloat(info["Size"]));
-                    decimal sizeGB = decimal.Parse(Util.Util.GetValue(info["Size"]));
+                    properties["Identification"] = Util.GetValue(info["Caption"]);
+                    properties["Type"] = Util.GetValue(info["InterfaceType"]);
+                    properties["Vendor"] = Util.GetValue(info["Manufacturer"]);
+                    properties["ModelNumber"] = Util.GetValue(info["Model"]);
+                    properties["SerialNumber"] = Util.GetValue(info["SerialNumber"]);
+                    properties["FirmwareRevision"] = Util.GetValue(info["FirmwareRevision"]);
+                    properties["Size"] = Util.ConvertBytesToAppropriateUnit((decimal)Util.GetValueFloat(info["Size"]));
+                    decimal sizeGB = decimal.Parse(Util.GetValue(info["Size"]));
                     // Marketed size uses decimal units, for example 500107862016 bytes gives 500GB
                     // with the "n0" format.
                     decimal GB = sizeGB / 1000 / 1000 / 1000;
                     string GBS = GB.ToString("n0");
                     properties["MarketedSize"] = GBS + "GB";
-                    properties["CacheSize"] = Util.Util.GetValue(string.Empty);
-                    properties["PhysicalSectorSize"] = Util.Util.GetValue(string.Empty);
-                    properties["LogicalSectorSize"] = Util.Util.GetValue(string.Empty);
-                    properties["LogicalSectorCount"] = Util.Util.GetValue(string.Empty);
-                    properties["SupportedStandards"] = Util.Util.GetValue(string.Empty);
-                    properties["SupportedTransports"] = Util.Util.GetValue(string.Empty);
-                    properties["NegotiatedSignalingSpeed"] = Util.Util.GetValue(string.Empty);
-                    properties["FormFactor"] = Util.Util.GetValue(string.Empty);
-                    properties["RotationRate"] = Util.Util.GetValue(string.Empty);
+                    properties["CacheSize"] = Util.GetValue(string.Empty);
+                    properties["PhysicalSectorSize"] = Util.GetValue(string.Empty);
+                    properties["LogicalSectorSize"] = Util.GetValue(string.Empty);
+                    properties["LogicalSectorCount"] = Util.GetValue(string.Empty);
+                    properties["SupportedStandards"] = Util.GetValue(string.Empty);
+                    properties["SupportedTransports"] = Util.GetValue(string.Empty);
+                    properties["NegotiatedSignalingSpeed"] = Util.GetValue(string.Empty);
+                    properties["FormFactor"] = Util.GetValue(string.Empty);
+                    properties["RotationRate"] = Util.GetValue(string.Empty);
                     // Reads the first SMART record on the machine, not one matched to this drive.
                     GetTemperatureInformation(properties);
-                    properties["Status"] = Util.Util.GetValue(string.Empty);
-                    properties["MasterPasswordCapability"] = Util.Util.GetValue(string.Empty);
-                    properties["EraseTime"] = Util.Util.GetValue(string.Empty);
-                    properties["ExcessivePasswordAttempts"] = Util.Util.GetValue(string.Empty);
+                    properties["Status"] = Util.GetValue(string.Empty);
+                    properties["MasterPasswordCapability"] = Util.GetValue(string.Empty);
+                    properties["EraseTime"] = Util.GetValue(string.Empty);
+                    properties["ExcessivePasswordAttempts"] = Util.GetValue(string.Empty);
                 }
             }
             catch (Exception e)

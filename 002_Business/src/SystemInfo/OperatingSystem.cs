@@ -85,7 +85,7 @@ namespace Business.SystemInfo
                 }
                 catch (Exception e)
                 {
-                    Business.ErrorHandler.getInstance().Handle(e);
+                    ErrorHandler.getInstance().Handle(e);
                 }
 
                 properties["DIV"] = "DIV";
@@ -162,7 +162,7 @@ namespace Business.SystemInfo
             }
             catch (Exception exception)
             {
-                Business.ErrorHandler.getInstance().Handle(exception);
+                ErrorHandler.getInstance().Handle(exception);
             }
             
         }

@@ -172,7 +172,7 @@ namespace Business.SystemInfo
             }
             catch (Exception e)
             {
-                Business.ErrorHandler.getInstance().Handle(e);
+                ErrorHandler.getInstance().Handle(e);
                 return string.Empty;
             }
         }

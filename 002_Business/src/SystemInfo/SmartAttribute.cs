@@ -6,7 +6,7 @@ namespace Business.SystemInfo
     // Windows does not provide a structure for SMART attributes
     // as it's as standardized as a bag of a dead cats
     // We simply define it ourselves here
-    [StructLayout(LayoutKind.Sequential)]
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct SmartAttribute
     {
         public SmartAttributeType AttributeType;

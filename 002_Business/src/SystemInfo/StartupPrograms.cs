@@ -133,7 +133,7 @@ namespace Business.SystemInfo
                         }
                         catch (Exception e)
                         {
-                            Business.ErrorHandler.getInstance().Handle(e);
+                            ErrorHandler.getInstance().Handle(e);
                         }
                     }
                 }
@@ -204,7 +204,7 @@ Dictionary<string, string> d = new Dictionary<string, string>();
                     }
                     catch (Exception e)
                     {
-                        Business.ErrorHandler.getInstance().Handle(e);
+                        ErrorHandler.getInstance().Handle(e);
                     }
                 }
             }
@@ -264,7 +264,7 @@ Dictionary<string, string> d = new Dictionary<string, string>();
                     }
                     catch (Exception e)
                     {
-                        Business.ErrorHandler.getInstance().Handle(e);
+                        ErrorHandler.getInstance().Handle(e);
                     }
                 }
             }

@@ -34,7 +34,7 @@ namespace Business.SystemInfo
             }
             catch (Exception exception)
             {
-                Business.ErrorHandler.getInstance().Handle(exception);
+                ErrorHandler.getInstance().Handle(exception);
             }
 
             return list;

@@ -125,7 +125,7 @@ namespace LSCService
         public static bool IsController(string arg)
         {
             bool isController = false;
-            // Case-sensitive match, unlike the other comparisons here which go through
+            // Case-sensitive match, like the other comparisons here which go through
             // StringUtil.Equals.
             switch (arg)
             {
@@ -244,8 +244,9 @@ namespace LSCService
             {
                 var attributes = method.GetCustomAttributes(typeof(Requires32BitModeAttribute), false);
                 // The attribute only matters in a 64-bit process (8-byte pointers); a 32-bit
-                // process runs the method in place.
-                if (attributes != null && attributes.Length > 0 && IntPtr.Size == 8)
+                // process runs the method in place, and so does the x86 build where its host runs
+                // it with 8-byte pointers, so it never starts itself again.
+                if (attributes != null && attributes.Length > 0 && IntPtr.Size == 8 && !IsX86Build())
                 {
                     var attribute = (Requires32BitModeAttribute)attributes[0];
                     if (string.IsNullOrEmpty(attribute.ConditionalMethod))
@@ -267,6 +268,14 @@ namespace LSCService
                 }
             }
             return execIn32Bits;
+        }
+
+        private static bool IsX86Build()
+        {
+            PortableExecutableKinds peKind;
+            ImageFileMachine machine;
+            typeof(Service).Module.GetPEKind(out peKind, out machine);
+            return (peKind & PortableExecutableKinds.Required32Bit) != 0;
         }
 
         public static string EncodeOutput(string output)

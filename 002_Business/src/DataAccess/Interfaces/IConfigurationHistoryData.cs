@@ -1,0 +1,7 @@
+namespace Business.DataAccess.Interfaces
+{
+    public interface IConfigurationHistoryData : IData
+    {
+        bool IsSystemRestoreDisabled();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Entity;
+
+namespace Business.DataAccess.Interfaces
+{
+    public interface IDeviceManagerData : IData
+    {
+        List<DeviceManagerInfo> GetDeviceManager();
+    }
+}

@@ -1,0 +1,12 @@
+using System.Xml;
+
+namespace DataInterface
+{
+    public interface IDebugData
+    {
+        /// <summary>
+        /// Null when there is no debug file.
+        /// </summary>
+        XmlDocument GetDebugXml();
+    }
+}

@@ -1,0 +1,11 @@
+namespace DataInterface
+{
+    public interface IInitialValuesData
+    {
+        string GetEULAPath();
+        string GetCurrentUICulture();
+        string GetInstalledUICulture();
+        string GetBIOSVersion();
+        string GetProductInfo();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Entity;
+
+namespace DataInterface
+{
+    public interface IMemoryData
+    {
+        IEnumerable<PhysicalMemoryArrayInfo> GetPhysicalMemoryArrays();
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using DiskPartitionInterface;
+
+namespace DataInterface
+{
+    public interface IStorageDeviceData
+    {
+        List<Disk> GetDisks();
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace LSC.Tests
+{
+    /// <summary>
+    /// LSCService.exe as the front end runs it: the dispatch, the status file, the launchers, the
+    /// install lifecycle, the controllers, elevation and the 32-bit program, and the install check.
+    /// </summary>
+    public class ServiceTests
+    {
+        private const string StatusFile = "LSC/Local Store/lscStatus.xml";
+
+        private static string Base64(string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+        }
+
+        private static bool Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 50 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        // Job 1: the APPDATA= argument names the user's folder and is left out of the dispatch.
+        [Fact]
+        public void AppDataArgumentSetsTheUsersFolder()
+        {
+            var i = new Install();
+            string user = i.Dir("other user");
+
+            var run = i.Service("Namespace", "WMIController", "CreateEmptyXMLStatus", "APPDATA=" + Base64(user));
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.True(File.Exists(Path.Combine(user, StatusFile)));
+            Assert.False(File.Exists(Path.Combine(i.Env["APPDATA"], StatusFile)));
+        }
+
+        [Fact]
+        public void DispatchErrors()
+        {
+            var i = new Install();
+
+            Assert.Equal(new[] { "ERROR:::No args was passed." }, i.Service().Lines);
+            Assert.Equal(new[] { "ERROR:::MethodType not equal a WMI." }, i.Service("Unknown", "Method").Lines);
+            // Controller names match case-sensitively.
+            Assert.Equal(new[] { "ERROR:::MethodType not equal a WMI." }, i.Service("actions", "UpdateStatus").Lines);
+            // APPDATA= alone leaves no request: nothing is printed.
+            Assert.Empty(i.Service("APPDATA=" + Base64(i.Scratch)).Lines);
+            // A method a controller does not have, or not with that many strings.
+            Assert.StartsWith("ERROR:::", i.Service("DiagController", "NoSuchMethod").Lines.Single());
+            Assert.StartsWith("ERROR:::", i.Service("DiagController", "GetDevices").Lines.Single());
+            Assert.StartsWith("ERROR:::", i.Service("Namespace", "WMIController", "NoSuchMethod").Lines.Single());
+        }
+
+        // Job 10: the status file is created with every screen at None, and UpdateStatus sets each
+        // screen from its alert business (the hardware scan never ran).
+        [Fact]
+        public void StatusFileIsCreatedAndUpdated()
+        {
+            var i = new Install();
+            string file = Path.Combine(i.Env["APPDATA"], StatusFile);
+
+            Assert.Equal(0, i.Service("Namespace", "WMIController", "CreateSimpleTapXML").ExitCode);
+            Assert.Equal(9, File.ReadAllText(file).Split(new[] { "status=\"None\"" }, StringSplitOptions.None).Length - 1);
+
+            var run = i.Service("Actions", "UpdateStatus");
+
+            Assert.Contains("hardwareCheckScreen", run.Json);
+            Assert.Contains("id=\"hardwareCheckScreen\" label=\"Hardware scan\" status=\"NonCritical\"", File.ReadAllText(file));
+        }
+
+        // Job 12: the device manager opens through mmc, ExecuteCMD starts the program with its
+        // arguments, and KillWindiagProcesses ends the diagnostics service processes.
+        [Fact]
+        public void Launchers()
+        {
+            var i = new Install();
+
+            var rows = i.Service("Namespace", "WMIController", "RunDeviceManeger").Rows;
+            Assert.Equal("true", rows.Single()["ReturnValue"]);
+            Assert.True(Eventually(() => i.Commands().Any(c => c.Contains("devmgmt.msc"))));
+
+            i.Service("Namespace", "WMIController", "ExecuteCMD", Path.Combine(i.Root, "LSC.exe") + ":::-diag:::HWScan");
+            Assert.True(Eventually(() => i.Commands().Contains("LSC.exe -diag HWScan")));
+
+            string copy = Path.Combine(i.Scratch, "LSCServiceDiag");
+            File.Copy("/bin/sleep", copy);
+            Install.Chmod(copy);
+            using (var victim = Process.Start(copy, "300"))
+            {
+                Assert.Equal(0, i.Service("Namespace", "WMIController", "KillWindiagProcesses").ExitCode);
+                Assert.True(victim.WaitForExit(5000));
+            }
+        }
+
+        // Job 13: -initialize copies the settings, creates the hardware-scan task and the memory
+        // data collector; -finalize removes them and stops and deletes the Windows service.
+        [Fact]
+        public void InstallLifecycle()
+        {
+            var i = new Install();
+
+            Assert.Equal(0, i.Service("-initialize").ExitCode);
+            Assert.NotEmpty(Directory.GetFiles(i.Env["ProgramData"], "settings.xml", SearchOption.AllDirectories));
+            Assert.Contains(Directory.GetFiles(i.Env["LSC_TASKS_DIR"], "*", SearchOption.AllDirectories), f => f.Contains("CreateHardwareScanTask") || f.Contains("LSCHardwareScan"));
+            Assert.NotEmpty(Directory.GetFileSystemEntries(i.Env["LSC_PLA_DIR"]));
+
+            Assert.Equal(0, i.Service("-finalize").ExitCode);
+            Assert.DoesNotContain(Directory.GetFiles(i.Env["LSC_TASKS_DIR"], "*", SearchOption.AllDirectories), f => f.Contains("HardwareScan"));
+            Assert.Empty(Directory.GetFileSystemEntries(i.Env["LSC_PLA_DIR"]));
+            Assert.Contains(i.Commands(), c => c.Contains("net.exe") && c.Contains("stop LSCWinService"));
+            Assert.Contains(i.Commands(), c => c.Contains("sc.exe") && c.Contains("delete LSCWinService"));
+        }
+
+        // Job 14: each controller starts its monitors.
+        [Fact]
+        public void ControllersStartTheMonitors()
+        {
+            var i = new Install();
+
+            Assert.Contains("\"Token\":\"storage\"", i.Service("DiagController", "GetModules").Json);
+            Assert.Contains(i.Commands(), c => c == "lsc_cli.exe --LSC -A");
+            Assert.Contains("Disk 0", i.Service("DiagController", "GetDevices", "storage").Json);
+
+            Assert.StartsWith("{", i.Service("SystemController", "GetMemoryInformation").Json);
+            Assert.StartsWith("[", i.Service("SecurityController", "IsConnectedToInternet").Json);
+            Assert.StartsWith("[", i.Service("CheckupController", "GetDeviceManagerInformation").Json);
+
+            Assert.Equal("null", i.Service("SupportController", "SaveClickData", "{\"EventName\":\"Open\",\"Variables\":[[\"eVar1\",\"memory\"]]}").Json);
+            Assert.Contains(i.Commands(), c => c.Contains("Open") && c.Contains("memory"));
+        }
+
+        // Job 15: a method that needs an administrator, run by a user who is not one, goes to the
+        // host's elevation with the whole command line, and prints nothing itself.
+        [Fact]
+        public void UacMethodGoesToElevation()
+        {
+            var i = new Install();
+            i.Uid = 65534;
+            File.WriteAllText(i.Env["LSC_STUB_LOG"], "");
+            Process.Start("chmod", "666 " + i.Env["LSC_STUB_LOG"]).WaitForExit();
+
+            var run = i.Service("Namespace", "WMIController", "RemoveHardwareScanTask");
+
+            Assert.Empty(run.Lines);
+            Assert.True(Eventually(() => i.Commands().Any(c => c.StartsWith("runas ") && c.EndsWith("LSCService.exe Namespace WMIController RemoveHardwareScanTask"))));
+        }
+
+        // Job 15: a 32-bit method of a controller runs in LSCService32.exe, whose answer is printed.
+        [Fact]
+        public void Requires32BitMethodRunsInThe32BitProgram()
+        {
+            var i = new Install();
+
+            var run = i.Service("SystemController", "GetBatteryInformation");
+
+            Assert.StartsWith("{", run.Json);
+        }
+
+        // Job 16: the warranty is no longer read.
+        [Fact]
+        public void WarrantyIsEmpty()
+        {
+            var run = new Install().Service("Namespace", "WMIController", "GetWarranty");
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Empty(run.Lines);
+        }
+
+        // The install check before UpdateStatus: passes as shipped; a missing listed file or a
+        // missing Util.dll stops the request silently; debug.xml can turn the file check off.
+        [Fact]
+        public void InstallCheckBeforeUpdateStatus()
+        {
+            var i = new Install();
+            Assert.Contains("Screen", i.Service("Actions", "UpdateStatus").Json);
+
+            File.Delete(Path.Combine(i.App, "SuperIOCodes.xml"));
+            Assert.Empty(i.Service("Actions", "UpdateStatus").Lines);
+            // The other requests do not run the check.
+            Assert.Equal("true", i.Service("Namespace", "WMIController", "RunDeviceManeger").Rows.Single()["ReturnValue"]);
+
+            File.WriteAllText(Path.Combine(i.Root, "debug.xml"), "<debug><VerifyFiles>0</VerifyFiles></debug>");
+            Assert.Contains("Screen", i.Service("Actions", "UpdateStatus").Json);
+
+            File.Delete(Path.Combine(i.App, "Util.dll"));
+            Assert.Empty(i.Service("Actions", "UpdateStatus").Lines);
+        }
+
+        // Both lists count: files of the root, and folders of App by their bare name.
+        [Fact]
+        public void InstallCheckFailsForAMissingRootFileOrAppFolder()
+        {
+            var i = new Install();
+            File.Delete(Path.Combine(i.Root, "LSCNotify.exe"));
+            Assert.Empty(i.Service("Actions", "UpdateStatus").Lines);
+
+            i = new Install();
+            Directory.Delete(Path.Combine(i.App, "ldiag"), true);
+            Assert.Empty(i.Service("Actions", "UpdateStatus").Lines);
+        }
+    }
+}
