@@ -140,7 +140,7 @@ namespace Business
         private static List<Dictionary<string, string>> GetBatteries()
         {
             var list = new List<Dictionary<string, string>>();
-            string query = "SELECT DeviceID, Name FROM Win32_Battery";
+            string query = "SELECT * FROM Win32_Battery";
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", query);
             foreach (ManagementObject objeto in searcher.Get())
             {

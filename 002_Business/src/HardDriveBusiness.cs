@@ -135,7 +135,7 @@ namespace Business
 
         private static ManagementObjectCollection GetLocalDisks()
         {
-            var searcher = new ManagementObjectSearcher(WMI_ROOT_PATH, "SELECT Caption, Size, FreeSpace FROM Win32_LogicalDisk WHERE DriveType = " + LOCAL_DISK);
+            var searcher = new ManagementObjectSearcher(WMI_ROOT_PATH, "SELECT * FROM Win32_LogicalDisk WHERE DriveType = " + LOCAL_DISK);
             return searcher.Get();
         }
 
@@ -156,7 +156,7 @@ namespace Business
         private static List<Dictionary<string, string>> GetPartitions()
         {
             var list = new List<Dictionary<string, string>>();
-            var searcher = new ManagementObjectSearcher(WMI_ROOT_PATH, "SELECT DeviceID, Index, DiskIndex FROM Win32_DiskPartition");
+            var searcher = new ManagementObjectSearcher(WMI_ROOT_PATH, "SELECT * FROM Win32_DiskPartition");
             foreach (ManagementObject objeto in searcher.Get())
             {
                 var properties = new Dictionary<string, string>();

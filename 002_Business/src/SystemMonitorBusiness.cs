@@ -105,8 +105,8 @@ namespace Business
                 );
                 codeInfo.WasRead = (resultMessage != null);
             }
-            // With no chip and no dummy mode, Messages is the empty list from SystemMonitorInfo,
-            // if that list is non-null. The loop then does nothing and the alert is null.
+            // With no chip and no dummy mode, Messages is the empty list from SystemMonitorInfo.
+            // The loop then does nothing and the alert is null.
             systemMonitorInfo.Alert = GetAlert(systemMonitorInfo);
             // Nothing to report, so the stored alert flag is cleared and no stale alert is left
             // showing.

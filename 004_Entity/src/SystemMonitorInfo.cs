@@ -7,7 +7,7 @@ namespace Entity
     /// </summary>
     public class SystemMonitorInfo
     {
-        public List<SIOCodeInfo> Messages { get; set; }
+        public List<SIOCodeInfo> Messages { get; set; } = new List<SIOCodeInfo>();
         public uint ReturnCode { get; set; }
         public Alert Alert { get; set; }
     }

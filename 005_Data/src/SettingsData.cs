@@ -17,9 +17,20 @@ namespace Data
 
         private static object settingsFileLock = new object();
 
+        /// <summary>
+        /// A machine without its own settings.xml yet gets a copy of the shipped defaults first.
+        /// </summary>
         private string SettingsPath
         {
-            get { return Path.Combine(Util.ProgramDataLSCPath, SETTINGS_FILENAME); }
+            get
+            {
+                string settingsPath = Path.Combine(Util.ProgramDataLSCPath, SETTINGS_FILENAME);
+                if (!File.Exists(settingsPath))
+                {
+                    Util.CheckIfProgramDataFilesExist();
+                }
+                return settingsPath;
+            }
         }
 
         /// <summary>

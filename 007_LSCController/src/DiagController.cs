@@ -9,6 +9,14 @@ namespace LSCController
     /// </summary>
     public class DiagController
     {
+        /// <summary>
+        /// The request starts with the controller: the CLI listings time out from its start.
+        /// </summary>
+        public DiagController()
+        {
+            StaticFields.CurrentRequestInformation = new RequestInformation();
+        }
+
         public List<DiagnosticModule> GetInformation()
         {
             return new DiagBusiness().GetInformation();

@@ -122,11 +122,13 @@ namespace PlaLibrary
         private void WriteStartEvent()
         {
             string type = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
-            if (type == null || !type.StartsWith("local:", StringComparison.OrdinalIgnoreCase))
+            if (type == null || !type.StartsWith("local", StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
-            string logFolder = Path.Combine(type.Substring("local:".Length), PlaLog);
+            // "local" alone is Mono's own default store.
+            string store = type.Length > "local:".Length ? type.Substring("local:".Length) : "/var/lib/mono/eventlog";
+            string logFolder = Path.Combine(store, PlaLog);
             Directory.CreateDirectory(logFolder);
             int index = 1 + Directory.GetFiles(logFolder, "*.log")
                 .Select(f => { int n; return int.TryParse(Path.GetFileNameWithoutExtension(f), out n) ? n : 0; })

@@ -93,7 +93,8 @@ namespace System.Diagnostics.Eventing.Reader
             {
                 return type.Substring(colon + 1);
             }
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "mono", "eventlog");
+            // Mono's own default store.
+            return "/var/lib/mono/eventlog";
         }
 
         private static string LogFolder(string logName)

@@ -133,7 +133,10 @@ namespace LSC.Tests
 
             Assert.StartsWith("{", i.Service("SystemController", "GetMemoryInformation").Json);
             Assert.StartsWith("[", i.Service("SecurityController", "IsConnectedToInternet").Json);
-            Assert.StartsWith("[", i.Service("CheckupController", "GetDeviceManagerInformation").Json);
+            // With a Super I/O chip the system monitor first has its monitor program fetch new events.
+            i.Wmi("<class namespace=\"root\\WMI\" name=\"NuvHsiInterface\"><instance InstanceName=\"SIO\"/></class>");
+            Assert.Equal("{\"Messages\":[],\"ReturnCode\":0,\"Alert\":null}", i.Service("CheckupController", "GetSystemMonitorInformation").Json);
+            Assert.Contains(i.Commands(), c => c == "ThinkStationSIOMonitor.exe \u2013sync");
 
             Assert.Equal("null", i.Service("SupportController", "SaveClickData", "{\"EventName\":\"Open\",\"Variables\":[[\"eVar1\",\"memory\"]]}").Json);
             Assert.Contains(i.Commands(), c => c.Contains("Open") && c.Contains("memory"));
@@ -160,10 +163,14 @@ namespace LSC.Tests
         public void Requires32BitMethodRunsInThe32BitProgram()
         {
             var i = new Install();
+            i.Wmi("<class name=\"Win32_Battery\"><instance DeviceID=\"BAT0-42\" Name=\"Primary\"/></class>");
 
             var run = i.Service("SystemController", "GetBatteryInformation");
 
-            Assert.StartsWith("{", run.Json);
+            Assert.Contains("\"BarCodingNumber\":\"BAT0-42\"", run.Json);
+            // Both programs took the request: LSCService.exe, then LSCService32.exe, which ran it.
+            string log = File.ReadAllText(Directory.GetFiles(i.Env["ProgramData"], "LSC.log", SearchOption.AllDirectories).Single());
+            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Init") && l.Contains("GetBatteryInformation")));
         }
 
         // Job 16: the warranty is no longer read.

@@ -70,9 +70,7 @@ namespace Business.DataAccess
         /// </summary>
         public SoftwareUpdatesInfo GetTVSUInformation(SoftwareUpdatesInfo info)
         {
-#pragma warning disable 612, 618
             Dictionary<string, string> tvsu = SoftwareUpdateBusiness.GetTVSUInformation();
-#pragma warning restore 612, 618
             if (tvsu.ContainsKey("ERRO"))
             {
                 Logger.getInstance().error("Reading the software-update tool failed:", tvsu["ERRO"]);

@@ -1,0 +1,166 @@
+using System.Linq;
+using Xunit;
+
+namespace LSC.Tests
+{
+    /// <summary>
+    /// Jobs 3, 4, 5, 6 and 11: the machine's inventory as LSCService.exe reports it.
+    /// </summary>
+    public class SystemInfoTests
+    {
+        [Fact]
+        public void HardwareInventoryReportsTheVideoCardWithItsDriver()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_VideoController"">
+                      <property name=""AdapterRAM"" type=""uint32""/>
+                      <instance Caption=""Graphics 620"" Name=""Graphics 620"" PNPDeviceID=""PCI\VEN_8086&amp;DEV_5917""
+                                AdapterRAM=""1073741824"" AdapterCompatibility=""Chip Maker"" DriverVersion=""31.0.101""/>
+                    </class>
+                    <class name=""Win32_PnPSignedDriver"">
+                      <instance DeviceID=""PCI\VEN_8086&amp;DEV_5917"" DriverVersion=""31.0.101"" DriverDate=""20240312000000.******+***""/>
+                    </class>");
+
+            var card = i.Service("Namespace", "WMIController", "GetSystemInfoVideoCard").Rows.Single();
+
+            Assert.Equal("Graphics 620", card["Name"]);
+            Assert.Equal(@"PCI\VEN_8086&DEV_5917", card["PNPDeviceID"]);
+            Assert.Equal("1073741824", card["VideoCardMemory"]);
+            Assert.Equal("Chip Maker", card["DriverProvider"]);
+            Assert.Equal("31.0.101", card["DriverVersionOnly"]);
+            Assert.Equal("31.0.101 03-12-2024", card["DriverVersion"]);
+        }
+
+        [Fact]
+        public void InputDevicesAreTheKeyboardsFollowedByThePointingDevices()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_Keyboard""><instance DeviceId=""KBD0"" Description=""Standard keyboard""/></class>
+                    <class name=""Win32_PointingDevice""><instance DeviceId=""MOU0"" Name=""Touchpad"" Manufacturer=""Pad Maker""/></class>
+                    <class name=""Win32_PnPSignedDriver""><property name=""DeviceID"" type=""string""/></class>");
+
+            var rows = i.Service("Namespace", "WMIController", "GetSystemInfoInputDevices32").Rows;
+
+            Assert.Equal(new[] { "Standard keyboard", "Touchpad" }, rows.Select(r => r["Name"]));
+        }
+
+        [Fact]
+        public void BatteryIsReadThroughThe32BitServiceAndDecoded()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_Battery""><instance DeviceID=""12345 Cell:Maker"" Name=""45N1001""/></class>");
+            i.Registry(@"HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\pwmui.exe", "Path", @"C:\Power Manager");
+
+            var battery = i.Service("Namespace", "WMIController", "GetSystemInfoBattery").Rows.Single();
+
+            Assert.Equal("45N1001", battery["Name"]);
+            Assert.Equal("1", battery["Type"]);
+            // The value holds colons, which the key:::Base64 line carries intact.
+            Assert.Equal("12345 Cell:Maker", battery["BarCodingNumber"]);
+        }
+
+        [Fact]
+        public void BatteryWithoutThePowerSoftwareGivesOneEmptyRow()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_Battery""><instance DeviceID=""12345"" Name=""45N1001""/></class>");
+
+            var battery = i.Service("Namespace", "WMIController", "GetSystemInfoBattery").Rows.Single();
+
+            Assert.Equal("", battery["Name"]);
+            Assert.Equal("", battery["BarCodingNumber"]);
+        }
+
+        [Fact]
+        public void StorageSumsTheUsedSpaceOfLocalDisksAndFindsTheFreestOne()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_LogicalDisk"">
+                      <property name=""DriveType"" type=""uint32""/><property name=""Size"" type=""uint64""/><property name=""FreeSpace"" type=""uint64""/>
+                      <instance DeviceID=""C:"" Caption=""C:"" DriveType=""3"" Size=""1000"" FreeSpace=""100""/>
+                      <instance DeviceID=""D:"" Caption=""D:"" DriveType=""3"" Size=""5000"" FreeSpace=""4000""/>
+                      <instance DeviceID=""E:"" Caption=""E:"" DriveType=""5"" Size=""9000"" FreeSpace=""8000""/>
+                    </class>");
+
+            var used = i.Service("Namespace", "WMIController", "GetTotalUsedSpace").Rows.Single();
+            var freest = i.Service("Namespace", "WMIController", "GetLogicalMoreFreeSpace").Rows.Single();
+
+            Assert.Equal("1900", used["TotalUsedSpace"]);
+            Assert.Equal("D:", freest["Caption"]);
+            Assert.Equal("4000", freest["FreeSpace"]);
+        }
+
+        [Fact]
+        public void StorageAnswersWithAnErrorRowWhenWmiFails()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_LogicalDisk"" error=""Access denied""><property name=""DriveType"" type=""uint32""/></class>");
+
+            var row = i.Service("Namespace", "WMIController", "GetTotalUsedSpace").Rows.Single();
+
+            Assert.StartsWith("Access denied", row["ERRO"]);
+        }
+
+        [Fact]
+        public void SoftwareInventoryListsEveryUninstallEntrySortedByName()
+        {
+            var i = new Install();
+            const string uninstall = @"HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+            i.Registry(uninstall + "Zed", "DisplayName", "Zed Editor", "DisplayVersion", "2.1", "Publisher", "Zed Inc");
+            i.Registry(uninstall + "Tool", "DisplayName", "A Tool", "DisplayVersion", "1.0");
+            i.Registry(@"HKLM\SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\Tool32", "DisplayName", "A Tool", "DisplayVersion", "0.9");
+            // A key without a display name is no registered program.
+            i.Registry(uninstall + "KB123", "ParentKeyName", "Zed");
+
+            var rows = i.Service("Namespace", "WMIController", "GetSystemInfoInstalledPrograms").Rows;
+
+            Assert.Equal(new[] { "A Tool", "A Tool", "Zed Editor" }, rows.Select(r => r["Name"]));
+            Assert.Equal("", rows[0]["Manufacturer"]);
+            Assert.Equal("Zed Inc", rows[2]["Manufacturer"]);
+            Assert.Equal("2.1", rows[2]["Version"]);
+        }
+
+        [Fact]
+        public void WebBrowsersAreTheRegisteredOnesListedOnceWithTheirCommand()
+        {
+            var i = new Install();
+            i.Registry(@"HKLM\SOFTWARE\Clients\StartMenuInternet\browser.exe", "", "Some Browser");
+            i.Registry(@"HKLM\SOFTWARE\Clients\StartMenuInternet\browser.exe\shell\open\command", "", "\"/opt/browser/browser.exe\" --new");
+            i.Registry(@"HKLM\SOFTWARE\Wow6432Node\Clients\StartMenuInternet\browser.exe", "", "Some Browser");
+
+            var browser = i.Service("Namespace", "WMIController", "GetSystemInfoWebBrowsers").Rows.Single();
+
+            Assert.Equal("Some Browser", browser["Name"]);
+            Assert.Equal("\"/opt/browser/browser.exe\" --new", browser["Command"]);
+        }
+
+        [Fact]
+        public void SharedPrintersAndFoldersAreTheMachinesShares()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_Share"">
+                      <property name=""Type"" type=""uint32""/>
+                      <instance Name=""Laser"" Path=""Laser,LocalsplOnly"" Description=""Office printer"" Type=""1""/>
+                      <instance Name=""Docs"" Path=""C:\Docs"" Description=""Team documents"" Type=""0""/>
+                      <instance Name=""print$"" Path=""C:\Windows\system32\spool\drivers"" Type=""0""/>
+                    </class>");
+
+            var printer = i.Service("Namespace", "WMIController", "GetPrintersShared").Rows.Single();
+            var folder = i.Service("Namespace", "WMIController", "GetFoldersShared").Rows.Single();
+
+            Assert.Equal("Laser", printer["Name"]);
+            Assert.Equal("Docs", folder["Name"]);
+            Assert.Equal(@"C:\Docs", folder["Path"]);
+        }
+
+        [Fact]
+        public void InternetConnectionIsTheMachineWideCheck()
+        {
+            var i = new Install();
+
+            var row = i.Service("Namespace", "WMIController", "IsConnectedToInternet").Rows.Single();
+
+            Assert.Equal("True", row["IsConnectedToInternet"]);
+        }
+    }
+}
