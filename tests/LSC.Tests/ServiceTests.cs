@@ -108,8 +108,14 @@ namespace LSC.Tests
         public void InstallLifecycle()
         {
             var i = new Install();
+            string vendor = i.Dir("ProgramData/Evritra");
+            File.WriteAllText(Path.Combine(vendor, "ldiag_errors.log"), "scan");
+            i.Dir("AppData/LSC/Local Store");
 
             Assert.Equal(0, i.Service("-initialize").ExitCode);
+            Assert.Equal("scan", File.ReadAllText(Path.Combine(vendor, "ldiag", "ldiag_errors.log")));
+            Assert.False(File.Exists(Path.Combine(vendor, "ldiag_errors.log")));
+            Assert.False(Directory.Exists(Path.Combine(i.Env["APPDATA"], "LSC")));
             Assert.NotEmpty(Directory.GetFiles(i.Env["ProgramData"], "settings.xml", SearchOption.AllDirectories));
             Assert.Contains(Directory.GetFiles(i.Env["LSC_TASKS_DIR"], "*", SearchOption.AllDirectories), f => f.Contains("CreateHardwareScanTask") || f.Contains("LSCHardwareScan"));
             Assert.NotEmpty(Directory.GetFileSystemEntries(i.Env["LSC_PLA_DIR"]));
