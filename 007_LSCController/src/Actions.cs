@@ -48,21 +48,23 @@ namespace LSCController
         /// </summary>
         public List<StatusInfo> UpdateStatus()
         {
+            // Refreshing the status file is the service's work; StaticFields.UpdateAlert writes
+            // only in the service process.
             StaticFields.IsService = true;
 
             DataFactory dataFactory = new DataFactory();
-            UpdateStatus(() => new BatteryMonitorBusiness(dataFactory), AlertCategoryType.BATTERY);
-            UpdateStatus(() => new StorageDeviceMonitorBusiness(dataFactory), AlertCategoryType.HARD_DRIVE);
-            UpdateStatus(() => new MemoryMonitorBusiness(dataFactory), AlertCategoryType.MEMORY);
-            UpdateStatus(() => new SoftwareUpdateBusiness(), AlertCategoryType.SOFTWARE_UPDATE);
-            UpdateStatus(() => new DiagBusiness(), AlertCategoryType.HARDWARE_SCAN);
-            UpdateStatus(() => new DeviceManagerBusiness(), AlertCategoryType.DEVICE_MANAGER);
-            UpdateStatus(() => new PredictiveMonitorBusiness(dataFactory), AlertCategoryType.PREDICTIVE);
+            UpdateScreenStatus(() => new BatteryMonitorBusiness(dataFactory), AlertCategoryType.BATTERY);
+            UpdateScreenStatus(() => new StorageDeviceMonitorBusiness(dataFactory), AlertCategoryType.HARD_DRIVE);
+            UpdateScreenStatus(() => new MemoryMonitorBusiness(dataFactory), AlertCategoryType.MEMORY);
+            UpdateScreenStatus(() => new SoftwareUpdateBusiness(), AlertCategoryType.SOFTWARE_UPDATE);
+            UpdateScreenStatus(() => new DiagBusiness(), AlertCategoryType.HARDWARE_SCAN);
+            UpdateScreenStatus(() => new DeviceManagerBusiness(), AlertCategoryType.DEVICE_MANAGER);
+            UpdateScreenStatus(() => new PredictiveMonitorBusiness(dataFactory), AlertCategoryType.PREDICTIVE);
 
             return new StatusBusiness().GetInformation();
         }
 
-        private static void UpdateStatus(Func<IAlertBusiness> business, string alertCategory)
+        private static void UpdateScreenStatus(Func<IAlertBusiness> business, string alertCategory)
         {
             try
             {

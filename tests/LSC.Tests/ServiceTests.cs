@@ -71,6 +71,9 @@ namespace LSC.Tests
 
             Assert.Equal(0, i.Service("Namespace", "WMIController", "CreateSimpleTapXML").ExitCode);
             Assert.Equal(9, File.ReadAllText(file).Split(new[] { "status=\"None\"" }, StringSplitOptions.None).Length - 1);
+            // TestStatus changes the warranty status in memory only.
+            Assert.Empty(i.Service("Namespace", "WMIController", "TestStatus").Lines);
+            Assert.DoesNotContain("Critical", File.ReadAllText(file));
 
             var run = i.Service("Actions", "UpdateStatus");
 
@@ -136,13 +139,20 @@ namespace LSC.Tests
             Assert.Contains("\"Token\":\"storage\"", i.Service("DiagController", "GetModules").Json);
             Assert.Contains(i.Commands(), c => c == "lsc_cli.exe --LSC -A");
             Assert.Contains("Disk 0", i.Service("DiagController", "GetDevices", "storage").Json);
+            Assert.Equal("null", i.Service("DiagController", "RunDiag", "-Mstorage -T1.1.1").Json);
+            Assert.Contains(i.Commands(), c => c == "lsc_cli.exe --LSC -Mstorage -T1.1.1");
 
-            Assert.StartsWith("{", i.Service("SystemController", "GetMemoryInformation").Json);
-            Assert.StartsWith("[", i.Service("SecurityController", "IsConnectedToInternet").Json);
+            Assert.StartsWith("[{\"IsConnectedToInternet\":", i.Service("SecurityController", "IsConnectedToInternet").Json);
             // With a Super I/O chip the system monitor first has its monitor program fetch new events.
             i.Wmi("<class namespace=\"root\\WMI\" name=\"NuvHsiInterface\"><instance InstanceName=\"SIO\"/></class>");
             Assert.Equal("{\"Messages\":[],\"ReturnCode\":0,\"Alert\":null}", i.Service("CheckupController", "GetSystemMonitorInformation").Json);
             Assert.Contains(i.Commands(), c => c == "ThinkStationSIOMonitor.exe \u2013sync");
+
+            // On the example machine shipped with the WMI stand-in: memory, and the snapshot baseline.
+            i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
+            Assert.Contains("\"lstPhysicalMemories\":[{", i.Service("SystemController", "GetMemoryInformation").Json);
+            Assert.Contains("\"HardDrives\":[{", i.Service("CheckupController", "InitBaselineFile").Json);
+            Assert.True(File.Exists(Path.Combine(i.Env["APPDATA"], "LSC/Local Store/Snapshot/baseline.json")));
 
             Assert.Equal("null", i.Service("SupportController", "SaveClickData", "{\"EventName\":\"Open\",\"Variables\":[[\"eVar1\",\"memory\"]]}").Json);
             Assert.Contains(i.Commands(), c => c.Contains("Open") && c.Contains("memory"));
