@@ -4,10 +4,22 @@ using Xunit;
 namespace LSC.Tests
 {
     /// <summary>
-    /// Jobs 3, 4, 5, 6 and 11: the machine's inventory as LSCService.exe reports it.
+    /// Jobs 2, 3, 4, 5, 6 and 11: the machine's inventory as LSCService.exe reports it.
     /// </summary>
     public class SystemInfoTests
     {
+        [Fact]
+        public void BiosIdentityIsTheSerialNumberAndVersion()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_BIOS""><instance SerialNumber=""PF0ABC12"" SMBIOSBIOSVersion=""N2HET70W""/></class>");
+
+            var bios = i.Service("Namespace", "WMIController", "Win32_BIOS").Rows.Single();
+
+            Assert.Equal("PF0ABC12", bios["SerialNumber"]);
+            Assert.Equal("N2HET70W", bios["SMBIOSBIOSVersion"]);
+        }
+
         [Fact]
         public void HardwareInventoryReportsTheVideoCardWithItsDriver()
         {
