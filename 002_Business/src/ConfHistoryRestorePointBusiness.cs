@@ -98,7 +98,7 @@ namespace Business
 
             if (forcedData)
             {
-                lstLastRestorePoints = GetListLast();
+                lstLastRestorePoints = ConfHistorySoftwareChangeBusiness.GetListLast<RestorePoint>(PathSaveFileData);
                 newList = lstCurrentRestorePoints.Where(x => !lstLastRestorePoints.Any(x1 => x1.SequenceNumber == x.SequenceNumber)).ToList();
                 bool removed = lstLastRestorePoints.Any(x => !lstCurrentRestorePoints.Any(x1 => x1.SequenceNumber == x.SequenceNumber));
                 // The new snapshot is written only when a point appeared or vanished.
@@ -126,7 +126,7 @@ namespace Business
         /// </summary>
         private static List<RestorePointLOG> GetProgramRestorePoints(List<RestorePoint> newList)
         {
-            List<RestorePointLOG> lstLOG = GetListLastLOG();
+            List<RestorePointLOG> lstLOG = ConfHistorySoftwareChangeBusiness.GetListLast<RestorePointLOG>(PathSaveFileLog);
             foreach (var item in newList)
             {
                 if (!lstLOG.Exists(l => l.SequenceNumber == item.SequenceNumber && l.DateEvent == item.DateEvent))
@@ -146,68 +146,14 @@ namespace Business
 
         private static void SaveNewList(List<RestorePoint> lstCurrentRestorePoints)
         {
-            XmlSerializer s = new XmlSerializer(lstCurrentRestorePoints.GetType());
-            StringBuilder stringBuilder = new StringBuilder();
-            StringWriter writer = new StringWriter(stringBuilder);
-            s.Serialize(writer, lstCurrentRestorePoints);
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(stringBuilder.ToString());
-            doc.Save(Path.Combine(PathSaveFileData, "dataRestorePoint.fit"));
-        }
-
-        private static List<RestorePoint> GetListLast()
-        {
-            List<RestorePoint> lst = new List<RestorePoint>();
-            if (!Directory.Exists(PathSaveFileData))
-            {
-                Directory.CreateDirectory(PathSaveFileData);
-            }
-            FileInfo newstFile = ConfHistoryCriticalEvents.GetNewestFile(new DirectoryInfo(PathSaveFileData));
-            if (newstFile != null)
-            {
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.Load(newstFile.FullName);
-                XmlNodeReader reader = new XmlNodeReader(doc.DocumentElement);
-                XmlSerializer ser = new XmlSerializer(lst.GetType());
-                return (List<RestorePoint>)ser.Deserialize(reader);
-            }
-
-            return lst;
-        }
-
-        private static List<RestorePointLOG> GetListLastLOG()
-        {
-            List<RestorePointLOG> lst = new List<RestorePointLOG>();
-            if (!Directory.Exists(PathSaveFileLog))
-            {
-                Directory.CreateDirectory(PathSaveFileLog);
-            }
-            FileInfo newstFile = ConfHistoryCriticalEvents.GetNewestFile(new DirectoryInfo(PathSaveFileLog));
-            if (newstFile != null)
-            {
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.Load(newstFile.FullName);
-                XmlNodeReader reader = new XmlNodeReader(doc.DocumentElement);
-                XmlSerializer ser = new XmlSerializer(lst.GetType());
-                return (List<RestorePointLOG>)ser.Deserialize(reader);
-            }
-
-            return lst;
+            ConfHistorySoftwareChangeBusiness.SaveList(lstCurrentRestorePoints, Path.Combine(PathSaveFileData, "dataRestorePoint.fit"));
         }
 
         private static void SaveListLog(List<RestorePointLOG> listlog)
         {
             if (listlog.Count > 0)
             {
-                XmlSerializer s = new XmlSerializer(listlog.GetType());
-                StringBuilder stringBuilder = new StringBuilder();
-                StringWriter writer = new StringWriter(stringBuilder);
-                s.Serialize(writer, listlog);
-                XmlDocument doc = new XmlDocument();
-                doc.LoadXml(stringBuilder.ToString());
-                doc.Save(Path.Combine(PathSaveFileLog, "logRestorePoint.fit"));
+                ConfHistorySoftwareChangeBusiness.SaveList(listlog, Path.Combine(PathSaveFileLog, "logRestorePoint.fit"));
             }
         }
 

@@ -148,7 +148,7 @@ namespace Business
             if (forcedData)
             {
                 lstCurrentSoftware = lstCurrent.OrderBy(o => o.Name).ToList();
-                lstLastSoftware = GetListSoftwareLast().OrderBy(o => o.Name).ToList();
+                lstLastSoftware = GetListLast<SoftwareChange>(PathSaveFileData).OrderBy(o => o.Name).ToList();
                 // A program counts as changed when its name and version are present in only one of
                 // the two snapshots, so an update shows as the old version removed and the new one
                 // added.
@@ -176,7 +176,7 @@ namespace Business
 
         private static List<SoftwareChangeLOG> GetProgramSoftwareChange(List<SoftwareChange> lstCurrentSoftware, List<SoftwareChange> lstLastSoftware, List<SoftwareChange> lstDifferences)
         {
-            List<SoftwareChangeLOG> listLOG = GetListSoftwareLastLOG();
+            List<SoftwareChangeLOG> listLOG = GetListLast<SoftwareChangeLOG>(PathSaveFileLog);
             // An empty last snapshot means a first run, so every current entry would be a
             // difference; nothing is logged then, and the first snapshot becomes the baseline.
             if (lstDifferences != null && lstDifferences.Count > 0 && lstLastSoftware.Count > 0)
@@ -206,27 +206,22 @@ namespace Business
             // The snapshot is rewritten only when something changed.
             if (listDiff.Count > 0)
             {
-                XmlSerializer x = new XmlSerializer(lstCurrentSoftware.GetType());
-                StringBuilder sb = new StringBuilder();
-                StringWriter sw = new StringWriter(sb);
-
-                x.Serialize(sw, lstCurrentSoftware);
-
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(sb.ToString());
-                // Save it into file.
-                xmlDoc.Save(Path.Combine(PathSaveFileData, "datasoftware.fit"));
+                SaveList(lstCurrentSoftware, Path.Combine(PathSaveFileData, "datasoftware.fit"));
             }
         }
 
-        private static List<SoftwareChange> GetListSoftwareLast()
+        /// <summary>
+        /// The list stored in the newest file of the folder (created when missing); empty when
+        /// the folder has no file yet.
+        /// </summary>
+        internal static List<T> GetListLast<T>(string folder)
         {
-            var list = new List<SoftwareChange>();
-            if (!Directory.Exists(PathSaveFileData))
+            var list = new List<T>();
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(PathSaveFileData);
+                Directory.CreateDirectory(folder);
             }
-            var myFile = ConfHistoryStartupBusiness.GetNewestFile(new DirectoryInfo(PathSaveFileData));
+            var myFile = ConfHistoryStartupBusiness.GetNewestFile(new DirectoryInfo(folder));
             if (myFile != null)
             {
                 XmlDocument xmlDoc = new XmlDocument();
@@ -234,45 +229,30 @@ namespace Business
                 xmlDoc.Load(myFile.FullName);
                 XmlNodeReader nr = new XmlNodeReader(xmlDoc.DocumentElement);
                 XmlSerializer ser = new XmlSerializer(list.GetType());
-                return (List<SoftwareChange>)ser.Deserialize(nr);
+                return (List<T>)ser.Deserialize(nr);
             }
             return list;
         }
 
-        private static List<SoftwareChangeLOG> GetListSoftwareLastLOG()
+        internal static void SaveList<T>(List<T> list, string file)
         {
-            var list = new List<SoftwareChangeLOG>();
-            if (!Directory.Exists(PathSaveFileLog))
-            {
-                Directory.CreateDirectory(PathSaveFileLog);
-            }
-            var myFile = ConfHistoryStartupBusiness.GetNewestFile(new DirectoryInfo(PathSaveFileLog));
-            if (myFile != null)
-            {
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.XmlResolver = null;
-                xmlDoc.Load(myFile.FullName);
-                XmlNodeReader nr = new XmlNodeReader(xmlDoc.DocumentElement);
-                XmlSerializer ser = new XmlSerializer(list.GetType());
-                return (List<SoftwareChangeLOG>)ser.Deserialize(nr);
-            }
-            return list;
+            XmlSerializer x = new XmlSerializer(list.GetType());
+            StringBuilder sb = new StringBuilder();
+            StringWriter sw = new StringWriter(sb);
+
+            x.Serialize(sw, list);
+
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.LoadXml(sb.ToString());
+            // Save it into file.
+            xmlDoc.Save(file);
         }
 
         private static void SaveListLog(List<SoftwareChangeLOG> listlog)
         {
             if (listlog.Count > 0)
             {
-                XmlSerializer x = new XmlSerializer(listlog.GetType());
-                StringBuilder sb = new StringBuilder();
-                StringWriter sw = new StringWriter(sb);
-
-                x.Serialize(sw, listlog);
-
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(sb.ToString());
-                // Save it into file.
-                xmlDoc.Save(Path.Combine(PathSaveFileLog, "logsoftware.fit"));
+                SaveList(listlog, Path.Combine(PathSaveFileLog, "logsoftware.fit"));
             }
         }
 
