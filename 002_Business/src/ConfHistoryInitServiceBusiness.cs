@@ -154,7 +154,7 @@ namespace Business
                     // Remove.
                     if (current != null && last != null && dif != null)
                     {
-                        if (StringUtil.Equals(current.Command, "MANUAL"))
+                        if (StringUtil.Equals(StringUtil.ToUpper(current.Command), "MANUAL"))
                         {
                             log.Command = "Add";
                         }

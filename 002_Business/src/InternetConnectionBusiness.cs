@@ -35,7 +35,23 @@ namespace Business
         [CanExecute]
         public override List<InternetConnection> GetInformation()
         {
-            return GetInternetConnections();
+            List<InternetConnection> connections = GetInternetConnections();
+            foreach (InternetConnection connection in connections)
+            {
+                SetReturnCode(connection);
+            }
+            return connections;
+        }
+
+        private void SetReturnCode(InternetConnection connection)
+        {
+            if (!IsValid())
+            {
+                connection.ReturnCode |= InternetConnection.InternetConnectionCodeEnum.DISABLED_BY_ADMINISTRATOR;
+            }
+
+            // Masking with Int32.MaxValue clears the INVALID bit.
+            connection.ReturnCode &= (InternetConnection.InternetConnectionCodeEnum) Int32.MaxValue;
         }
 
         public List<InternetConnection> GetInternetConnections()

@@ -37,7 +37,7 @@ namespace LSCController
         public static string INDEX = "Index";
         public static string UID = "UID";
         public static string MACHINE_TYPE_EXTENSION = "MachineTypeExtension";
-        public static string IDEAPAD = "IdeaPad";
+        public static string IDEAPAD = Entity.MachineTypeExtension.IDEA_PAD;
         public static string CLI = "cli";
         public static string LSC_SERVICE_DIAG = "LSCServiceDiag";
         public static string KEY_WINDOWS_REGISTRY_PATH = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\pwmui.exe";

@@ -262,10 +262,17 @@ public static class Util
     /// </summary>
     public static ManagementObjectCollection GetDriverInformationById(string deviceId)
     {
-        // Backslashes and single quotes are escaped for the WQL string literal.
-        string query = "SELECT * FROM Win32_PnPSignedDriver WHERE DeviceID = '" + deviceId.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+        string query = "SELECT * FROM Win32_PnPSignedDriver WHERE DeviceID = '" + WqlString(deviceId) + "'";
         ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
         return searcher.Get();
+    }
+
+    /// <summary>
+    /// The text of a WQL string literal: backslashes and single quotes are escaped.
+    /// </summary>
+    private static string WqlString(string value)
+    {
+        return value.Replace("\\", "\\\\").Replace("'", "\\'");
     }
 
     /// <summary>
@@ -283,7 +290,13 @@ public static class Util
                 string userName = GetValue(computer["UserName"]);
                 if (!String.IsNullOrEmpty(userName))
                 {
-                    sid = ((SecurityIdentifier)new NTAccount(userName).Translate(typeof(SecurityIdentifier))).Value;
+                    // DOMAIN\name: the account's SID is WMI's, as NTAccount.Translate does not run everywhere.
+                    string[] account = userName.Split('\\');
+                    string query = "SELECT SID FROM Win32_UserAccount WHERE Domain = '" + WqlString(account[0]) + "' AND Name = '" + WqlString(account[1]) + "'";
+                    foreach (ManagementObject user in new ManagementObjectSearcher(@"root\CIMV2", query).Get())
+                    {
+                        sid = GetValue(user["SID"]);
+                    }
                     break;
                 }
             }

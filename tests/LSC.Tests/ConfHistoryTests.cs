@@ -92,6 +92,27 @@ namespace LSC.Tests
             Assert.Equal("Windows Update", aprilTwelfth.Single()["Description"]);
         }
 
+        // A service whose start mode becomes Manual is logged as Add, any other change as Remove.
+        [Fact]
+        public void StartModeChangesOfServicesAreLoggedFromTheSecondSnapshotOn()
+        {
+            var i = new Install();
+            const string services = @"<class name=""Win32_Service"">
+                      <instance Name=""Spooler"" Caption=""Print Spooler"" State=""Running"" StartMode=""{0}""/>
+                      <instance Name=""wuauserv"" Caption=""Windows Update"" State=""Stopped"" StartMode=""{1}""/>
+                    </class>";
+            i.Wmi(string.Format(services, "Auto", "Manual"));
+            i.Service("Namespace", "WMIController", "GetConfHistoryForcedData");
+            i.Wmi(string.Format(services, "Manual", "Disabled"));
+            i.Service("Namespace", "WMIController", "GetConfHistoryForcedData");
+
+            DateTime today = DateTime.Today;
+            var rows = i.Service("Namespace", "WMIController", "GetProgramInitServiceDataByDay",
+                today.Day.ToString(), today.Month.ToString(), today.Year.ToString()).Rows;
+
+            Assert.Equal(new[] { "Print Spooler Add", "Windows Update Remove" }, rows.Select(r => r["Name"] + " " + r["Command"]).OrderBy(s => s));
+        }
+
         [Fact]
         public void AMissingSourceGivesAnEmptyHistoryNotAnError()
         {

@@ -64,6 +64,10 @@ namespace LSC.Tests
             Assert.Equal("true", info["tvsuInstalled"]);
             Assert.Equal("03/05/2024 10:00:00", info["tvsuDtLastUpdate"]);
             Assert.Equal("/opt/update", info["tvsuApp"]);
+            // On the IdeaPad family the tool's information is left out.
+            i.Wmi(@"<class name=""Win32_ComputerSystemProduct""><instance Name=""81YH"" Version=""IdeaPad 5 14""/></class>
+                    <class name=""Win32_OperatingSystem""><instance Version=""10.0.19045""/></class>");
+            Assert.Empty(i.Service("Namespace", "WMIController", "GetTVSUInformation").Lines);
         }
 
         [Fact]

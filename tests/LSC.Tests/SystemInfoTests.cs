@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -41,6 +42,20 @@ namespace LSC.Tests
             Assert.Equal("Chip Maker", card["DriverProvider"]);
             Assert.Equal("31.0.101", card["DriverVersionOnly"]);
             Assert.Equal("31.0.101 03-12-2024", card["DriverVersion"]);
+        }
+
+        // On the example machine: WMI's cache level codes 3 to 5 are L1 to L3, and the thermal
+        // zone's tenths of a kelvin (3132) are degrees Celsius.
+        [Fact]
+        public void ProcessorsGiveTheCacheLevelsAndTheTemperatureInCelsius()
+        {
+            var i = new Install();
+            i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
+
+            var rows = i.Service("Namespace", "WMIController", "GetSystemInfoProcessors").Rows;
+
+            Assert.Equal(new[] { "L1", "L2", "L3" }, rows.Select(r => r["Level"]));
+            Assert.Equal("40", rows[0]["Temperature"]);
         }
 
         [Fact]
@@ -132,6 +147,22 @@ namespace LSC.Tests
             Assert.Equal("2.1", rows[2]["Version"]);
         }
 
+        // On the example machine: the base score is the WinSAT level, not a subscore, and the
+        // logged-on user's Run key is read under the SID WMI gives for that user.
+        [Fact]
+        public void OperatingSystemAndStartupProgramsAreReadForTheMachineAndItsUser()
+        {
+            var i = new Install();
+            i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
+            i.Registry(@"HKU\S-1-5-21-1004336348-1177238915-682003330-1001\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", "Notes", @"C:\Notes\notes.exe");
+
+            var os = i.Service("Namespace", "WMIController", "GetSystemInfoOperatingSystem").Rows.Single();
+            var startup = i.Service("Namespace", "WMIController", "GetSystemInfoStartupPrograms").Rows;
+
+            Assert.Equal("5.9", os["BaseScore"]);
+            Assert.Contains(startup, r => r["Name"] == "Notes");
+        }
+
         [Fact]
         public void WebBrowsersAreTheRegisteredOnesListedOnceWithTheirCommand()
         {
@@ -173,6 +204,9 @@ namespace LSC.Tests
             var row = i.Service("Namespace", "WMIController", "IsConnectedToInternet").Rows.Single();
 
             Assert.Equal("True", row["IsConnectedToInternet"]);
+            // Each adapter of the example machine is collected, so its return code is no longer INVALID.
+            i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
+            Assert.EndsWith("\"ReturnCode\":0}]", i.Service("SecurityController", "GetInternetConnectionInformation").Json);
         }
     }
 }

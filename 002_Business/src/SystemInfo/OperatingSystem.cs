@@ -140,7 +140,7 @@ namespace Business.SystemInfo
                 ManagementObjectCollection collection = searcher.Get();
                 foreach( ManagementObject objeto in collection )
                 {
-                    values[0] = Convert.ToDouble(Util.GetValue(objeto["GraphicsScore"]));
+                    values[0] = Convert.ToDouble(Util.GetValue(objeto["WinSPRLevel"]));
                     values[1] = Convert.ToDouble(Util.GetValue(objeto["CPUScore"]));
                     values[2] = Convert.ToDouble(Util.GetValue(objeto["MemoryScore"]));
                     values[3] = Convert.ToDouble(Util.GetValue(objeto["GraphicsScore"]));
@@ -149,7 +149,7 @@ namespace Business.SystemInfo
 
                     if( values.Any( x => x > 0 ) )
                     {
-                        properties["BaseScore"] = Util.GetValue(objeto["GraphicsScore"]);
+                        properties["BaseScore"] = Util.GetValue(objeto["WinSPRLevel"]);
                         properties["ProcessorSubscore"] = Util.GetValue(objeto["CPUScore"]);
                         properties["MemoryRAMSubscore"] = Util.GetValue(objeto["MemoryScore"]);
                         properties["GraphicsAeroSubscore"] = Util.GetValue(objeto["GraphicsScore"]);

@@ -8,13 +8,15 @@ namespace Business.SystemInfo
     public class Processors
     {
         /// <summary>
-        /// Members are numbered by position from 0. A WMI Level outside the defined members prints
-        /// as its number, because Enum.ToString falls back to the numeric value.
+        /// Numbering starts at 3 to line up with the WMI Level codes (3 primary, 4 secondary,
+        /// 5 tertiary). A WMI Level outside the defined members prints as its number, because
+        /// Enum.ToString falls back to the numeric value.
         /// </summary>
         private enum ECacheLevel
         {
-            L1,
-            L2
+            L1 = 3,
+            L2,
+            L3
         }
 
         /// <summary>
@@ -165,7 +167,7 @@ namespace Business.SystemInfo
                 foreach (ManagementObject objeto in collection)
                 {
                     long temp = Util.GetValueFloat(objeto["CurrentTemperature"]);
-                    temp = temp / 10;
+                    temp = (temp - 2732) / 10;
                     return temp.ToString();
                 }
                 return string.Empty;
