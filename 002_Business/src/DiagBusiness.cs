@@ -165,7 +165,7 @@ namespace Business
             {
                 toReturn.ScanResult = HWScanResultCode.CANCELLED;
             }
-            else if(StringUtil.Equals(result, LOG_FAILURE) || StringUtil.Equals(result, LOG_FAILURE_2))
+            else if(StringUtil.Equals(result, LOG_DIAG_ERROR))
             {
                 toReturn.ScanResult = HWScanResultCode.FAILED;
             }
