@@ -122,6 +122,7 @@ namespace LSC.Tests
             Assert.NotEmpty(Directory.GetFiles(i.Env["ProgramData"], "settings.xml", SearchOption.AllDirectories));
             Assert.Contains(Directory.GetFiles(i.Env["LSC_TASKS_DIR"], "*", SearchOption.AllDirectories), f => f.Contains("CreateHardwareScanTask") || f.Contains("LSCHardwareScan"));
             Assert.NotEmpty(Directory.GetFileSystemEntries(i.Env["LSC_PLA_DIR"]));
+            Assert.Contains(i.Commands(), c => c == "installService.bat " + Path.Combine(i.App, "LSCWinService.exe"));
 
             Assert.Equal(0, i.Service("-finalize").ExitCode);
             Assert.DoesNotContain(Directory.GetFiles(i.Env["LSC_TASKS_DIR"], "*", SearchOption.AllDirectories), f => f.Contains("HardwareScan"));
@@ -135,6 +136,7 @@ namespace LSC.Tests
         public void ControllersStartTheMonitors()
         {
             var i = new Install();
+            i.Wmi("<class name=\"Win32_DiskDrive\"><instance Model=\"Disk 0\"/></class>");
 
             Assert.Contains("\"Token\":\"storage\"", i.Service("DiagController", "GetModules").Json);
             Assert.Contains(i.Commands(), c => c == "lsc_cli.exe --LSC -A");
@@ -156,6 +158,32 @@ namespace LSC.Tests
 
             Assert.Equal("null", i.Service("SupportController", "SaveClickData", "{\"EventName\":\"Open\",\"Variables\":[[\"eVar1\",\"memory\"]]}").Json);
             Assert.Contains(i.Commands(), c => c.Contains("Open") && c.Contains("memory"));
+        }
+
+        // Job 14 (hardware scan): the diagnostics CLI lists the machine's disks and memory modules, a
+        // scan fails on a disk whose Status is not OK and the last scan is then reported failed;
+        // predictive monitoring reports the disk whose failure is predicted.
+        [Fact]
+        public void HardwareScanOfADiskThatIsNotOkIsReportedFailed()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_DiskDrive""><instance Model=""Disk A"" Status=""OK""/>
+                      <instance Model=""Disk B"" Status=""Pred Fail"" PNPDeviceID=""SCSI\B"" SerialNumber=""B2""/></class>
+                    <class name=""Win32_PhysicalMemory""><instance BankLabel=""BANK 0""/><instance BankLabel=""BANK 1""/></class>
+                    <class namespace=""root\WMI"" name=""MSStorageDriver_FailurePredictStatus"">
+                      <property name=""PredictFailure"" type=""boolean""/><instance InstanceName=""SCSI\B_0"" PredictFailure=""true""/></class>");
+
+            Assert.Matches("\"Token\":\"storage\",\"children\":\\[{\"Id\":\"0\",\"DisplayName\":\"Disk A\".*\"DisplayName\":\"Disk B\".*\"Token\":\"memory\"",
+                i.Service("DiagController", "GetInformation").Json);
+            Assert.Contains("\"DisplayName\":\"BANK 1\"", i.Service("DiagController", "GetDevices", "memory").Json);
+            i.Service("DiagController", "RunDiag", "-Mstorage -T1.1.1");
+            Assert.Contains("\"ScanResult\":1", i.Service("DiagController", "GetLastScanInfo").Json);
+
+            string settings = Path.Combine(i.Dir("ProgramData/Evritra/LSC"), "settings.xml");
+            File.WriteAllText(settings, File.ReadAllText(Path.Combine(i.App, "settings.xml")).Replace("<PredictiveMonitoring>0<", "<PredictiveMonitoring>1<"));
+            Assert.Equal(Base64("true"), i.Service("CheckupController", "UpdatePredictiveInformation", "true").Lines.Single());
+            Assert.Contains("\"Devices\":[{\"Status\":1,\"DeviceType\":\"storage\",\"DeviceName\":\"Disk B\",\"UDI\":\"B2\"",
+                i.Service("CheckupController", "GetPredictiveInformation").Json);
         }
 
         // Job 15: a method that needs an administrator, run by a user who is not one, goes to the
