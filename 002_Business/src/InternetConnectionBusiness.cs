@@ -36,22 +36,18 @@ namespace Business
         public override List<InternetConnection> GetInformation()
         {
             List<InternetConnection> connections = GetInternetConnections();
+            bool valid = IsValid();
             foreach (InternetConnection connection in connections)
             {
-                SetReturnCode(connection);
+                if (!valid)
+                {
+                    connection.ReturnCode |= InternetConnection.InternetConnectionCodeEnum.DISABLED_BY_ADMINISTRATOR;
+                }
+
+                // Masking with Int32.MaxValue clears the INVALID bit.
+                connection.ReturnCode &= (InternetConnection.InternetConnectionCodeEnum) Int32.MaxValue;
             }
             return connections;
-        }
-
-        private void SetReturnCode(InternetConnection connection)
-        {
-            if (!IsValid())
-            {
-                connection.ReturnCode |= InternetConnection.InternetConnectionCodeEnum.DISABLED_BY_ADMINISTRATOR;
-            }
-
-            // Masking with Int32.MaxValue clears the INVALID bit.
-            connection.ReturnCode &= (InternetConnection.InternetConnectionCodeEnum) Int32.MaxValue;
         }
 
         public List<InternetConnection> GetInternetConnections()

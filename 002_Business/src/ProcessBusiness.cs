@@ -19,7 +19,7 @@ namespace Business
         {
             var list = new List<string>();
             // Single quotes are escaped because WQL string literals treat them as special.
-            string query = "SELECT CommandLine FROM Win32_Process WHERE Name = '" + processName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+            string query = "SELECT CommandLine FROM Win32_Process WHERE Name = '" + Util.WqlString(processName) + "'";
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", query);
             foreach (ManagementObject objeto in searcher.Get())
             {

@@ -270,7 +270,7 @@ public static class Util
     /// <summary>
     /// The text of a WQL string literal: backslashes and single quotes are escaped.
     /// </summary>
-    private static string WqlString(string value)
+    public static string WqlString(string value)
     {
         return value.Replace("\\", "\\\\").Replace("'", "\\'");
     }
