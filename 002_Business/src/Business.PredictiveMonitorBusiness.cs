@@ -196,7 +196,8 @@ namespace Business
                     settingsMonitorBusiness.SetSettingsValue("ShowPredictiveScreen", result ? "1" : "0");
                     settingsMonitorBusiness.SetSettingsValue("PredictiveRequestDate", Util.GetFormattedDate(DateTime.Now));
                 }
-                catch (HttpRequestException httpException)
+                // Any other status, such as a server error, is handled by the generic catch below.
+                catch (HttpRequestException httpException) when (httpException.StatusCode == 304 || httpException.StatusCode == 404)
                 {
                     switch (httpException.StatusCode)
                     {

@@ -326,12 +326,9 @@ namespace Business
         public static List<Dictionary<String, String>> GetCriticalEventsData(DateTime dataParamI, DateTime dataParamF, int paging)
         {
             List<Dictionary<String, String>> lst = GetCriticalEventsData(dataParamI, dataParamF);
-            // A page is sliced only when the list fills it. With 120 rows, page 1 returns rows 50
-            // to 99; with 80 rows, page 1 returns all 80.
-            if (lst.Count >= (paging + 1) * PAGING_LENGH)
-            {
-                lst = lst.GetRange(paging * PAGING_LENGH, PAGING_LENGH);
-            }
+            // Page n holds rows n*50 to n*50+49 of those there are. With 120 rows, page 1 returns
+            // rows 50 to 99; with 80 rows, page 1 returns rows 50 to 79 and page 2 none.
+            lst = lst.Skip(paging * PAGING_LENGH).Take(PAGING_LENGH).ToList();
 
             return lst;
         }

@@ -92,6 +92,25 @@ namespace LSC.Tests
             Assert.Equal("Windows Update", aprilTwelfth.Single()["Description"]);
         }
 
+        // Critical events are read from the Application log by the forced refresh; a day's events
+        // come in pages of 50, so the page after the last holds none.
+        [Fact]
+        public void CriticalEventsOfADayFillItsFirstPageOnly()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_NTLogEvent""><property name=""TimeGenerated"" type=""datetime""/>
+                      <instance Logfile=""Application"" SourceName=""Application Error"" TimeGenerated=""20240305093015.000000-000"" Message=""Faulting application name: one.exe""/>
+                      <instance Logfile=""Application"" SourceName=""Windows Error Reporting"" TimeGenerated=""20240305101500.000000-000"" Message=""Fault bucket two.exe""/>
+                    </class>");
+
+            i.Service("Namespace", "WMIController", "GetConfHistoryForcedData");
+            var first = i.Service("Namespace", "WMIController", "GetCriticalEventsDataByDay", "5", "3", "2024", "0").Rows;
+            var second = i.Service("Namespace", "WMIController", "GetCriticalEventsDataByDay", "5", "3", "2024", "1").Rows;
+
+            Assert.Equal(new[] { "Fault bucket two.exe", "Faulting application name: one.exe" }, first.Select(r => r["Description"]).OrderBy(s => s));
+            Assert.Empty(second);
+        }
+
         // A service whose start mode becomes Manual is logged as Add, any other change as Remove.
         [Fact]
         public void StartModeChangesOfServicesAreLoggedFromTheSecondSnapshotOn()

@@ -102,8 +102,9 @@ namespace LSC.Tests
         }
 
         // Job 14 (predictive): the product list comes from the address in settings.xml; the last
-        // fetch's date goes out as If-Modified-Since, 304 keeps the stored decision and date, 404
-        // clears both so the next request goes out without a date.
+        // fetch's date goes out as If-Modified-Since, 304 keeps the stored decision and date, so does
+        // a server error within 30 days of that fetch, and 404 clears both so the next request goes
+        // out without a date.
         [Fact]
         public void PredictiveProductListIsFetchedFromTheConfiguredServer()
         {
@@ -111,7 +112,7 @@ namespace LSC.Tests
             i.Wmi(@"<class name=""Win32_ComputerSystemProduct""><instance Name=""20ABCD1234"" Version=""ThinkPad X1""/></class>");
             string list = @"<predictive><storage><mtmList type=""white""><x>20AB*</x></mtmList>
                             <mtmList type=""black""><x>20AC*</x></mtmList></storage></predictive>";
-            using (var server = new ProductListServer(list, 304, 404, 304))
+            using (var server = new ProductListServer(list, 304, 500, 404, 304))
             {
                 string settings = Settings(i, "PredictiveServerUrl", server.Url);
 
@@ -123,6 +124,10 @@ namespace LSC.Tests
                 Assert.Contains("\"ShowPredictiveScreen\":true", i.Service("CheckupController", "GetPredictiveInformation").Json);
                 Assert.Equal(fetched, Setting(settings, "PredictiveRequestDate"));
 
+                Assert.Contains("\"ShowPredictiveScreen\":true", i.Service("CheckupController", "GetPredictiveInformation").Json);
+                Assert.Equal("1", Setting(settings, "ShowPredictiveScreen"));
+                Assert.Equal(fetched, Setting(settings, "PredictiveRequestDate"));
+
                 Assert.Contains("\"ShowPredictiveScreen\":false", i.Service("CheckupController", "GetPredictiveInformation").Json);
                 Assert.Equal("0", Setting(settings, "ShowPredictiveScreen"));
                 Assert.Equal("", Setting(settings, "PredictiveRequestDate"));
@@ -132,7 +137,8 @@ namespace LSC.Tests
                 Assert.Null(server.IfModifiedSince[0]);
                 Assert.NotNull(server.IfModifiedSince[1]);
                 Assert.Equal(server.IfModifiedSince[1], server.IfModifiedSince[2]);
-                Assert.Null(server.IfModifiedSince[3]);
+                Assert.Equal(server.IfModifiedSince[1], server.IfModifiedSince[3]);
+                Assert.Null(server.IfModifiedSince[4]);
             }
         }
 
