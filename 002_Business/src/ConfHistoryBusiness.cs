@@ -320,7 +320,9 @@ namespace Business
             // Only the MinValue/MinValue pair takes a new snapshot; any real range just reads the
             // stored change log.
             bool forcedData = dataParamI == DateTime.MinValue && dataParamF == DateTime.MinValue;
-            lst = CompareListCriticalEvents(searcherCurrent.Get(), dataParamI, dataParamF, forcedData);
+            using (searcherCurrent)
+            using (ManagementObjectCollection events = searcherCurrent.Get())
+                lst = CompareListCriticalEvents(events, dataParamI, dataParamF, forcedData);
             return lst;
         }
         public static List<Dictionary<String, String>> GetCriticalEventsData(DateTime dataParamI, DateTime dataParamF, int paging)
@@ -361,7 +363,9 @@ namespace Business
                 // keeps the previous file.
                 SaveNewList(lstCurrentCriticalEvents, lstLastCriticalEvents, DifferencesList);
 
-                listlog = GetProgramCriticalEvents(lstCurrentCriticalEvents, lstLastCriticalEvents, DifferencesList.ToList<CriticalEvents>());
+                // Only the events that appeared are logged; those that vanished from the event
+                // log were logged when they appeared.
+                listlog = GetProgramCriticalEvents(lstCurrentCriticalEvents, lstLastCriticalEvents, DifferencesList.Except(lstLastCriticalEvents).ToList<CriticalEvents>());
             }
             else
             {
@@ -479,7 +483,7 @@ namespace Business
         }
 
         /// <summary>
-        /// Dates are formatted as MM/dd/yyyy under the current culture. At most PAGING_LENGH
+        /// Dates are formatted as MM/dd/yyyy with slashes whatever the culture. At most PAGING_LENGH
         /// entries are kept per day, and later entries for a full day are skipped.
         /// </summary>
         private static List<Dictionary<String, String>> ProcessLOG(List<CriticalEventsLOG> listlog)
@@ -492,7 +496,7 @@ namespace Business
             {
                 try
                 {
-                    dateEvent = item.DateEvent.ToString("MM/dd/yyyy");
+                    dateEvent = item.DateEvent.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                     if (!counter.ContainsKey(dateEvent))
                     {
                         counter.Add(dateEvent, 0);
@@ -565,6 +569,7 @@ namespace Business
                     lst.Add(item);
                 }
                 catch (Exception e) { ErrorHandler.getInstance().Handle(e); }
+                record.Dispose();
             }
 
             return lst;

@@ -80,7 +80,9 @@ namespace Business
             // that call rescans devices, rewrites the snapshot and adds log entries, while the day
             // and month queries only read the stored log.
             bool forcedData = dataParamI == DateTime.MinValue && dataParamF == DateTime.MinValue;
-            result = CompareListHardwareChange(searcher.Get(), dataParamI, dataParamF, forcedData);
+            using (searcher)
+            using (ManagementObjectCollection devices = searcher.Get())
+                result = CompareListHardwareChange(devices, dataParamI, dataParamF, forcedData);
 
             return result;
         }
@@ -332,9 +334,9 @@ namespace Business
             {
                 if (log != null)
                 {
-                    // Formatted with the current culture, so the separator may not be a slash on
-                    // every system; the same string is both the day key and the shown date.
-                    var date = log.Date.ToString("MM/dd/yyyy");
+                    // Formatted with slashes whatever the culture; the same string is both the day
+                    // key and the shown date.
+                    var date = log.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                     if (!dicDate.ContainsKey(date))
                     {
                         dicDate.Add(date, 0);
@@ -405,6 +407,7 @@ namespace Business
                     {
                         lreturn.Add(hardwareChangeCurrent);
                     }
+                    item.Dispose();
                 }
             }
             return lreturn;

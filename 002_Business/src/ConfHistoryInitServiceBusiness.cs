@@ -91,7 +91,9 @@ namespace Business
             // log is just read and filtered.
             bool forcedData = dataParamI == DateTime.MinValue && dataParamF == DateTime.MinValue;
 
-            lstData = CompareListInitService(query.Get(), dataParamI, dataParamF, forcedData);
+            using (query)
+            using (ManagementObjectCollection services = query.Get())
+                lstData = CompareListInitService(services, dataParamI, dataParamF, forcedData);
 
             return lstData;
         }
@@ -298,7 +300,7 @@ namespace Business
             {
                 if (item != null)
                 {
-                    string date = item.Date.ToString("MM/dd/yyyy");
+                    string date = item.Date.ToString("MM/dd/yyyy", ciDates);
                     if (!count.ContainsKey(date))
                         count.Add(date, 0);
 
@@ -378,6 +380,7 @@ namespace Business
 
                     };
                     listCurrentDateInitService.Add(lastinitserv);
+                    service.Dispose();
                 }
             }
             return listCurrentDateInitService;

@@ -20,7 +20,7 @@ namespace Business
         /// A process-wide cache. It is not guarded by debugLock, so concurrent first calls may each
         /// load the value.
         /// </summary>
-        static bool businessMockPathRetrieved = false;
+        static volatile bool businessMockPathRetrieved = false;
         static string businessMockPath = null;
         static object debugLock = new object();
 
@@ -101,9 +101,6 @@ namespace Business
         {
             if (!businessMockPathRetrieved)
             {
-                // Set before loading, so a failed load is never retried; the path stays null for
-                // the rest of the process.
-                businessMockPathRetrieved = true;
                 try
                 {
                     DebugMonitorBusiness debugMonitorBusiness = new DebugMonitorBusiness(dataFactory);
@@ -116,6 +113,9 @@ namespace Business
                     ErrorHandler.getInstance().Handle(e);
                     businessMockPath = null;
                 }
+                // Set once the load is done, so a concurrent first call loads the path itself
+                // instead of reading null; a failed load is never retried.
+                businessMockPathRetrieved = true;
             }
             return businessMockPath;
         }

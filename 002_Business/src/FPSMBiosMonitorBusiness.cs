@@ -149,8 +149,7 @@ namespace Business
             FPSMBiosInfo fpsmInfo = GetInformation();
             if (fpsmInfo.MachineType != null)
             {
-                // Case-insensitive via ToUpper, unlike IsEvritraMachine, which compares
-                // MachineType as it stands.
+                // Case-insensitive via ToUpper, as in IsEvritraMachine.
                 string machineType = StringUtil.ToUpper(fpsmInfo.MachineType);
                 if (StringUtil.Equals(machineType, "THINK") || StringUtil.Equals(machineType, "THINKPAD"))
                 {
@@ -224,13 +223,13 @@ namespace Business
         {
             bool isEvritra = false;
             FPSMBiosInfo fpsmInfo = GetInformation();
-            // Manufacturer is upper-cased before the compare, but the MachineType values must
-            // already be upper-case to match.
+            // Manufacturer and MachineType are upper-cased before the compare, as in the family
+            // checks.
             if (StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.Manufacturer), MANUFACTURER_EVRITRA) ||
-                StringUtil.Equals(fpsmInfo.MachineType, "LENOVOCONSUMER") ||
-                StringUtil.Equals(fpsmInfo.MachineType, "IDEAPAD") ||
-                StringUtil.Equals(fpsmInfo.MachineType, "THINK") ||
-                StringUtil.Equals(fpsmInfo.MachineType, "THINKPAD"))
+                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "LENOVOCONSUMER") ||
+                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "IDEAPAD") ||
+                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "THINK") ||
+                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "THINKPAD"))
             {
                 Logger.getInstance().info("LSC detected system as a Evritra Machine");
                 isEvritra = true;

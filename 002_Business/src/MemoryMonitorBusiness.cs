@@ -75,10 +75,9 @@ namespace Business
                 info.lstPhysicalMemories = new List<PhysicalMemoryInfo>();
             }
 
-			// All returns true for an empty list, so with no usable modules maxMemory becomes 0.
-			// Otherwise, only when every module is onboard with a size does the supported maximum
-			// become the soldered total.
-			bool physicalNotSuitable = info.lstPhysicalMemories.All(x => x.Onboard && x.Capacity > 0);
+			// With no usable modules the firmware maximum stays. Otherwise, only when every module
+			// is onboard with a size does the supported maximum become the soldered total.
+			bool physicalNotSuitable = info.lstPhysicalMemories.Count > 0 && info.lstPhysicalMemories.All(x => x.Onboard && x.Capacity > 0);
 			if (physicalNotSuitable)
 			{
 				info.maxMemory = info.lstPhysicalMemories.Sum(x => x.Capacity);

@@ -33,7 +33,10 @@ namespace Business
 
             // Each share gets a fresh dictionary; the "DIV" entry is appended last to every row as
             // its end marker.
-            foreach (var pt in searcher.Get())
+            using (searcher)
+            using (ManagementObjectCollection shares = searcher.Get())
+            foreach (var pt in shares)
+            using (pt)
             {
                 result.Add("Name", Util.GetValue(pt["Name"]));
                 result.Add("Path", Util.GetValue(pt["Path"]));
@@ -65,7 +68,10 @@ namespace Business
 
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", query.ToString());
 
-            foreach (var pt in searcher.Get())
+            using (searcher)
+            using (ManagementObjectCollection shares = searcher.Get())
+            foreach (var pt in shares)
+            using (pt)
             {
                 result.Add("Name", Util.GetValue(pt["Name"]));
                 result.Add("Path", Util.GetValue(pt["Path"]));
@@ -128,6 +134,7 @@ namespace Business
                 // Only the start of the process is reported as success, and the dialog's own
                 // outcome is never awaited or checked.
                 p.Start();
+                p.Dispose();
 
                 result.Add("ReturnValue", "true");
                 result.Add("DIV", "DIV");

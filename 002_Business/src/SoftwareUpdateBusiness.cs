@@ -364,8 +364,8 @@ namespace Business
             {
                 if (TVSUApp != null)
                 {
-                    // A key with no "Path" value makes GetValue return null, so ToString throws.
-                    path = Util.GetValue(TVSUApp.GetValue("Path").ToString());
+                    // A key with no "Path" value gives an empty path.
+                    path = Util.GetValue(TVSUApp.GetValue("Path"));
                 }
                 else
                 {
@@ -373,7 +373,7 @@ namespace Business
                     {
                         if (TVSUWow6432 != null)
                         {
-                            path = Util.GetValue(TVSUWow6432.GetValue("Path").ToString());
+                            path = Util.GetValue(TVSUWow6432.GetValue("Path"));
                         } 
                     }
                 } 

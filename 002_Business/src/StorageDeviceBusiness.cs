@@ -153,7 +153,7 @@ namespace Business
                     GetLogicalDisks(diskDrive);
                     // Only devices that end up with at least one logical disk are returned;
                     // devices with none are dropped.
-                    if (systemVolumes.Count > 0)
+                    if (systemVolumes.Count > 0 && diskDrive.LogicalDisks != null)
                     {
                         GetLogicalDisksFromSystemVolume(diskDrive, systemVolumes);
                     }

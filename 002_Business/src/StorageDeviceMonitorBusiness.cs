@@ -220,10 +220,9 @@ namespace Business
                                 logicalDisk.FreeSpace = (long)partition.Volume.FreeSpace;
                                 logicalDisk.Size = (long)partition.Volume.Capacity;
                                 logicalDisk.VolumeName = partition.Volume.Label;
-                                // The disk holding the system directory is marked primary. Caption
-                                // is a drive letter such as "C:", so it matches
-                                // "C:\Windows\system32".
-                                if (systemDir.Contains(logicalDisk.Caption))
+                                // The disk holding the system directory is marked primary: its
+                                // caption is the drive of "C:\Windows\system32", here "C:".
+                                if (StringUtil.Equals(systemDir.Split('\\')[0], logicalDisk.Caption))
                                 {
                                     info.Primary = true;
                                 }

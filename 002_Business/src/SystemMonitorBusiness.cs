@@ -204,9 +204,9 @@ namespace Business
             {
                 // The chip counts as present when this WMI class can be loaded. A missing class
                 // shows up as a ManagementException.
-                ManagementClass Cls = new ManagementClass("root\\WMI", "NuvHsiInterface", null);
-                if (Cls.Methods != null)
-                    superIOEnabled = true;
+                using (ManagementClass Cls = new ManagementClass("root\\WMI", "NuvHsiInterface", null))
+                    if (Cls.Methods != null)
+                        superIOEnabled = true;
             }
             catch (ManagementException e)
             {

@@ -3,7 +3,7 @@ using System;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string scope;
         private readonly string query;
@@ -29,6 +29,10 @@ namespace System.Management
             string ns = scope;
             string text = query;
             return new ManagementObjectCollection(delegate { return Wql.Run(ns, text); });
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -19,7 +19,9 @@ namespace Business.DataAccess
                 //Retrieve information from System Restore WMI
                 string query = "SELECT * FROM SystemRestore ";
                 ManagementObjectSearcher map = new ManagementObjectSearcher(@"root\DEFAULT", query);
-                if (map.Get().Count > 0) result = false; //System Restore is enabled
+                using (map)
+                using (ManagementObjectCollection restorePoints = map.Get())
+                    if (restorePoints.Count > 0) result = false; //System Restore is enabled
             }
             catch (Exception e)
             {
