@@ -143,7 +143,7 @@ namespace LSCController
             Task.CreateFirstTVSUSchedule(tvsu);
         }
 
-        public static void CreateSimpleTapXML()
+        public static List<Dictionary<string, string>> CreateSimpleTapXML()
         {
             var list = new List<Dictionary<string, string>>();
             var properties = new Dictionary<string, string>();
@@ -153,8 +153,12 @@ namespace LSCController
             }
             catch (Exception e)
             {
+                ErrorHandler.getInstance().Handle(e);
+
                 properties.Add(ERRO, e.Message + " - " + e.StackTrace);
+                list.Add(properties);
             }
+            return list;
         }
 
         public static List<Dictionary<string, string>> GetTotalUsedSpace()
@@ -366,7 +370,7 @@ namespace LSCController
         {
             var parametersArray = parameters.Split(new[] { ":::" }, StringSplitOptions.RemoveEmptyEntries);
 
-            var args = "\"" + parametersArray[1] + "\"";
+            var args = parametersArray.Length > 1 ? "\"" + parametersArray[1] + "\"" : "";
 
             for (int i = 2; i < parametersArray.Length; i++)
             {

@@ -82,7 +82,7 @@ namespace LSC.Tests
         }
 
         // Job 12: the device manager opens through mmc, ExecuteCMD starts the program with its
-        // arguments, and KillWindiagProcesses ends the diagnostics service processes.
+        // arguments or with none, and KillWindiagProcesses ends the diagnostics service processes.
         [Fact]
         public void Launchers()
         {
@@ -94,6 +94,8 @@ namespace LSC.Tests
 
             i.Service("Namespace", "WMIController", "ExecuteCMD", Path.Combine(i.Root, "LSC.exe") + ":::-diag:::HWScan");
             Assert.True(Eventually(() => i.Commands().Contains("LSC.exe -diag HWScan")));
+            i.Service("Namespace", "WMIController", "ExecuteCMD", Path.Combine(i.Root, "LSCNotify.exe"));
+            Assert.True(Eventually(() => i.Commands().Contains("LSCNotify.exe ")));
 
             string copy = Path.Combine(i.Scratch, "LSCServiceDiag");
             File.Copy("/bin/sleep", copy);
