@@ -56,7 +56,11 @@ internal static class CheckDlls
             {
                 // Strips the "App" folder (with the host's separator) so the check runs from the
                 // install root whether the process starts from the root or from its App subfolder.
-                var currentPath = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.DirectorySeparatorChar + "App", "");
+                var currentPath = AppDomain.CurrentDomain.BaseDirectory;
+                if (currentPath.EndsWith(Path.DirectorySeparatorChar + "App" + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                {
+                    currentPath = currentPath.Substring(0, currentPath.Length - 4);
+                }
 
                 var configFile = currentPath + @"\lscConfig.xml";
                 if (System.IO.File.Exists(configFile))

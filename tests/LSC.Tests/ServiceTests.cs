@@ -249,6 +249,15 @@ namespace LSC.Tests
             Assert.Empty(i.Service("Actions", "UpdateStatus").Lines);
         }
 
+        // An install under a folder whose name starts with App, such as AppData, passes the check.
+        [Fact]
+        public void InstallCheckPassesUnderAnAppDataFolder()
+        {
+            var i = new Install(Path.Combine("AppData", "LSC"));
+
+            Assert.Contains("Screen", i.Service("Actions", "UpdateStatus").Json);
+        }
+
         // Both lists count: files of the root, and folders of App by their bare name.
         [Fact]
         public void InstallCheckFailsForAMissingRootFileOrAppFolder()
