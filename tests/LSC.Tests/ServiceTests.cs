@@ -189,7 +189,8 @@ namespace LSC.Tests
         }
 
         // Job 15: a method that needs an administrator, run by a user who is not one, goes to the
-        // host's elevation with the whole command line, and prints nothing itself.
+        // host's elevation with the whole command line, the user's folder too, and prints nothing
+        // itself.
         [Fact]
         public void UacMethodGoesToElevation()
         {
@@ -202,6 +203,9 @@ namespace LSC.Tests
 
             Assert.Empty(run.Lines);
             Assert.True(Eventually(() => i.Commands().Any(c => c.StartsWith("runas ") && c.EndsWith("LSCService.exe Namespace WMIController RemoveHardwareScanTask"))));
+            string user = "APPDATA=" + Base64(i.Dir("other user"));
+            i.Service("Namespace", "WMIController", "RemoveHardwareScanTask", user);
+            Assert.True(Eventually(() => i.Commands().Any(c => c.StartsWith("runas ") && c.EndsWith("LSCService.exe Namespace WMIController RemoveHardwareScanTask " + user))));
         }
 
         // Job 15: a 32-bit method of a controller runs in LSCService32.exe, whose answer is printed.
@@ -210,13 +214,15 @@ namespace LSC.Tests
         {
             var i = new Install();
             i.Wmi("<class name=\"Win32_Battery\"><instance DeviceID=\"BAT0-42\" Name=\"Primary\"/></class>");
+            string user = "APPDATA=" + Base64(i.Dir("other user"));
 
-            var run = i.Service("SystemController", "GetBatteryInformation");
+            var run = i.Service("SystemController", "GetBatteryInformation", user);
 
             Assert.Contains("\"BarCodingNumber\":\"BAT0-42\"", run.Json);
-            // Both programs took the request: LSCService.exe, then LSCService32.exe, which ran it.
+            // Both programs took the request with the user's folder: LSCService.exe, then
+            // LSCService32.exe, which ran it.
             string log = File.ReadAllText(Directory.GetFiles(i.Env["ProgramData"], "LSC.log", SearchOption.AllDirectories).Single());
-            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Init") && l.Contains("GetBatteryInformation")));
+            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Init") && l.Contains("GetBatteryInformation") && l.Contains(user)));
         }
 
         // Job 16: the warranty is no longer read.

@@ -176,8 +176,8 @@ namespace LSCService
             // as false, so Invoke then fails on null.
             var method = controllerType.GetMethod(args[1], types);
 
-            // A 32-bit run forwards the original args unchanged to the 32-bit executable, which
-            // repeats this dispatch in its own process.
+            // A 32-bit run forwards the original args, the APPDATA= argument last, to the 32-bit
+            // executable, which repeats this dispatch in its own process.
             var execIn32Bits = MustExecuteIn32Bits(method);
             if (execIn32Bits)
             {
@@ -201,7 +201,7 @@ namespace LSCService
             System.Diagnostics.ProcessStartInfo pri = new System.Diagnostics.ProcessStartInfo();
             pri.FileName = System.IO.Path.Combine(Util.LSCAppPath, "LSCService32.exe");
             // Quoting restores each argument intact in the child process's args array.
-            pri.Arguments = string.Join(" ", args.Select(QuoteArgument));
+            pri.Arguments = string.Join(" ", args.Concat(Environment.GetCommandLineArgs().Skip(1).Where(x => x.Contains("APPDATA="))).Select(QuoteArgument));
             pri.CreateNoWindow = false;
             pri.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
             pri.UseShellExecute = false;
@@ -296,9 +296,9 @@ namespace LSCService
             }
             if (MustLaunchLSCServiceAsAdministrator(namespaceName, controllerName, methodName))
             {
-                // A new elevated copy gets the full args, including the Namespace marker, and this
-                // process prints nothing itself.
-                Util.RunAsAdministrator(System.IO.Path.Combine(Util.LSCAppPath, "LSCService.exe"), args);
+                // A new elevated copy gets the full args, including the Namespace marker and the
+                // APPDATA= argument, and this process prints nothing itself.
+                Util.RunAsAdministrator(System.IO.Path.Combine(Util.LSCAppPath, "LSCService.exe"), args.Concat(Environment.GetCommandLineArgs().Skip(1).Where(x => x.Contains("APPDATA="))).ToArray());
             }
             else
             {
