@@ -533,11 +533,12 @@ namespace TaskSchdlr
 
                 return tareaProgramada;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                tareaProgramada.Add("Enabled", String.Empty);
-                tareaProgramada.Add("LastRunTime", String.Empty);
-                tareaProgramada.Add("NextRunTime", String.Empty);
+                ErrorHandler.getInstance().Handle(ex);
+                tareaProgramada["Enabled"] = String.Empty;
+                tareaProgramada["LastRunTime"] = String.Empty;
+                tareaProgramada["NextRunTime"] = String.Empty;
                 return tareaProgramada;
             }
         }
