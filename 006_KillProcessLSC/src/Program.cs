@@ -37,6 +37,10 @@ namespace KillProcessLSC
                             process.Kill();
                             process.WaitForExit(1000);
                         }
+                        catch (InvalidOperationException)
+                        {
+                            //The process has already exited, e.g. ended by taskkill for an earlier instance
+                        }
                         catch (Win32Exception e)
                         {
                             //Edge-case: some processes are started by a service running as NT_AUTHORITY/SYSTEM,
@@ -51,7 +55,7 @@ namespace KillProcessLSC
                             // Win32Exception is rethrown and ends KillProcess for this name.
                             if (E_WIN32_EXIT_CODE.Equals((uint)e.ErrorCode))
                             {
-                                if (try_as_non_admin_only == true)
+                                if (try_as_non_admin_only == true && end_loop == false)
                                 {
                                     //try killing this service by using taskkill.exe with the 'runas' verb on
                                     //the new process (which forces a UAC prompt on ticking Yes)
@@ -103,8 +107,8 @@ namespace KillProcessLSC
                     if (end_loop == true)
                     {
                         // Cleared only when the elevated start was refused, so the prompt is not
-                        // shown again on later attempts; a prompt that was accepted can be shown
-                        // again on the next attempt.
+                        // shown again for the remaining instances or on later attempts; a prompt
+                        // that was accepted can be shown again on the next attempt.
                         try_as_non_admin_only = false;
                     }
                 }
@@ -120,12 +124,12 @@ namespace KillProcessLSC
         }
 
         /// <summary>
-        /// Returns the result for the last name in PROCESSES, or -1 when that name's KillProcess
-        /// threw.
+        /// Returns 0 when every name in PROCESSES has no instance left, else the failed result of
+        /// the last name that failed, or -1 when its KillProcess threw.
         /// </summary>
         static int Main(string[] args)
         {
-            int exit_code = -1;
+            int exit_code = PROCESS_SUCCESSFUL_KILL_EXITCODE;
 
             foreach (string process_name in PROCESSES)
             {
@@ -133,11 +137,15 @@ namespace KillProcessLSC
                 {
                     // An exception from one name is swallowed so the remaining names are still
                     // tried.
-                    exit_code = KillProcess(process_name);
+                    int result = KillProcess(process_name);
+                    if (result != PROCESS_SUCCESSFUL_KILL_EXITCODE)
+                    {
+                        exit_code = result;
+                    }
                 }
                 catch
                 {
-
+                    exit_code = -1;
                 }
             }
 
