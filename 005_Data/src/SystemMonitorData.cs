@@ -160,10 +160,10 @@ namespace Data
             if (HasSuperIOEventLog())
             {
                 EventLogQuery logQuery = new EventLogQuery(SIO_EVENT_LOG_NAME, PathType.LogName);
+                EventLogReader eventLogReader = null;
                 try
                 {
-                    // The reader is never disposed here.
-                    EventLogReader eventLogReader = new EventLogReader(logQuery);                    
+                    eventLogReader = new EventLogReader(logQuery);                    
                     EventRecord eventRecord = eventLogReader.ReadEvent();
 
                     while (eventRecord != null)
@@ -178,9 +178,6 @@ namespace Data
                             {
                                 //TIMESTAMP INFORMATION, 1st 12 chars
                                 DateTime? timestamp = StringToDateTime(dataQuad.Substring(0, 12));
-                                // A null result here reaches timestamp.Value below, which throws
-                                // InvalidOperationException; only EventLogException is caught
-                                // inside the loop, so that exception leaves the whole read.
                                 if (!timestamp.HasValue)
                                 {
                                     //If failed to convert, try to extract date from the xml data
@@ -190,12 +187,16 @@ namespace Data
                                 //SUPER IO INFORMATION, 8 chars after the timestamp [ASCII Hex]
                                 string superIOCode = Encoding.ASCII.GetString(FromHex(dataQuad.Substring(12, 8)));
 
-                                superIOEvents.Add(
-                                    new SIOEvent
-                                    {
-                                        Code = superIOCode,
-                                        Timestamp = timestamp.Value
-                                    });
+                                // An event with no readable date is skipped; the others are still read.
+                                if (timestamp.HasValue)
+                                {
+                                    superIOEvents.Add(
+                                        new SIOEvent
+                                        {
+                                            Code = superIOCode,
+                                            Timestamp = timestamp.Value
+                                        });
+                                }
                             }
                         }
                         catch (EventLogException logException)
@@ -209,6 +210,13 @@ namespace Data
                 {
                     Logger.getInstance().error("Error while trying to read Super IO event logs. Reason:", notFoundException);
                 }
+                finally
+                {
+                    if (eventLogReader != null)
+                    {
+                        eventLogReader.Dispose();
+                    }
+                }
             }
 
             return superIOEvents;
@@ -219,9 +227,8 @@ namespace Data
             string thinkStationSIOMonitorPath = Path.Combine(Util.LSCAppPath, THINK_STATION_SIO_MONITOR_EXECUTABLE_NAME);
             if (File.Exists(thinkStationSIOMonitorPath))
             {
-                // The call runs the monitor and waits for it to exit. The argument begins with a
-                // typographic dash, not an ASCII hyphen as in -start and -stop.
-                Util.RunApplicationAndWaitForExit(thinkStationSIOMonitorPath, " –sync", true);
+                // The call runs the monitor and waits for it to exit.
+                Util.RunApplicationAndWaitForExit(thinkStationSIOMonitorPath, " -sync", true);
             }
         }
 

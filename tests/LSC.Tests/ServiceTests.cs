@@ -150,7 +150,7 @@ namespace LSC.Tests
             // With a Super I/O chip the system monitor first has its monitor program fetch new events.
             i.Wmi("<class namespace=\"root\\WMI\" name=\"NuvHsiInterface\"><instance InstanceName=\"SIO\"/></class>");
             Assert.Equal("{\"Messages\":[],\"ReturnCode\":0,\"Alert\":null}", i.Service("CheckupController", "GetSystemMonitorInformation").Json);
-            Assert.Contains(i.Commands(), c => c == "ThinkStationSIOMonitor.exe \u2013sync");
+            Assert.Contains(i.Commands(), c => c == "ThinkStationSIOMonitor.exe -sync");
 
             // On the example machine shipped with the WMI stand-in: memory, and the snapshot baseline.
             i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
