@@ -82,7 +82,7 @@ namespace LSC.Tests
         }
 
         // Job 12: the device manager opens through mmc, ExecuteCMD starts the program with its
-        // arguments, and KillWindiagProcesses ends the diagnostics service processes.
+        // arguments or with none, and KillWindiagProcesses ends the diagnostics service processes.
         [Fact]
         public void Launchers()
         {
@@ -94,6 +94,8 @@ namespace LSC.Tests
 
             i.Service("Namespace", "WMIController", "ExecuteCMD", Path.Combine(i.Root, "LSC.exe") + ":::-diag:::HWScan");
             Assert.True(Eventually(() => i.Commands().Contains("LSC.exe -diag HWScan")));
+            i.Service("Namespace", "WMIController", "ExecuteCMD", Path.Combine(i.Root, "LSCNotify.exe"));
+            Assert.True(Eventually(() => i.Commands().Contains("LSCNotify.exe ")));
 
             string copy = Path.Combine(i.Scratch, "LSCServiceDiag");
             File.Copy("/bin/sleep", copy);
@@ -148,7 +150,7 @@ namespace LSC.Tests
             // With a Super I/O chip the system monitor first has its monitor program fetch new events.
             i.Wmi("<class namespace=\"root\\WMI\" name=\"NuvHsiInterface\"><instance InstanceName=\"SIO\"/></class>");
             Assert.Equal("{\"Messages\":[],\"ReturnCode\":0,\"Alert\":null}", i.Service("CheckupController", "GetSystemMonitorInformation").Json);
-            Assert.Contains(i.Commands(), c => c == "ThinkStationSIOMonitor.exe \u2013sync");
+            Assert.Contains(i.Commands(), c => c == "ThinkStationSIOMonitor.exe -sync");
 
             // On the example machine shipped with the WMI stand-in: memory, and the snapshot baseline.
             i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
@@ -187,7 +189,8 @@ namespace LSC.Tests
         }
 
         // Job 15: a method that needs an administrator, run by a user who is not one, goes to the
-        // host's elevation with the whole command line, and prints nothing itself.
+        // host's elevation with the whole command line, the user's folder too, and prints nothing
+        // itself.
         [Fact]
         public void UacMethodGoesToElevation()
         {
@@ -200,6 +203,9 @@ namespace LSC.Tests
 
             Assert.Empty(run.Lines);
             Assert.True(Eventually(() => i.Commands().Any(c => c.StartsWith("runas ") && c.EndsWith("LSCService.exe Namespace WMIController RemoveHardwareScanTask"))));
+            string user = "APPDATA=" + Base64(i.Dir("other user"));
+            i.Service("Namespace", "WMIController", "RemoveHardwareScanTask", user);
+            Assert.True(Eventually(() => i.Commands().Any(c => c.StartsWith("runas ") && c.EndsWith("LSCService.exe Namespace WMIController RemoveHardwareScanTask " + user))));
         }
 
         // Job 15: a 32-bit method of a controller runs in LSCService32.exe, whose answer is printed.
@@ -208,13 +214,15 @@ namespace LSC.Tests
         {
             var i = new Install();
             i.Wmi("<class name=\"Win32_Battery\"><instance DeviceID=\"BAT0-42\" Name=\"Primary\"/></class>");
+            string user = "APPDATA=" + Base64(i.Dir("other user"));
 
-            var run = i.Service("SystemController", "GetBatteryInformation");
+            var run = i.Service("SystemController", "GetBatteryInformation", user);
 
             Assert.Contains("\"BarCodingNumber\":\"BAT0-42\"", run.Json);
-            // Both programs took the request: LSCService.exe, then LSCService32.exe, which ran it.
+            // Both programs took the request with the user's folder: LSCService.exe, then
+            // LSCService32.exe, which ran it.
             string log = File.ReadAllText(Directory.GetFiles(i.Env["ProgramData"], "LSC.log", SearchOption.AllDirectories).Single());
-            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Init") && l.Contains("GetBatteryInformation")));
+            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("Init") && l.Contains("GetBatteryInformation") && l.Contains(user)));
         }
 
         // Job 16: the warranty is no longer read.
@@ -245,6 +253,15 @@ namespace LSC.Tests
 
             File.Delete(Path.Combine(i.App, "Util.dll"));
             Assert.Empty(i.Service("Actions", "UpdateStatus").Lines);
+        }
+
+        // An install under a folder whose name starts with App, such as AppData, passes the check.
+        [Fact]
+        public void InstallCheckPassesUnderAnAppDataFolder()
+        {
+            var i = new Install(Path.Combine("AppData", "LSC"));
+
+            Assert.Contains("Screen", i.Service("Actions", "UpdateStatus").Json);
         }
 
         // Both lists count: files of the root, and folders of App by their bare name.
