@@ -49,14 +49,12 @@ namespace Business
             // in the file.
             xmlDocument.InsertBefore(xmldecl, root);
             itemElement = xmlDocument.CreateElement(ROOT_NODE);
+            // The root is attached before the nodes, so an empty list still saves an empty root.
+            xmlDocument.AppendChild(itemElement);
 
-            // The root is attached to the document when the first node is appended; later
-            // AppendChild calls on the same element move it, so there is still one root. With an
-            // empty list the root is never attached.
             foreach (XmlElement node in newNodes)
             {
                 itemElement.AppendChild(node);
-                xmlDocument.AppendChild(itemElement);
             }
 
             // The data folder is created on first save so Save does not fail on a missing
@@ -70,7 +68,8 @@ namespace Business
         }
 
         /// <summary>
-        /// Every public Alert property becomes an attribute named by the lower-cased property name,
+        /// Every public Alert property becomes a child element named by the property name with a
+        /// lower-case first letter, as the read methods look them up; true and false become 1 and 0,
         /// and null values become empty strings. Depends on xmlDocument already being set.
         /// </summary>
         public static XmlElement CreateAlert(Alert alert)
@@ -84,13 +83,13 @@ namespace Business
             {
                 if (prop.GetValue(alert, null) != null)
                 {
-                    value = prop.GetValue(alert, null).ToString();
+                    value = prop.GetValue(alert, null) is bool ? Convert.ToInt32(prop.GetValue(alert, null)).ToString() : prop.GetValue(alert, null).ToString();
                 }
                 else
                 {
                     value = "";
                 }
-                item.SetAttributeNode(prop.Name.ToLower(), value);
+                item.AppendChild(xmlDocument.CreateElement(char.ToLower(prop.Name[0]) + prop.Name.Substring(1))).InnerText = value;
             }
 
             return item;
@@ -200,7 +199,7 @@ namespace Business
                     {
                         alert.Ignored = Convert.ToBoolean(Convert.ToInt32(item["ignored"].InnerText));
                     }
-                    alert.Menu = item["id"].InnerText;
+                    alert.Menu = item["menu"].InnerText;
                     alert.Module = item["module"].InnerText;
                     alert.RemindMeType = Convert.ToInt32(item["remindMeType"].InnerText);
                     alert.RemindMeDate = item["remindMeDate"].InnerText;
