@@ -39,7 +39,9 @@ namespace Business
                 eventLogCounter.SampleInterval = sampleInterval;
                 dataCollectorSet.SubdirectoryFormatPattern = "yyyyMMdd\\-NNNNNN";
                 dataCollectorSet.Keywords = new string[] { eventLogCounter.name };
-                dataCollectorSet.Security = "O:BAG:S-1-5-21-3157723417-3947728166-1804243203-513D:AI(A;;FA;;;SY)(A;;FA;;;BA)(A;;FA;;;WD)(A;;FR;;;LU)(A;;0x1301ff;;;S-1-5-80-2661322625-712705077-2999183737-3043590567-590698655)(A;ID;FA;;;SY)(A;ID;FA;;;BA)(A;ID;0x1200ab;;;LU)(A;ID;FR;;;AU)(A;ID;FR;;;LS)(A;ID;FR;;;NS)";
+                // Everyone may read and start the set, which the memory read does in the user's
+                // process, but not change or delete it.
+                dataCollectorSet.Security = "O:BAG:S-1-5-21-3157723417-3947728166-1804243203-513D:AI(A;;FA;;;SY)(A;;FA;;;BA)(A;;FRFX;;;WD)(A;;FR;;;LU)(A;;0x1301ff;;;S-1-5-80-2661322625-712705077-2999183737-3043590567-590698655)(A;ID;FA;;;SY)(A;ID;FA;;;BA)(A;ID;0x1200ab;;;LU)(A;ID;FR;;;AU)(A;ID;FR;;;LS)(A;ID;FR;;;NS)";
                 // The validate-only commit runs first so an invalid definition throws before
                 // anything is persisted.
                 dataCollectorSet.Commit(@"service\" + eventLogCounter.name, null, CommitMode.plaValidateOnly);
@@ -96,8 +98,9 @@ namespace Business
         }
 
         /// <summary>
-        /// Only a running set is stopped and deleted; a stopped set is left in place. COM errors
-        /// with this code are swallowed and all others are rethrown, unlike the other methods.
+        /// A running set is stopped first; the set is deleted whether it was running or stopped.
+        /// COM errors with this code are swallowed and all others are rethrown, unlike the other
+        /// methods.
         /// </summary>
         public void RemoveDataCollector(string NameAlert)
         {
@@ -109,8 +112,8 @@ namespace Business
                 {
                     //STOP IT
                     dataCollectorSet.Stop(true);
-                    dataCollectorSet.Delete();
                 }
+                dataCollectorSet.Delete();
             }
             catch (COMException ex)
             {

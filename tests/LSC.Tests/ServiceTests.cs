@@ -131,6 +131,20 @@ namespace LSC.Tests
             Assert.Contains(i.Commands(), c => c.Contains("sc.exe") && c.Contains("delete LSCWinService"));
         }
 
+        // Job 13: -finalize also removes the memory data collector when it is not running, as after
+        // a restart.
+        [Fact]
+        public void FinalizeRemovesAStoppedMemoryCollector()
+        {
+            var i = new Install();
+            Assert.Equal(0, i.Service("-initialize").ExitCode);
+            string set = Directory.GetFiles(i.Env["LSC_PLA_DIR"]).Single();
+            File.WriteAllText(set, File.ReadAllText(set).Replace("Status=\"1\"", "Status=\"0\""));
+
+            Assert.Equal(0, i.Service("-finalize").ExitCode);
+            Assert.Empty(Directory.GetFileSystemEntries(i.Env["LSC_PLA_DIR"]));
+        }
+
         // Job 14: each controller starts its monitors.
         [Fact]
         public void ControllersStartTheMonitors()
