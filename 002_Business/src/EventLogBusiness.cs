@@ -81,9 +81,8 @@ namespace Business
         {
             get
             {
-                // At 06:00 this gives 86,400,000 - 21,600,000 = 64,800,000 ms, which is 18 hours
-                // back and not today's midnight.
-                return TimeFromLast24Hours - TimeFromPresentDay;
+                // The age of today's midnight: at 06:00 this gives 21,600,000 ms.
+                return TimeFromPresentDay;
             }
         }
 
@@ -159,6 +158,7 @@ namespace Business
                     }
                 }
                 count++;
+                record.Dispose();
             }
 
             if(sb.Length > 0)
@@ -192,9 +192,12 @@ namespace Business
 
             foreach (EventRecord record in eventRecords)
             {
-                if (record.TimeCreated != null)
+                using (record)
                 {
-                    yield return record.TimeCreated.Value.ToString();
+                    if (record.TimeCreated != null)
+                    {
+                        yield return record.TimeCreated.Value.ToString();
+                    }
                 }
             }
         }

@@ -7,7 +7,7 @@ namespace System.Diagnostics.Eventing.Reader
     /// <summary>
     /// One event as the Windows event XML (Event/System, Event/EventData or Event/UserData).
     /// </summary>
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         private readonly string xml;
 
@@ -38,6 +38,13 @@ namespace System.Diagnostics.Eventing.Reader
         public string ToXml()
         {
             return xml;
+        }
+
+        /// <summary>
+        /// Windows releases the event's handle here; this record holds none.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -165,6 +165,41 @@ namespace LSC.Tests
             Assert.Contains("\"MemoryType\":\"DDR3\",\"Speed\":1600", json);
         }
 
+        /// <summary>
+        /// The memory data collector's start (event 1003 of process 4242) two days ago and five of
+        /// its high-use alerts (event 2031), a second apart from the given time, in the PLA log.
+        /// </summary>
+        private static void MemoryUseAlerts(Install i, DateTime first)
+        {
+            string log = i.Dir("eventlog/Microsoft-Windows-Diagnosis-Pla/Operational");
+            const string Event = "<Event xmlns=\"http://schemas.microsoft.com/win/2004/08/events/event\"><System><EventID>{0}</EventID><Execution ProcessID=\"4242\" ThreadID=\"0\"/></System>{1}</Event>";
+            for (int n = 0; n < 6; n++)
+            {
+                DateTime time = n == 0 ? first.AddDays(-2) : first.AddSeconds(n - 1);
+                string xml = n == 0 ? string.Format(Event, 1003, "<UserData><DataCollectorSetStart><Name>LSC Memory</Name></DataCollectorSetStart></UserData>") : string.Format(Event, 2031, "");
+                File.WriteAllText(Path.Combine(log, (n + 1) + ".log"), "InstanceID: " + (n == 0 ? 1003 : 2031) + "\nEntryType: 4\nSource: Microsoft-Windows-Diagnosis-PLA\nCategory: 0\nTimeGenerated: "
+                    + time.ToString("yyyyMMddHHmmssfff") + "\nReplacementStrings: 1\n" + xml + "\0");
+            }
+        }
+
+        // Job 14 (memory): with less memory than supported, five high-use alerts of the memory data
+        // collector on the day before raise the memory alert; those of today do not count.
+        [Fact]
+        public void MemoryAlertCountsTheHighUseAlertsOfTheDayBefore()
+        {
+            const string machine = @"<class name=""Win32_PhysicalMemoryArray""><property name=""MaxCapacity"" type=""uint32""/><instance MaxCapacity=""33554432""/></class>
+                    <class name=""Win32_PhysicalMemory""><property name=""Capacity"" type=""uint64""/><instance BankLabel=""BANK 0"" Capacity=""8589934592""/></class>";
+            var i = new Install();
+            i.Wmi(machine);
+            MemoryUseAlerts(i, DateTime.Today.AddMinutes(-1));
+            Assert.Contains("\"Alert\":{\"Reloaded\":true,\"Id\":\"MemoryPerfomance\"", i.Service("SystemController", "GetMemoryInformation").Json);
+
+            i = new Install();
+            i.Wmi(machine);
+            MemoryUseAlerts(i, DateTime.Today.AddMinutes(1));
+            Assert.Contains("\"Alert\":null", i.Service("SystemController", "GetMemoryInformation").Json);
+        }
+
         // Job 14 (storage devices): a partition shows the volume of the drive letter tied to it,
         // a GPT system partition is named as such, a partition with no volume is RAW, and a USB
         // disk is removable with the serial of its device path.
