@@ -32,8 +32,8 @@ namespace Business
         private ILargeEnterpriseData data = null;
         private bool hasLERegistry = false;
         /// <summary>
-        /// Shared by every caller and overwritten by each IsCustomFlagEnabled call, so it holds the
-        /// result of the most recent read.
+        /// Not read: IsCustomFlagEnabled keeps the settings it reads in a local of its own, so
+        /// concurrent calls do not see each other's.
         /// </summary>
         private static LargeEnterpriseInfo leInfo = null;
 
@@ -55,7 +55,7 @@ namespace Business
             // Settings are read fresh on every call, and each read also runs the SMBIOS and
             // battery checks inside GetInformation.
             LargeEnterpriseBusiness bsn = new LargeEnterpriseBusiness("");
-            leInfo = bsn.GetInformation();
+            LargeEnterpriseInfo leInfo = bsn.GetInformation();
             
             // Clears the children of disabled tabs before the test, so a child flag reads as
             // disabled whenever its parent tab is off.
@@ -109,8 +109,7 @@ namespace Business
         #region Constructors
 
         /// <summary>
-        /// Only this constructor fills the data field that GetInformation and GetLEHttpPort read.
-        /// The other constructor leaves it null, so those methods return defaults.
+        /// Both constructors fill the data field that GetInformation and GetLEHttpPort read.
         /// </summary>
         public LargeEnterpriseBusiness(string culture)
         {
@@ -120,6 +119,7 @@ namespace Business
         public LargeEnterpriseBusiness(ILargeEnterpriseData data)
             : base(data)
         {
+            this.data = data;
         }
 
         #endregion
@@ -281,6 +281,7 @@ namespace Business
                 #endregion
 
                 largeEnterprise.customFlags = customFlags;
+                largeEnterprise.policies = policies;
             }
         }
 

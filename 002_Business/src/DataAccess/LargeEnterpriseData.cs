@@ -224,7 +224,7 @@ namespace Business.DataAccess
                         customMenu.LogoPath = "";
                     }
 
-                    foreach (XmlElement topMenu in xmlDoc["menu"])
+                    foreach (XmlElement topMenu in xmlDoc["menu"].OfType<XmlElement>())
                     {
                         var customMenuRootTab = new CustomMenuTabInfo();
                         customMenuRootTab.Id = GetAttributeValue(topMenu, "id");
@@ -235,7 +235,7 @@ namespace Business.DataAccess
                         customMenu.Tabs.Add(customMenuRootTab);
 
                         // Read information inside every menu item
-                        foreach (XmlElement menuItem in topMenu)
+                        foreach (XmlElement menuItem in topMenu.OfType<XmlElement>())
                         {
                             var customMenuItem = new CustomMenuItemInfo();
                             customMenuItem.Id = GetAttributeValue(menuItem, "id");
