@@ -49,7 +49,9 @@ namespace Business
         public T GetInformation(bool resetCache)
         {
             // Stored on the shared CacheManager so that the parameterless GetInformation, called
-            // from this assembly during the load, also skips the cache.
+            // from this assembly during the load, also skips the cache. The thread's earlier value
+            // is put back once the load is done.
+            bool wasResetingCache = CacheManager.Current.IsResetingCache;
             CacheManager.Current.IsResetingCache = resetCache;
 
             string key = GenerateCacheKey();
@@ -101,6 +103,7 @@ namespace Business
 
             }
 
+            CacheManager.Current.IsResetingCache = wasResetingCache;
 
             return info;
         }
