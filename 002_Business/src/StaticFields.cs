@@ -67,9 +67,8 @@ namespace Business
                 if (Thread.CurrentThread != null)
                     lock (requestInfoLock)
                     {
-                        // The indexer throws when the thread has no entry; the setter must run
-                        // first on this thread.
-                        info = requestInformation[Thread.CurrentThread];
+                        // A thread with no entry gets null.
+                        requestInformation.TryGetValue(Thread.CurrentThread, out info);
                     }
                 else
                     return null;
@@ -90,9 +89,8 @@ namespace Business
         /// </summary>
         public static void RemoveCurrentRequestInformation()
         {
-            // The outer check reads the dictionary without the lock, so the check is repeated
-            // inside it.
-            if (Thread.CurrentThread != null && requestInformation.ContainsKey(Thread.CurrentThread))
+            // The dictionary is read only under the lock, as other threads may be writing it.
+            if (Thread.CurrentThread != null)
                 lock (requestInfoLock)
                 {
                     if (requestInformation.ContainsKey(Thread.CurrentThread))
