@@ -77,7 +77,8 @@ namespace Business
 
         /// <summary>
         /// Moves the legacy baseline into the new directory and returns it. Returns null when the
-        /// legacy file is absent or empty.
+        /// legacy file is absent or empty. The legacy file stays until the new directory holds the
+        /// baseline; one that does not parse is deleted, as nothing can read it.
         /// </summary>
         private SnapshotInfo GetBaselineFromOldLocation()
         {
@@ -85,13 +86,22 @@ namespace Business
             string jsonString = Data.ReadBaselineFile(SNAPSHOT_BASELINE_OLD_DIR);
             if (!string.IsNullOrEmpty(jsonString))
             {
-                // The legacy file is deleted before the JSON is parsed. If parsing throws, the
-                // legacy copy is already gone and nothing has been written to the new location.
-                Data.DeleteBaselineFile(SNAPSHOT_BASELINE_OLD_DIR);
-                snapshotInfo = JsonUtil.FromJson<SnapshotInfo>(jsonString);
+                try
+                {
+                    snapshotInfo = JsonUtil.FromJson<SnapshotInfo>(jsonString);
+                }
+                catch (Exception)
+                {
+                    Data.DeleteBaselineFile(SNAPSHOT_BASELINE_OLD_DIR);
+                    throw;
+                }
                 // Writing to the new location means later reads in GetInfo find the baseline there
                 // and never come back to the legacy path.
                 WriteBaselineFile(snapshotInfo);
+                if (Data.ReadBaselineFile(SNAPSHOT_BASELINE_NEW_DIR) != null)
+                {
+                    Data.DeleteBaselineFile(SNAPSHOT_BASELINE_OLD_DIR);
+                }
             }
             return snapshotInfo;
         }
@@ -338,8 +348,8 @@ namespace Business
                     snapshotMemoryInfo.SetPropertyValue("Snapshot_Memory_TotalMemory", Util.ConvertBytesToAppropriateUnit((decimal)memoInfo.totalMachineMemory));
                 }
 
-                // PhysicalMemories may be null on a stored memory object. It is only checked here,
-                // before the current values are cleared.
+                // PhysicalMemories may be null on a stored memory object, and stays null when no
+                // module is read; it is checked here and at the count below.
                 if (snapshotMemoryInfo.PhysicalMemories != null)
                 {
                     snapshotMemoryInfo.PhysicalMemories.ForEach(m => m.ClearCurrentValues());
@@ -390,7 +400,7 @@ namespace Business
 
             // Only modules count toward UNABLE_TO_READ_MEMORY. A total memory value alone still
             // reports the area as empty.
-            if (snapshotMemoryInfo == null || snapshotMemoryInfo.PhysicalMemories.Count <= 0)
+            if (snapshotMemoryInfo == null || snapshotMemoryInfo.PhysicalMemories == null || snapshotMemoryInfo.PhysicalMemories.Count <= 0)
             {
                 returnCode |= SnapshotInfo.SnapshotInfoReturnCode.UNABLE_TO_READ_MEMORY;
             }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -172,6 +173,32 @@ namespace LSC.Tests
 
             Assert.Equal("null", i.Service("SupportController", "SaveClickData", "{\"EventName\":\"Open\",\"Variables\":[[\"eVar1\",\"memory\"]]}").Json);
             Assert.Contains(i.Commands(), c => c.Contains("Open") && c.Contains("memory"));
+        }
+
+        // Job 14 (snapshot): a machine whose memory modules cannot be read still gets its baseline,
+        // with memory flagged unreadable (4); a baseline of the older ProgramData folder is kept
+        // there until it is written to the new folder, then moved as it is.
+        [Fact]
+        public void SnapshotBaselineWithoutMemoryModulesOrFromTheOlderFolder()
+        {
+            var i = new Install();
+            string json = i.Service("CheckupController", "InitBaselineFile").Json;
+            Assert.Equal(4u, uint.Parse(Regex.Match(json, "\"ReturnCode\":([0-9]+)}$").Groups[1].Value) & 4);
+            Assert.True(File.Exists(Path.Combine(i.Env["APPDATA"], "LSC/Local Store/Snapshot/baseline.json")));
+
+            i = new Install();
+            string older = Path.Combine(i.Dir("ProgramData/Evritra/LSC/Snapshot"), "baseline.json");
+            File.WriteAllText(older, "{\"DateOfCreation\":\"01/02/2020\"}");
+            // A file where the new folder goes: the baseline cannot be written there.
+            string blocker = Path.Combine(i.Dir("AppData/LSC/Local Store"), "Snapshot");
+            File.WriteAllText(blocker, "");
+            Assert.StartsWith("ERROR:::", i.Service("CheckupController", "InitBaselineFile").Lines.Single());
+            Assert.True(File.Exists(older));
+
+            File.Delete(blocker);
+            Assert.Contains("\"DateOfCreation\":\"01/02/2020\"", i.Service("CheckupController", "InitBaselineFile").Json);
+            Assert.False(File.Exists(older));
+            Assert.Contains("01/02/2020", File.ReadAllText(Path.Combine(blocker, "baseline.json")));
         }
 
         // Job 14 (hardware scan): the diagnostics CLI lists the machine's disks and memory modules, a
