@@ -32,9 +32,10 @@ namespace Business
         private ILargeEnterpriseData data = null;
         private bool hasLERegistry = false;
         /// <summary>
-        /// Not read: IsCustomFlagEnabled keeps the settings it reads in a local of its own, so
-        /// concurrent calls do not see each other's.
+        /// One per thread, overwritten by each IsCustomFlagEnabled call on that thread, so it holds
+        /// that thread's most recent read.
         /// </summary>
+        [ThreadStatic]
         private static LargeEnterpriseInfo leInfo = null;
 
         #endregion
@@ -55,7 +56,7 @@ namespace Business
             // Settings are read fresh on every call, and each read also runs the SMBIOS and
             // battery checks inside GetInformation.
             LargeEnterpriseBusiness bsn = new LargeEnterpriseBusiness("");
-            LargeEnterpriseInfo leInfo = bsn.GetInformation();
+            leInfo = bsn.GetInformation();
             
             // Clears the children of disabled tabs before the test, so a child flag reads as
             // disabled whenever its parent tab is off.
