@@ -56,6 +56,32 @@ namespace LSC.Tests
 
             Assert.Equal(new[] { "L1", "L2", "L3" }, rows.Select(r => r["Level"]));
             Assert.Equal("40", rows[0]["Temperature"]);
+
+            // A cache that no association ties to a processor gets no row; the others are listed.
+            string machine = i.Env["LSC_WMI_REPOSITORY"];
+            File.WriteAllLines(machine, File.ReadAllLines(machine).Where(l => !l.Contains("Cache Memory 2&quot;")));
+            rows = i.Service("Namespace", "WMIController", "GetSystemInfoProcessors").Rows;
+            Assert.Equal(new[] { "L1", "L2" }, rows.Select(r => r["Level"]));
+        }
+
+        // A driver record without a date gives the driver's version alone.
+        [Fact]
+        public void SoundCardAndKeyboardDriversWithoutADateGiveTheirVersion()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_SoundDevice""><instance Caption=""Audio"" DeviceID=""HDAUDIO\FUNC_01"" Manufacturer=""Audio Maker""/></class>
+                    <class name=""Win32_Keyboard""><instance DeviceID=""HID\KBD"" Description=""HID Keyboard Device""/></class>
+                    <class name=""Win32_PnPSignedDriver"">
+                      <property name=""DriverDate"" type=""datetime""/>
+                      <instance DeviceID=""HDAUDIO\FUNC_01"" DriverVersion=""6.0.9225.1""/>
+                      <instance DeviceID=""HID\KBD"" DriverVersion=""10.0.19041.1"" Manufacturer=""(Standard keyboards)""/>
+                    </class>");
+
+            var card = i.Service("Namespace", "WMIController", "GetSystemInfoSoundCard").Rows.Single();
+            var keyboard = i.Service("Namespace", "WMIController", "GetSystemInfoKeyboard").Rows.Single();
+
+            Assert.Equal("6.0.9225.1", card["DriverVersion"]);
+            Assert.Equal("10.0.19041.1", keyboard["DriverVersion"]);
         }
 
         [Fact]
@@ -96,6 +122,17 @@ namespace LSC.Tests
 
             Assert.Equal("", battery["Name"]);
             Assert.Equal("", battery["BarCodingNumber"]);
+        }
+
+        [Fact]
+        public void BatteryAnswersWithTheHelpersErrorWhenTheHelperCannotRun()
+        {
+            var i = new Install();
+            File.Delete(Path.Combine(i.App, "LSCService32.exe"));
+
+            var row = i.Service("Namespace", "WMIController", "GetSystemInfoBattery").Rows.Single();
+
+            Assert.Contains("LSCService32.exe", row["ERRO"]);
         }
 
         [Fact]

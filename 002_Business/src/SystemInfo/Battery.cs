@@ -21,8 +21,12 @@ namespace Business.SystemInfo
 
             List<Dictionary<String, String>> getBatteryData = GetBatteryData();
             // Indexes entry 0 directly, so an empty result from GetBatteryData would throw here;
-            // the error path still adds one entry, but that entry has no "BatterySoftwareInstaled"
-            // key.
+            // the error path adds one entry, with an "ERRO" key and no "BatterySoftwareInstaled"
+            // key, which is returned as the row.
+            if (getBatteryData[0].ContainsKey("ERRO"))
+            {
+                return getBatteryData;
+            }
             if (StringUtil.Equals(getBatteryData[0]["BatterySoftwareInstaled"], "false"))
             {
                 Dictionary<String, String> dicBattery = new Dictionary<String, String>();
@@ -97,12 +101,11 @@ namespace Business.SystemInfo
                         brufferListBatteryData.Add(brufferBatteryData);
                         brufferBatteryData = new Dictionary<String, String>();
                     }
-                    else if (hasSaveData && arrayLine[0].Replace("\r", "").Length > 0)
+                    else if (hasSaveData && arrayLine.Length > 1 && arrayLine[0].Replace("\r", "").Length > 0)
                     {
-                        // A non-empty line with no colon has no arrayLine[1] and throws, as does a
-                        // key repeated within one entry. Either sends the whole parse to the catch
-                        // block.
-                        brufferBatteryData.Add(arrayLine[0], System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((arrayLine[1].Replace("\r", "")).Replace(":", "") ?? "")));
+                        // A non-empty line with no colon is skipped, and a key repeated within one
+                        // entry keeps its last value.
+                        brufferBatteryData[arrayLine[0]] = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((arrayLine[1].Replace("\r", "")).Replace(":", "") ?? ""));
                     }
 
                     if (lstAuxBatteryData[index].IndexOf("GetBatteryData32") >= 0)

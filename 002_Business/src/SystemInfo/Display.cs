@@ -168,9 +168,9 @@ namespace Business.SystemInfo
             {
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(DISPLAY_PATH + pnp + DEVICE_MANAGER_PATH, false))
                 {
-                    // GetValueKind throws when the key has no "edid" value; in GetDisplay that
-                    // aborts the remaining monitors.
-                    if (key != null && key.GetValueKind("edid") == RegistryValueKind.Binary)
+                    // GetValueKind throws when the key has no "edid" value, so that value is looked
+                    // for first; a monitor without one has no EDID.
+                    if (key != null && key.GetValue("edid") != null && key.GetValueKind("edid") == RegistryValueKind.Binary)
                     {
                         edid = (Byte[])key.GetValue("edid");
                     }

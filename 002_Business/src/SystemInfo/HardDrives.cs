@@ -134,8 +134,8 @@ namespace Business.SystemInfo
                     properties["NegotiatedSignalingSpeed"] = Util.GetValue(string.Empty);
                     properties["FormFactor"] = Util.GetValue(string.Empty);
                     properties["RotationRate"] = Util.GetValue(string.Empty);
-                    // Reads the first SMART record on the machine, not one matched to this drive.
-                    GetTemperatureInformation(properties);
+                    // Reads the SMART record of this drive.
+                    GetTemperatureInformation(properties, Util.GetValue(info["PNPDeviceID"]));
                     properties["Status"] = Util.GetValue(string.Empty);
                     properties["MasterPasswordCapability"] = Util.GetValue(string.Empty);
                     properties["EraseTime"] = Util.GetValue(string.Empty);
@@ -149,14 +149,15 @@ namespace Business.SystemInfo
         }
 
         /// <summary>
-        /// Fills temperature and SMART counters from the first ATAPI SMART record. A "NOT
+        /// Fills temperature and SMART counters from the drive's ATAPI SMART record, whose instance
+        /// name is the drive's PNP device id followed by "_0". A "NOT
         /// SUPPORTED" WMI error blanks every field, while other WMI errors are stored under "ERRO".
         /// </summary>
-        private static void GetTemperatureInformation(Dictionary<String, String> properties)
+        private static void GetTemperatureInformation(Dictionary<String, String> properties, String pnpDeviceId)
         {
             try
             {
-                String query = " SELECT * FROM MSStorageDriver_ATAPISmartData ";
+                String query = " SELECT * FROM MSStorageDriver_ATAPISmartData WHERE InstanceName = '" + Util.WqlString(pnpDeviceId + "_0") + "'";
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\WMI", query);
 
                 ManagementObjectCollection collection = searcher.Get();

@@ -53,8 +53,15 @@ namespace Business.SystemInfo {
                 {
                     properties["Manufacturer"] = Util.GetValue(reportDriver["Manufacturer"]);
                     // DriverDate is a CIM datetime; its first 8 characters are parsed, so
-                    // "20060621000000.******+***" gives 06-21-2006. A shorter value throws.
-                    DateTime dateTime = DateTime.ParseExact(Util.GetValue(reportDriver["DriverDate"]).Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US"));
+                    // "20060621000000.******+***" gives 06-21-2006. A record without a date gives
+                    // the version alone.
+                    string driverDate = Util.GetValue(reportDriver["DriverDate"]);
+                    if (driverDate.Length < 8)
+                    {
+                        properties["DriverVersion"] = Util.GetValue(reportDriver["DriverVersion"]);
+                        break;
+                    }
+                    DateTime dateTime = DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US"));
                     properties["DriverVersion"] = Util.GetValue(reportDriver["DriverVersion"]) + " " + dateTime.ToString("MM-dd-yyyy");
                     // Only the first matching driver record is used.
                     break;

@@ -57,7 +57,8 @@ namespace Business.SystemInfo
         /// <summary>
         /// Produces one row per cache, merged with the processor the cache is associated with,
         /// ordered by ProcessorID. ToDictionary throws on a repeated key, so processor and cache
-        /// records must keep distinct key names.
+        /// records must keep distinct key names. A cache with no association, or whose processor
+        /// is not listed, gets no row.
         /// </summary>
         public static List<Dictionary<string, string>> GetProcessors()
         {
@@ -70,8 +71,11 @@ namespace Business.SystemInfo
                 // The association holds WMI object paths, so IDs are matched as substrings of
                 // those paths.
                 Dictionary<string, string> relation = memoryProcessorRelation.Where(x => x["Memory"].ToString().Contains(memory["MemoryID"])).FirstOrDefault();
-                Dictionary<string, string> processor = processors.Where(x => relation["Processor"].ToString().Contains(x["ProcessorID"])).FirstOrDefault();
-                list.Add(processor.Concat(memory).ToDictionary(k => k.Key, v => v.Value));
+                Dictionary<string, string> processor = processors.Where(x => relation != null && relation["Processor"].ToString().Contains(x["ProcessorID"])).FirstOrDefault();
+                if (processor != null)
+                {
+                    list.Add(processor.Concat(memory).ToDictionary(k => k.Key, v => v.Value));
+                }
             }
 
             return list.OrderBy(x => x["ProcessorID"].ToString()).ToList();

@@ -32,7 +32,8 @@ namespace Business.SystemInfo
         /// <summary>
         /// Uses only the first driver record for the device and returns an empty string when there
         /// is none. The first 8 characters of DriverDate are read as yyyyMMdd. For example, a date
-        /// beginning "20150312" with version 6.0.1 gives "6.0.1 03-12-2015".
+        /// beginning "20150312" with version 6.0.1 gives "6.0.1 03-12-2015"; a record without a
+        /// date gives the version alone.
         /// </summary>
         private static string GetDriverInformation(string deviceId)
         {
@@ -41,7 +42,12 @@ namespace Business.SystemInfo
             {
                 foreach (ManagementObject objeto in collection)
                 {
-                    DateTime driverDate = DateTime.ParseExact(Util.GetValue(objeto["DriverDate"]).Substring(0, 8), "yyyyMMdd", new CultureInfo("en-US"));
+                    string date = Util.GetValue(objeto["DriverDate"]);
+                    if (date.Length < 8)
+                    {
+                        return Util.GetValue(objeto["DriverVersion"]);
+                    }
+                    DateTime driverDate = DateTime.ParseExact(date.Substring(0, 8), "yyyyMMdd", new CultureInfo("en-US"));
                     return Util.GetValue(objeto["DriverVersion"]) + " " + driverDate.ToString("MM-dd-yyyy");
                 }
             }

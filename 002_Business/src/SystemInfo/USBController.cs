@@ -12,7 +12,7 @@ namespace Business.SystemInfo
         public static List<Dictionary<string, string>> GetUSB()
         {
             List<Dictionary<string, string>> list = new List<Dictionary<string, string>>();
-            string query = "SELECT * FROM Win";
+            string query = "SELECT * FROM Win32_USBController";
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", query);
             // Query errors are handled here. Whatever was collected before the failure is still
             // returned, possibly an empty list.
