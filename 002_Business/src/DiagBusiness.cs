@@ -717,11 +717,11 @@ namespace Business
 
             foreach(DiagnosticModule d in modules)
             {
-                // Case-insensitive compare. Only modules whose token sorts after "Memory" are
-                // included, so "memory" itself is excluded.
-                if(String.Compare(d.Token, "Memory", true) > 0)
+                // Case-insensitive compare: every module but "memory" is included. A module whose
+                // devices come back as null adds none.
+                if(String.Compare(d.Token, "Memory", true) != 0)
                 {
-                    result.AddRange(this.GetDevices(d.Token));
+                    result.AddRange(this.GetDevices(d.Token) ?? new List<DiagnosticDevice>());
                 }
             }
 
@@ -1070,7 +1070,7 @@ namespace Business
                 else if(name.Contains(LSC_UPDATE_STATUS_ARGS) || name.Contains(LSC_REBOOT_COUNT_ARGS) || name.Contains(LSC_CAN_UPDATE_ARGS))
                 {
                     Process[] processes = null;
-                    processes = Process.GetProcessesByName(LSC_APPLICATION_ID);
+                    processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(LSC_APPLICATION_ID));
                     if(processes != null && processes.Length > 0)
                     {
                         // Only the first matching process is waited on.

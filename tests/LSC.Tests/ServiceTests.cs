@@ -186,6 +186,17 @@ namespace LSC.Tests
                 i.Service("CheckupController", "GetPredictiveInformation").Json);
         }
 
+        // Job 14: a disk without a model has no display name, so the CLI's storage devices are left
+        // out of all devices, which still answers.
+        [Fact]
+        public void AllDevicesLeaveOutAModuleWithADeviceWithoutAName()
+        {
+            var i = new Install();
+            i.Wmi(@"<class name=""Win32_DiskDrive""><instance Model=""Disk A""/><instance Model=""""/></class>");
+
+            Assert.Equal("[]", i.Service("DiagController", "GetAllDevices").Json);
+        }
+
         // Job 15: a method that needs an administrator, run by a user who is not one, goes to the
         // host's elevation with the whole command line, and prints nothing itself.
         [Fact]
