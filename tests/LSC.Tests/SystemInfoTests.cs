@@ -244,6 +244,9 @@ namespace LSC.Tests
             // Each adapter of the example machine is collected, so its return code is no longer INVALID.
             i.Env["LSC_WMI_REPOSITORY"] = Path.Combine(i.App, "wmi-repository.xml");
             Assert.EndsWith("\"ReturnCode\":0}]", i.Service("SecurityController", "GetInternetConnectionInformation").Json);
+            // An Access Connections key without its Path value leaves the adapter listed, with no path.
+            i.Registry(@"HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Access Connections.exe", "Version", "6.0");
+            Assert.Contains("\"AccessConnectionPath\":\"\"", i.Service("SecurityController", "GetInternetConnectionInformation").Json);
         }
     }
 }

@@ -240,10 +240,10 @@ namespace Business.DataAccess
         public string GetAccessConnectionPath()
         {
             string pathOfAccessConnection = "";
-            // When the registry key is missing the path stays an empty string.
+            // When the registry key or its "Path" value is missing the path stays an empty string.
             using (var regKey = WindowsRegistry.RegistryClass.GetRegistry(KeyWindowsRegistry))
             {
-                if (regKey != null)
+                if (regKey != null && regKey.GetValue("Path") != null)
                 {
                     // The key's "Path" value holds the folder; the executable name is appended to
                     // it.
