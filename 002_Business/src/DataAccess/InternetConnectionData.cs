@@ -126,6 +126,7 @@ namespace Business.DataAccess
                             ErrorHandler.getInstance().Handle(exception);
                         }
                     }
+                    queryObjCollections.Dispose();
 
                     // WMI gives the adapter GUID in braces; they are stripped so it can be
                     // compared with the WLAN interface GUID text, which the comparison expects
@@ -182,6 +183,7 @@ namespace Business.DataAccess
                             internetConnection.DriverVersion = Util.GetValue(driveQueryObj["DriverVersion"]);
                             break;
                         }
+                        driveQueryObjs.Dispose();
                     }
                     catch
                     {
@@ -198,6 +200,7 @@ namespace Business.DataAccess
                     ErrorHandler.getInstance().Handle(exception);
                 }
             }
+            queryAdapters.Dispose();
 
             // Wireless interfaces not matched to a listed adapter are added with only name and
             // radio state and ShowPanel false, so radios that WMI omitted still appear.

@@ -39,6 +39,7 @@ namespace Business.SystemInfo
                 properties["DIV"] = "DIV";
                 listEntity.Add(properties);
             }
+            collection.Dispose();
             return listEntity;
         }
 

@@ -89,8 +89,8 @@ namespace Business.SystemInfo
                 // escape character.
                 string wql = "SELECT ScreenHeight, ScreenWidth FROM Win32_DesktopMonitor WHERE PNPDeviceID = " + "\"" + pnPID.Replace(@"\", @"\\") + "\"";
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", wql);
-
-                foreach (ManagementObject wmiObject in searcher.Get())
+                ManagementObjectCollection collection = searcher.Get();
+                foreach (ManagementObject wmiObject in collection)
                 {
                     resolution = wmiObject["ScreenWidth"].ToString() + " x " + wmiObject["ScreenHeight"].ToString();
                     // If there is no display configuration, the dictionary is empty and the key
@@ -98,6 +98,7 @@ namespace Business.SystemInfo
                     // just above.
                     resolution = resolution + (hasBitPerPel ? dic["BitsPerPel"] : "") + dic["DisplayFrequency"];
                 }
+                collection.Dispose();
             }
             catch (Exception)
             {
@@ -122,6 +123,7 @@ namespace Business.SystemInfo
                 dic["BitsPerPel"] = " (" + Util.GetValue(info["BitsPerPel"]) + "-bit)";
                 dic["DisplayFrequency"] = " (" + Util.GetValue(info["DisplayFrequency"]) + "Hz)";
             }
+            collection.Dispose();
 
             return dic;
         }
@@ -139,6 +141,7 @@ namespace Business.SystemInfo
             {
                 monitorName = wmiObject["Description"].ToString();
             }
+            collection.Dispose();
             return monitorName;
         }
 
@@ -157,6 +160,7 @@ namespace Business.SystemInfo
             {
                 signalType = Util.GetValue(wmiObject["VideoInputType"]).Equals("1") ? "Digital" : "Analog";
             }
+            collection.Dispose();
             return signalType;
         }
 

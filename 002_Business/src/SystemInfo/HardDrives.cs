@@ -47,10 +47,11 @@ namespace Business.SystemInfo
 
                     properties["DIV"] = "DIV";
                     list.Add(properties);
-
+                    info.Dispose();
 
 
                 }
+                collection.Dispose();
             }
             catch (Exception ex)
             {
@@ -140,7 +141,9 @@ namespace Business.SystemInfo
                     properties["MasterPasswordCapability"] = Util.GetValue(string.Empty);
                     properties["EraseTime"] = Util.GetValue(string.Empty);
                     properties["ExcessivePasswordAttempts"] = Util.GetValue(string.Empty);
+                    info.Dispose();
                 }
+                collection.Dispose();
             }
             catch (Exception e)
             {
@@ -258,8 +261,10 @@ namespace Business.SystemInfo
                     else
                         properties["StartStopCount"] = string.Empty;
 
+                    info.Dispose();
                     break;
                 }
+                collection.Dispose();
             }
             catch (ManagementException ex)
             {

@@ -186,11 +186,16 @@ namespace Business.SystemInfo {
                             }
                         }
                     }
+                    inPutValues.Dispose();
                 }
             }
             catch (Exception)
             {
 
+            }
+            finally
+            {
+                method.Dispose();
             }
             return list;
         }

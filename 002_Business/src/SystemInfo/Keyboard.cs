@@ -35,6 +35,7 @@ namespace Business.SystemInfo {
                 outResult["DIV"] = "DIV";
                 list.Add(outResult);
             }
+            searchCollection.Dispose();
             return list;
         }
         /// <summary>

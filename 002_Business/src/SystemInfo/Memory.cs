@@ -119,6 +119,7 @@ namespace Business.SystemInfo {
                 outResult["DIV"] = "DIV";
                 list.Add(outResult);
             }
+            searchCollection.Dispose();
             
             return list;
         }
@@ -148,6 +149,7 @@ namespace Business.SystemInfo {
                 // the dictionary at all.
                 break;
             }
+            searchCollection.Dispose();
         }
         /// <summary>
         /// Get maximum supported memory.

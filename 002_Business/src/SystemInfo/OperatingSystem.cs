@@ -91,6 +91,7 @@ namespace Business.SystemInfo
                 properties["DIV"] = "DIV";
                 list.Add(properties);
             }
+            collection.Dispose();
 
             return list;
         }

@@ -26,6 +26,7 @@ namespace Business.SystemInfo
                 properties["DIV"] = "DIV";
                 list.Add(properties);
             }
+            collection.Dispose();
             return list;
         }
 

@@ -30,7 +30,9 @@ namespace Business.SystemInfo
                     properties["DeviceVersion"] = Util.GetValue(string.Empty);
                     properties["DIV"] = "DIV";
                     list.Add(properties);
+                    objeto.Dispose();
                 }
+                collection.Dispose();
             }
             catch (Exception exception)
             {
