@@ -168,7 +168,7 @@ namespace Business
             String dateEvent;
             foreach (var item in listlog)
             {
-                dateEvent = item.DateEvent.ToString("MM/dd/yyyy");
+                dateEvent = item.DateEvent.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                 if (!counter.ContainsKey(dateEvent))
                 {
                     counter.Add(dateEvent, 0);

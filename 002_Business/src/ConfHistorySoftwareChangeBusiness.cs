@@ -266,7 +266,7 @@ namespace Business
                 if (log != null)
                 {
                     // The day key is month first, so 03/05/2024 means 5 March.
-                    date = log.Date.ToString("MM/dd/yyyy");
+                    date = log.Date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
                     if (!logDate.ContainsKey(date))
                     {
                         logDate[date] = 0;

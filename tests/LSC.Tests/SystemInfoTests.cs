@@ -66,22 +66,31 @@ namespace LSC.Tests
 
         // A driver record without a date gives the driver's version alone.
         [Fact]
-        public void SoundCardAndKeyboardDriversWithoutADateGiveTheirVersion()
+        public void DriversWithoutADateGiveTheirVersion()
         {
             var i = new Install();
             i.Wmi(@"<class name=""Win32_SoundDevice""><instance Caption=""Audio"" DeviceID=""HDAUDIO\FUNC_01"" Manufacturer=""Audio Maker""/></class>
                     <class name=""Win32_Keyboard""><instance DeviceID=""HID\KBD"" Description=""HID Keyboard Device""/></class>
+                    <class name=""Win32_PointingDevice""><instance DeviceId=""HID\MOU"" Name=""Touchpad"" Manufacturer=""Pad Maker""/></class>
+                    <class name=""Win32_VideoController""><instance Caption=""Graphics"" Name=""Graphics"" PNPDeviceID=""PCI\VEN_8086"" AdapterRAM=""0"" AdapterCompatibility=""Chip Maker"" DriverVersion=""31.0.101""/></class>
                     <class name=""Win32_PnPSignedDriver"">
                       <property name=""DriverDate"" type=""datetime""/>
                       <instance DeviceID=""HDAUDIO\FUNC_01"" DriverVersion=""6.0.9225.1""/>
                       <instance DeviceID=""HID\KBD"" DriverVersion=""10.0.19041.1"" Manufacturer=""(Standard keyboards)""/>
+                      <instance DeviceID=""HID\MOU"" DriverVersion=""19.5.1"" InfName=""mouhid.inf""/>
+                      <instance DeviceID=""PCI\VEN_8086"" DriverVersion=""31.0.101""/>
                     </class>");
 
             var card = i.Service("Namespace", "WMIController", "GetSystemInfoSoundCard").Rows.Single();
             var keyboard = i.Service("Namespace", "WMIController", "GetSystemInfoKeyboard").Rows.Single();
+            var mouse = i.Service("Namespace", "WMIController", "GetSystemInfoMouse").Rows.Single();
+            var video = i.Service("Namespace", "WMIController", "GetSystemInfoVideoCard").Rows.Single();
 
             Assert.Equal("6.0.9225.1", card["DriverVersion"]);
             Assert.Equal("10.0.19041.1", keyboard["DriverVersion"]);
+            Assert.Equal("19.5.1", mouse["DriverVersion"]);
+            Assert.Equal("mouhid.inf", mouse["Driver"]);
+            Assert.Equal("31.0.101", video["DriverVersion"]);
         }
 
         [Fact]

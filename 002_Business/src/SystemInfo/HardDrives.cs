@@ -240,16 +240,17 @@ namespace Business.SystemInfo
                         properties["UltraDMACRCErrors"] = string.Empty;
                     if (smartdata.Attributes.Where(a => a.AttributeType == SmartAttributeType.AirflowTemperatureWDC).Count() > 0)
                     {
-                        // The maximum and minimum lifetime fields both take the same attribute's
-                        // current value.
-                        properties["SMARTMaximumTemperatureLifetime"] = smartdata.Attributes.Where(a => a.AttributeType == SmartAttributeType.AirflowTemperatureWDC).Single().Value.ToString();
+                        // The raw bytes follow the worst value in VendorData: raw byte 0 is the
+                        // current temperature, 2 the lowest and 3 the highest, as at offsets 199
+                        // and 202 above.
+                        properties["SMARTMaximumTemperatureLifetime"] = smartdata.Attributes.Where(a => a.AttributeType == SmartAttributeType.AirflowTemperatureWDC).Single().VendorData[4].ToString();
                     }
                     else
                         properties["SMARTMaximumTemperatureLifetime"] = string.Empty;
 
                     if (smartdata.Attributes.Where(a => a.AttributeType == SmartAttributeType.AirflowTemperatureWDC).Count() > 0)
                     {
-                        properties["SMARTMinimumTemperatureLifetime"] = smartdata.Attributes.Where(a => a.AttributeType == SmartAttributeType.AirflowTemperatureWDC).Single().Value.ToString();
+                        properties["SMARTMinimumTemperatureLifetime"] = smartdata.Attributes.Where(a => a.AttributeType == SmartAttributeType.AirflowTemperatureWDC).Single().VendorData[3].ToString();
                     }
                     else
                         properties["SMARTMinimumTemperatureLifetime"] = string.Empty;

@@ -49,10 +49,15 @@ namespace Business.SystemInfo {
             {
                 foreach (ManagementObject reportDriver in searchCollectionDriver)
                 {
-                    // The first 8 characters of the CIM datetime are read as yyyyMMdd. A shorter
-                    // value throws, which aborts the whole GetMouse call.
-                    DateTime dateTime = DateTime.ParseExact(Util.GetValue(reportDriver["DriverDate"]).Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US"));
-                    properties["DriverVersion"] = Util.GetValue(reportDriver["DriverVersion"]) + " " + dateTime.ToString("MM-dd-yyyy");
+                    // The first 8 characters of the CIM datetime are read as yyyyMMdd. A record
+                    // without a date gives the version alone.
+                    string driverDate = Util.GetValue(reportDriver["DriverDate"]);
+                    properties["DriverVersion"] = Util.GetValue(reportDriver["DriverVersion"]);
+                    if (driverDate.Length >= 8)
+                    {
+                        DateTime dateTime = DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US"));
+                        properties["DriverVersion"] = Util.GetValue(reportDriver["DriverVersion"]) + " " + dateTime.ToString("MM-dd-yyyy");
+                    }
                     properties["Driver"] = Util.GetValue(reportDriver["InfName"]);
                     // DriverPath gets whatever Util.GetValue returns for an empty string.
                     properties["DriverPath"] = Util.GetValue(string.Empty);

@@ -35,7 +35,8 @@ namespace Business.SystemInfo
 
         /// <summary>
         /// Uses only the first driver record for the device and returns an empty string when there
-        /// is none. The first 8 characters of DriverDate are read as yyyyMMdd, as SoundCard does.
+        /// is none. The first 8 characters of DriverDate are read as yyyyMMdd, as SoundCard does; a
+        /// record without a date gives the version alone.
         /// </summary>
         private static string GetDriverInformation(string deviceId)
         {
@@ -44,7 +45,12 @@ namespace Business.SystemInfo
             {
                 foreach (ManagementObject objeto in collection)
                 {
-                    DateTime driverDate = DateTime.ParseExact(Util.GetValue(objeto["DriverDate"]).Substring(0, 8), "yyyyMMdd", new CultureInfo("en-US"));
+                    string date = Util.GetValue(objeto["DriverDate"]);
+                    if (date.Length < 8)
+                    {
+                        return Util.GetValue(objeto["DriverVersion"]);
+                    }
+                    DateTime driverDate = DateTime.ParseExact(date.Substring(0, 8), "yyyyMMdd", new CultureInfo("en-US"));
                     return Util.GetValue(objeto["DriverVersion"]) + " " + driverDate.ToString("MM-dd-yyyy");
                 }
             }
