@@ -201,7 +201,7 @@ namespace LSCService
             System.Diagnostics.ProcessStartInfo pri = new System.Diagnostics.ProcessStartInfo();
             pri.FileName = System.IO.Path.Combine(Util.LSCAppPath, "LSCService32.exe");
             // Quoting restores each argument intact in the child process's args array.
-            pri.Arguments = string.Join(" ", args.Concat(Environment.GetCommandLineArgs().Skip(1).Where(x => x.Contains("APPDATA="))).Select(QuoteArgument));
+            pri.Arguments = string.Join(" ", WithAppDataArgument(args).Select(QuoteArgument));
             pri.CreateNoWindow = false;
             pri.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
             pri.UseShellExecute = false;
@@ -216,6 +216,14 @@ namespace LSCService
             }
 
             Console.WriteLine(result);
+        }
+
+        /// <summary>
+        /// The args with this process's APPDATA= argument, which init removed from them, added last.
+        /// </summary>
+        private static string[] WithAppDataArgument(string[] args)
+        {
+            return args.Concat(Environment.GetCommandLineArgs().Skip(1).Where(x => x.Contains("APPDATA="))).ToArray();
         }
 
         private static string QuoteArgument(string arg)
@@ -298,7 +306,7 @@ namespace LSCService
             {
                 // A new elevated copy gets the full args, including the Namespace marker and the
                 // APPDATA= argument, and this process prints nothing itself.
-                Util.RunAsAdministrator(System.IO.Path.Combine(Util.LSCAppPath, "LSCService.exe"), args.Concat(Environment.GetCommandLineArgs().Skip(1).Where(x => x.Contains("APPDATA="))).ToArray());
+                Util.RunAsAdministrator(System.IO.Path.Combine(Util.LSCAppPath, "LSCService.exe"), WithAppDataArgument(args));
             }
             else
             {
