@@ -36,7 +36,7 @@ namespace Business.SystemInfo
         /// beginning "20150312" with version 6.0.1 gives "6.0.1 03-12-2015"; a record without a
         /// date gives the version alone.
         /// </summary>
-        private static string GetDriverInformation(string deviceId)
+        internal static string GetDriverInformation(string deviceId)
         {
             ManagementObjectCollection collection = Util.GetDriverInformationById(deviceId);
             if (collection != null)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.Management;
-using System.Globalization;
 
 namespace Business.SystemInfo
 {
@@ -26,35 +25,12 @@ namespace Business.SystemInfo
                 properties["VideoCardMemory"] = Util.GetValue(objeto["AdapterRAM"]);
                 properties["DriverProvider"] = Util.GetValue(objeto["AdapterCompatibility"]);
                 properties["DriverVersionOnly"] = Util.GetValue(objeto["DriverVersion"]);
-                properties["DriverVersion"] = GetDriverInformation(Util.GetValue(objeto["PNPDeviceID"]));
+                // The driver record is read as SoundCard reads it.
+                properties["DriverVersion"] = SoundCard.GetDriverInformation(Util.GetValue(objeto["PNPDeviceID"]));
                 properties["DIV"] = "DIV";
                 list.Add(properties);
             }
             return list;
-        }
-
-        /// <summary>
-        /// Uses only the first driver record for the device and returns an empty string when there
-        /// is none. The first 8 characters of DriverDate are read as yyyyMMdd, as SoundCard does; a
-        /// record without a date gives the version alone.
-        /// </summary>
-        private static string GetDriverInformation(string deviceId)
-        {
-            ManagementObjectCollection collection = Util.GetDriverInformationById(deviceId);
-            if (collection != null)
-            {
-                foreach (ManagementObject objeto in collection)
-                {
-                    string date = Util.GetValue(objeto["DriverDate"]);
-                    if (date.Length < 8)
-                    {
-                        return Util.GetValue(objeto["DriverVersion"]);
-                    }
-                    DateTime driverDate = DateTime.ParseExact(date.Substring(0, 8), "yyyyMMdd", new CultureInfo("en-US"));
-                    return Util.GetValue(objeto["DriverVersion"]) + " " + driverDate.ToString("MM-dd-yyyy");
-                }
-            }
-            return string.Empty;
         }
 
     }
