@@ -271,6 +271,7 @@ namespace Business.DataAccess
             string queryStringAdapters = "SELECT * FROM Win32_NetworkAdapter WHERE NetConnectionID IS NOT NULL AND NOT Description LIKE '%VPN%'";
             ManagementObjectSearcher searcherAdapters = new ManagementObjectSearcher(queryStringAdapters);
             ManagementObjectCollection queryAdapters = searcherAdapters.Get();
+            searcherAdapters.Dispose();
             return queryAdapters;
         }
 
@@ -288,6 +289,7 @@ namespace Business.DataAccess
             string queryStringSignedDrivers = "SELECT * FROM Win32_PnPSignedDriver WHERE DeviceId = '" + deviceId.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
             ManagementObjectSearcher searcherSignedDrivers = new ManagementObjectSearcher(@"root\CIMV2", queryStringSignedDrivers);
             ManagementObjectCollection driveQueryObjs = searcherSignedDrivers.Get();
+            searcherSignedDrivers.Dispose();
             return driveQueryObjs;
         }
     }

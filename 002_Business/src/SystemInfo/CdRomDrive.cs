@@ -40,6 +40,7 @@ namespace Business.SystemInfo
                 listEntity.Add(properties);
             }
             collection.Dispose();
+            searcher.Dispose();
             return listEntity;
         }
 

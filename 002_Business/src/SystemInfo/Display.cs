@@ -64,6 +64,7 @@ namespace Business.SystemInfo
                     display.PreferredMode = GetScreenResolution(display.Pnp, false);
                     listDisplay.Add(display);
                 }
+                searcher.Dispose();
             }
             catch(Exception ex)
             {
@@ -99,6 +100,7 @@ namespace Business.SystemInfo
                     resolution = resolution + (hasBitPerPel ? dic["BitsPerPel"] : "") + dic["DisplayFrequency"];
                 }
                 collection.Dispose();
+                searcher.Dispose();
             }
             catch (Exception)
             {
@@ -124,6 +126,7 @@ namespace Business.SystemInfo
                 dic["DisplayFrequency"] = " (" + Util.GetValue(info["DisplayFrequency"]) + "Hz)";
             }
             collection.Dispose();
+            searcher.Dispose();
 
             return dic;
         }
@@ -142,6 +145,7 @@ namespace Business.SystemInfo
                 monitorName = wmiObject["Description"].ToString();
             }
             collection.Dispose();
+            searcher.Dispose();
             return monitorName;
         }
 
@@ -161,6 +165,7 @@ namespace Business.SystemInfo
                 signalType = Util.GetValue(wmiObject["VideoInputType"]).Equals("1") ? "Digital" : "Analog";
             }
             collection.Dispose();
+            searcher.Dispose();
             return signalType;
         }
 

@@ -52,6 +52,7 @@ namespace Business.SystemInfo
 
                 }
                 collection.Dispose();
+                searcher.Dispose();
             }
             catch (Exception ex)
             {
@@ -144,6 +145,7 @@ namespace Business.SystemInfo
                     info.Dispose();
                 }
                 collection.Dispose();
+                searcher.Dispose();
             }
             catch (Exception e)
             {
@@ -266,6 +268,7 @@ namespace Business.SystemInfo
                     break;
                 }
                 collection.Dispose();
+                searcher.Dispose();
             }
             catch (ManagementException ex)
             {

@@ -77,6 +77,7 @@ namespace Business.SystemInfo {
                         rValue = "DisplayName";
                         inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                         inPutValues["sValueName"] = rValue;
+                        outMBO?.Dispose();
                         outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);//Validating if is not null the execution
                         // A subkey without a readable DisplayName is skipped entirely, so no
                         // further value reads are made for it.
@@ -100,6 +101,7 @@ namespace Business.SystemInfo {
                                 rValue = "DisplayVersion";
                                 inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                                 inPutValues["sValueName"] = rValue;
+                                outMBO?.Dispose();
                                 outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);
 
 
@@ -127,6 +129,7 @@ namespace Business.SystemInfo {
                                 rValue = "Publisher";
                                 inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                                 inPutValues["sValueName"] = rValue;
+                                outMBO?.Dispose();
                                 outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);
                                 try
                                 {
@@ -148,6 +151,7 @@ namespace Business.SystemInfo {
                                 rValue = "InstallDate";
                                 inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                                 inPutValues["sValueName"] = rValue;
+                                outMBO?.Dispose();
                                 outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);
                                 try
                                 {
@@ -186,6 +190,7 @@ namespace Business.SystemInfo {
                             }
                         }
                     }
+                    outMBO?.Dispose();
                     inPutValues.Dispose();
                 }
             }

@@ -36,6 +36,7 @@ namespace Business.SystemInfo {
                 list.Add(outResult);
             }
             searchCollection.Dispose();
+            searcher.Dispose();
             return list;
         }
         /// <summary>

@@ -120,6 +120,7 @@ namespace Business.SystemInfo {
                 list.Add(outResult);
             }
             searchCollection.Dispose();
+            searcher.Dispose();
             
             return list;
         }
@@ -150,6 +151,7 @@ namespace Business.SystemInfo {
                 break;
             }
             searchCollection.Dispose();
+            searcher.Dispose();
         }
         /// <summary>
         /// Get maximum supported memory.

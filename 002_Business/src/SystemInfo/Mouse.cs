@@ -34,6 +34,8 @@ namespace Business.SystemInfo {
                 outResult["DIV"] = "DIV";
                 list.Add(outResult);
             }
+            searchCollection.Dispose();
+            searcher.Dispose();
             return list;
         }
         

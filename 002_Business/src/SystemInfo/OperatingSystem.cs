@@ -92,6 +92,7 @@ namespace Business.SystemInfo
                 list.Add(properties);
             }
             collection.Dispose();
+            searcher.Dispose();
 
             return list;
         }
@@ -160,6 +161,8 @@ namespace Business.SystemInfo
                         properties["AssessmentDate"] = GetAssessmentDate();
                     }
                 }
+                collection.Dispose();
+                searcher.Dispose();
             }
             catch (Exception exception)
             {

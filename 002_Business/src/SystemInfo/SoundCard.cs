@@ -27,6 +27,7 @@ namespace Business.SystemInfo
                 list.Add(properties);
             }
             collection.Dispose();
+            searcher.Dispose();
             return list;
         }
 

@@ -38,6 +38,10 @@ namespace Business.SystemInfo
             {
                 ErrorHandler.getInstance().Handle(exception);
             }
+            finally
+            {
+                searcher.Dispose();
+            }
 
             return list;
         }

@@ -30,6 +30,8 @@ namespace Business.SystemInfo
                 properties["DIV"] = "DIV";
                 list.Add(properties);
             }
+            collection.Dispose();
+            searcher.Dispose();
             return list;
         }
 
