@@ -81,9 +81,10 @@ namespace Business
             //for each property atribute
             foreach (PropertyInfo prop in props)
             {
-                if (prop.GetValue(alert, null) != null)
+                object propertyValue = prop.GetValue(alert, null);
+                if (propertyValue != null)
                 {
-                    value = prop.GetValue(alert, null) is bool ? Convert.ToInt32(prop.GetValue(alert, null)).ToString() : prop.GetValue(alert, null).ToString();
+                    value = propertyValue is bool ? Convert.ToInt32(propertyValue).ToString() : propertyValue.ToString();
                 }
                 else
                 {

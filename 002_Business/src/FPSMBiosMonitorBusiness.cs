@@ -225,11 +225,12 @@ namespace Business
             FPSMBiosInfo fpsmInfo = GetInformation();
             // Manufacturer and MachineType are upper-cased before the compare, as in the family
             // checks.
+            string machineType = StringUtil.ToUpper(fpsmInfo.MachineType);
             if (StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.Manufacturer), MANUFACTURER_EVRITRA) ||
-                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "LENOVOCONSUMER") ||
-                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "IDEAPAD") ||
-                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "THINK") ||
-                StringUtil.Equals(StringUtil.ToUpper(fpsmInfo.MachineType), "THINKPAD"))
+                StringUtil.Equals(machineType, "LENOVOCONSUMER") ||
+                StringUtil.Equals(machineType, "IDEAPAD") ||
+                StringUtil.Equals(machineType, "THINK") ||
+                StringUtil.Equals(machineType, "THINKPAD"))
             {
                 Logger.getInstance().info("LSC detected system as a Evritra Machine");
                 isEvritra = true;
