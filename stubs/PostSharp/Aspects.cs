@@ -1,5 +1,5 @@
 // Stand-in for PostSharp's PostSharp.Aspects (OnMethodBoundaryAspect, MethodExecutionArgs, Arguments):
-// only what 001_Aspect uses. No weaver runs, so the aspect's methods are never called.
+// only what Aspect uses. No weaver runs, so the aspect's methods are never called.
 using System;
 using System.Collections;
 using System.Collections.Generic;
