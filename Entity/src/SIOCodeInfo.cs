@@ -33,7 +33,7 @@ namespace Entity
         /// </summary>
         public SIOCodeInfo Clone()
         {
-            var cloned = new SIOCodeInfo
+            return new SIOCodeInfo
             {
                 Code = Code,
                 Description = Description,
@@ -43,7 +43,6 @@ namespace Entity
                 WasRead = WasRead,
                 ReturnCode = ReturnCode
             };
-            return cloned;
         }
 
         public SIOCodeInfo()
