@@ -123,25 +123,25 @@ namespace Data
             switch (type.ToUpperInvariant())
             {
                 case "12-BIT FAT":
-                    return (MBRPartitionType)0x01;
+                    return MBRPartitionType.Fat12;
                 case "16-BIT FAT":
-                    return (MBRPartitionType)0x04;
+                    return MBRPartitionType.Fat16;
                 case "EXTENDED PARTITION":
-                    return (MBRPartitionType)0x05;
+                    return MBRPartitionType.Extended;
                 case "MS-DOS V4 HUGE":
-                    return (MBRPartitionType)0x06;
+                    return MBRPartitionType.Huge;
                 case "INSTALLABLE FILE SYSTEM":
-                    return (MBRPartitionType)0x07;
+                    return MBRPartitionType.InstallableFileSystem;
                 case "OS/2 BOOT MANAGER":
-                    return (MBRPartitionType)0x0A;
+                    return MBRPartitionType.OS2BootManager;
                 case "WIN95 W/EXTENDED INT 13":
-                    return (MBRPartitionType)0x0C;
+                    return MBRPartitionType.Fat32LBA;
                 case "EXTENDED W/EXTENDED INT 13":
-                    return (MBRPartitionType)0x0F;
+                    return MBRPartitionType.ExtendedLBA;
                 case "LOGICAL DISK MANAGER":
-                    return (MBRPartitionType)0x42;
+                    return MBRPartitionType.LogicalDiskManager;
                 default:
-                    return (MBRPartitionType)0x00;
+                    return MBRPartitionType.EntryUnused;
             }
         }
 
