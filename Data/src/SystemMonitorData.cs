@@ -110,8 +110,8 @@ namespace Data
                     {
                         Code = code,
                         Description = "sio_invalid",
-                        Type = (SIOTypeEnum)unchecked((SIOTypeEnum)(-1)),
-                        Category = (SIOCategoryEnum)unchecked((SIOCategoryEnum)(-1)),
+                        Type = SIOTypeEnum.NONE,
+                        Category = SIOCategoryEnum.NONE,
                         ReturnCode = SIOCodeInfo.SIOCodeInfoReturnCode.INVALID
                     };
                 }
