@@ -141,9 +141,9 @@ namespace Data
                 isASuperIOCodeMatch = true;
                 for (int i = 0; i < pattern.Length && isASuperIOCodeMatch != false; i++)
                 {
-                    char a = char.ToLowerInvariant(code[i]);
-                    char b = char.ToLowerInvariant(pattern[i]);
-                    if(b != '_' && b != a)
+                    char codeChar = char.ToLowerInvariant(code[i]);
+                    char patternChar = char.ToLowerInvariant(pattern[i]);
+                    if(patternChar != '_' && patternChar != codeChar)
                     {
                         isASuperIOCodeMatch = false;
                     }
