@@ -110,8 +110,8 @@ namespace Data
                     {
                         Code = code,
                         Description = "sio_invalid",
-                        Type = (SIOTypeEnum)unchecked((SIOTypeEnum)(-1)),
-                        Category = (SIOCategoryEnum)unchecked((SIOCategoryEnum)(-1)),
+                        Type = SIOTypeEnum.NONE,
+                        Category = SIOCategoryEnum.NONE,
                         ReturnCode = SIOCodeInfo.SIOCodeInfoReturnCode.INVALID
                     };
                 }
@@ -141,9 +141,9 @@ namespace Data
                 isASuperIOCodeMatch = true;
                 for (int i = 0; i < pattern.Length && isASuperIOCodeMatch != false; i++)
                 {
-                    char a = char.ToLowerInvariant(code[i]);
-                    char b = char.ToLowerInvariant(pattern[i]);
-                    if(b != '_' && b != a)
+                    char codeChar = char.ToLowerInvariant(code[i]);
+                    char patternChar = char.ToLowerInvariant(pattern[i]);
+                    if(patternChar != '_' && patternChar != codeChar)
                     {
                         isASuperIOCodeMatch = false;
                     }
