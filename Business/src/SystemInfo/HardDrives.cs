@@ -68,9 +68,8 @@ namespace Business.SystemInfo
         private static void GetInformationPartitions(List<Dictionary<String, String>> list, double sizeHardDrive, Dictionary<String, String> properties, int index, int disk_index)
         {
 
-            List<Dictionary<String, String>> jiaLst = new List<Dictionary<string, string>>();
-            jiaLst = HardDriveBusiness.GetLogicalDisks();
-            foreach (Dictionary<String, String> item in jiaLst)
+            List<Dictionary<String, String>> logicalDisks = HardDriveBusiness.GetLogicalDisks();
+            foreach (Dictionary<String, String> item in logicalDisks)
             {
                 if (StringUtil.Equals(item["Part_Index"], index.ToString()) && StringUtil.Equals(item["Dsk_Index"], disk_index.ToString()))
                 {
