@@ -23,7 +23,7 @@ namespace Business.SystemInfo
             String requestWMI = "SELECT * FROM Win32_DiskPartition WHERE BootPartition = 'False' ";
 
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", requestWMI);
-            String isDif = "";
+            String diskIndex = "";
 
             try
             {
@@ -31,17 +31,17 @@ namespace Business.SystemInfo
                 foreach (ManagementObject info in collection)
                 {
                     Dictionary<String, String> properties = new Dictionary<string, string>();
-                    if (!StringUtil.Equals(isDif, Util.GetValue(info["DiskIndex"])))
+                    if (!StringUtil.Equals(diskIndex, Util.GetValue(info["DiskIndex"])))
                     {
-                        isDif = Util.GetValue(info["DiskIndex"]);
+                        diskIndex = Util.GetValue(info["DiskIndex"]);
                         // sizeHardDrive is always 0 and is not read by the callee.
-                        GetInformationHD(sizeHardDrive, properties, isDif);
+                        GetInformationHD(sizeHardDrive, properties, diskIndex);
                     }
-                    String caption = Util.GetValue(info["Index"]);
+                    String partitionIndex = Util.GetValue(info["Index"]);
 
                     // Index and DiskIndex must parse as integers, or the loop ends in the error
                     // handler with the partitions collected so far.
-                    GetInformationPartitions(list, sizeHardDrive, properties, int.Parse(caption), int.Parse(isDif));
+                    GetInformationPartitions(list, sizeHardDrive, properties, int.Parse(partitionIndex), int.Parse(diskIndex));
 
 
 
@@ -98,12 +98,12 @@ namespace Business.SystemInfo
 
         }
 
-        private static void GetInformationHD(long sizeHardDrive, Dictionary<String, String> properties, String caption)
+        private static void GetInformationHD(long sizeHardDrive, Dictionary<String, String> properties, String diskIndex)
         {
 
             // Only drives whose InterfaceType is IDE get details, so other interfaces leave the
             // entry with partition data only.
-            String query = "SELECT * FROM Win32_DiskDrive WHERE InterfaceType='IDE' and Index = '" + caption + "'";
+            String query = "SELECT * FROM Win32_DiskDrive WHERE InterfaceType='IDE' and Index = '" + diskIndex + "'";
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", query);
             try
             {
@@ -120,10 +120,10 @@ namespace Business.SystemInfo
                     properties["SerialNumber"] = Util.GetValue(info["SerialNumber"]);
                     properties["FirmwareRevision"] = Util.GetValue(info["FirmwareRevision"]);
                     properties["Size"] = Util.ConvertBytesToAppropriateUnit((decimal)Util.GetValueFloat(info["Size"]));
-                    decimal sizeGB = decimal.Parse(Util.GetValue(info["Size"]));
+                    decimal sizeBytes = decimal.Parse(Util.GetValue(info["Size"]));
                     // Marketed size uses decimal units, for example 500107862016 bytes gives 500GB
                     // with the "n0" format.
-                    decimal GB = sizeGB / 1000 / 1000 / 1000;
+                    decimal GB = sizeBytes / 1000 / 1000 / 1000;
                     string GBS = GB.ToString("n0");
                     properties["MarketedSize"] = GBS + "GB";
                     properties["CacheSize"] = Util.GetValue(string.Empty);
