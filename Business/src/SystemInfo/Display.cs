@@ -84,8 +84,7 @@ namespace Business.SystemInfo
 
             try
             {
-                Dictionary<String, String> dic = new Dictionary<String, String>();
-                dic = GetScreenFrequency();
+                Dictionary<String, String> dic = GetScreenFrequency();
                 // Backslashes are doubled because WQL string literals treat the backslash as an
                 // escape character.
                 string wql = "SELECT ScreenHeight, ScreenWidth FROM Win32_DesktopMonitor WHERE PNPDeviceID = " + "\"" + pnPID.Replace(@"\", @"\\") + "\"";
