@@ -69,13 +69,13 @@ namespace Business.SystemInfo {
         public static List<Dictionary<string, string>> GetMemory(){
             List<Dictionary<string, string>> list = new List<Dictionary<string, string>>();
             // Reported maximum in bytes. It is overridden below on non-64-bit systems.
-            decimal maximumSupportedMemory = (decimal)((new MemoryMonitorBusiness(new DataFactory()).GetInformation()).maxMemory);
+            decimal maximumSupportedMemory = new MemoryMonitorBusiness(new DataFactory()).GetInformation().maxMemory;
             //Sometimes the information reported is not correct according to the operative system
             if (!new MachineMonitorBusiness(new DataFactory()).Is64Bits())
             {
                 // 4 * 1024^3 = 4294967296 bytes. The long literals avoid int overflow during the
                 // multiplication.
-                maximumSupportedMemory = (long)(4L * 1024L * 1024L * 1024L);
+                maximumSupportedMemory = 4L * 1024L * 1024L * 1024L;
             }
             string maxMemory = Util.ConvertBytesToAppropriateUnit(maximumSupportedMemory);
 
