@@ -18,9 +18,9 @@ namespace Business.DataAccess
             {
                 //Retrieve information from System Restore WMI
                 string query = "SELECT * FROM SystemRestore ";
-                ManagementObjectSearcher map = new ManagementObjectSearcher(@"root\DEFAULT", query);
-                using (map)
-                using (ManagementObjectCollection restorePoints = map.Get())
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\DEFAULT", query);
+                using (searcher)
+                using (ManagementObjectCollection restorePoints = searcher.Get())
                     if (restorePoints.Count > 0) result = false; //System Restore is enabled
             }
             catch (Exception e)
