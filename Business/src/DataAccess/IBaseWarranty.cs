@@ -524,10 +524,10 @@ namespace Business.DataAccess
                 if (!string.IsNullOrEmpty(serialNumber))
                 {
                     string protocol = useHTTPS ? HTTPSPROTOCOL : HTTPPROTOCOL;
-                    string warrantyForm1Name = GetXmlRootAttributeName(typeof(IBaseWarrantyOutputForm));
+                    string outputFormName = GetXmlRootAttributeName(typeof(IBaseWarrantyOutputForm));
                     string inputFormName = GetXmlRootAttributeName(typeof(IBaseWarrantyInputForm));
 
-                    if (!string.IsNullOrEmpty(warrantyForm1Name) && !string.IsNullOrEmpty(inputFormName))
+                    if (!string.IsNullOrEmpty(outputFormName) && !string.IsNullOrEmpty(inputFormName))
                     {
                         WebRequest webRequest = WebRequest.Create(protocol + IBASEQUERYURL);
                         // A null product number becomes an empty product element. The serial
@@ -568,7 +568,7 @@ namespace Business.DataAccess
                                 // XmlRoot names. The reader is already on the root element, so
                                 // Deserialize starts from it.
                                 if (
-                                    string.Compare(warrantyForm1Name, xml.Name, true) == 0)
+                                    string.Compare(outputFormName, xml.Name, true) == 0)
                                 {
                                     serializer = new XmlSerializer(typeof(IBaseWarrantyOutputForm));
                                 }
