@@ -175,15 +175,15 @@ namespace Business.DataAccess
                     // the adapter.
                     try
                     {
-                        ManagementObjectCollection driveQueryObjs = QuerySignedDrivers(pnpDeviceId);
-                        foreach (ManagementObject driveQueryObj in driveQueryObjs)
+                        ManagementObjectCollection driverQueryObjs = QuerySignedDrivers(pnpDeviceId);
+                        foreach (ManagementObject driverQueryObj in driverQueryObjs)
                         {
                             // Only the first signed-driver row is used.
-                            internetConnection.DriverProvider = Util.GetValue(driveQueryObj["DriverProviderName"]);
-                            internetConnection.DriverVersion = Util.GetValue(driveQueryObj["DriverVersion"]);
+                            internetConnection.DriverProvider = Util.GetValue(driverQueryObj["DriverProviderName"]);
+                            internetConnection.DriverVersion = Util.GetValue(driverQueryObj["DriverVersion"]);
                             break;
                         }
-                        driveQueryObjs.Dispose();
+                        driverQueryObjs.Dispose();
                     }
                     catch
                     {
@@ -288,9 +288,9 @@ namespace Business.DataAccess
             // special; PnP device IDs contain backslashes, e.g. a single backslash becomes two.
             string queryStringSignedDrivers = "SELECT * FROM Win32_PnPSignedDriver WHERE DeviceId = '" + deviceId.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
             ManagementObjectSearcher searcherSignedDrivers = new ManagementObjectSearcher(@"root\CIMV2", queryStringSignedDrivers);
-            ManagementObjectCollection driveQueryObjs = searcherSignedDrivers.Get();
+            ManagementObjectCollection driverQueryObjs = searcherSignedDrivers.Get();
             searcherSignedDrivers.Dispose();
-            return driveQueryObjs;
+            return driverQueryObjs;
         }
     }
 }
