@@ -59,9 +59,9 @@ namespace Business.SystemInfo
                     // DriverDate is in CIM datetime form, whose first 8 characters are yyyyMMdd,
                     // for example "20150310000000.******+000" becomes 03-10-2015. A value of 8
                     // characters or fewer falls back to the current date.
-                    DateTime driver = (driverDate.Length > 8 ? DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US")) : DateTime.Now);
+                    DateTime dateTime = (driverDate.Length > 8 ? DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US")) : DateTime.Now);
 
-                    properties["SpecificationVersion"] = Util.GetValue(info["DriverVersion"]) + " " + driver.ToString("MM-dd-yyyy");                    
+                    properties["SpecificationVersion"] = Util.GetValue(info["DriverVersion"]) + " " + dateTime.ToString("MM-dd-yyyy");                    
                     break;
                 }
             }
