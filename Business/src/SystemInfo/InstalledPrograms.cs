@@ -44,12 +44,12 @@ namespace Business.SystemInfo {
             ManagementScope scope = new ManagementScope("\\\\" + Environment.MachineName + "\\root\\default");
             scope.Connect();
             ManagementPath path = new ManagementPath("StdRegProv");
-            ManagementClass method = new ManagementClass(scope, path, null);
+            ManagementClass registryProvider = new ManagementClass(scope, path, null);
             // The third slot is an output argument that EnumKey fills with the subkey names. The
             // same root value is used for GetStringValue below, so subkey paths resolve under the
             // same hive.
             object[] methodArgs = { (uint)(2147483650), keyPath, null };
-            uint errorcode = (uint)method.InvokeMethod("EnumKey", methodArgs);
+            uint errorcode = (uint)registryProvider.InvokeMethod("EnumKey", methodArgs);
             // Any exception inside stops the enumeration and returns whatever was collected up to
             // that point.
             try
@@ -65,7 +65,7 @@ namespace Business.SystemInfo {
                     }
                     // The parameter object is built once and reused for every value read; only the
                     // subkey and value names change per call.
-                    ManagementBaseObject inPutValues = method.GetMethodParameters("GetStringValue");
+                    ManagementBaseObject inPutValues = registryProvider.GetMethodParameters("GetStringValue");
                     inPutValues["hDefKey"] = (uint)(2147483650);
                     string rValue = "";
                     ManagementBaseObject outMBO = null;
@@ -78,7 +78,7 @@ namespace Business.SystemInfo {
                         inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                         inPutValues["sValueName"] = rValue;
                         outMBO?.Dispose();
-                        outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);//Validating if is not null the execution
+                        outMBO = registryProvider.InvokeMethod("GetStringValue", inPutValues, null);//Validating if is not null the execution
                         // A subkey without a readable DisplayName is skipped entirely, so no
                         // further value reads are made for it.
                         if (outMBO != null && (uint)outMBO["ReturnValue"] == 0)
@@ -102,7 +102,7 @@ namespace Business.SystemInfo {
                                 inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                                 inPutValues["sValueName"] = rValue;
                                 outMBO?.Dispose();
-                                outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);
+                                outMBO = registryProvider.InvokeMethod("GetStringValue", inPutValues, null);
 
 
                                 //Getting Version
@@ -130,7 +130,7 @@ namespace Business.SystemInfo {
                                 inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                                 inPutValues["sValueName"] = rValue;
                                 outMBO?.Dispose();
-                                outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);
+                                outMBO = registryProvider.InvokeMethod("GetStringValue", inPutValues, null);
                                 try
                                 {
                                     if ((uint)outMBO["ReturnValue"] == 0)
@@ -152,7 +152,7 @@ namespace Business.SystemInfo {
                                 inPutValues["sSubKeyName"] = keyPath + "\\" + sKey;
                                 inPutValues["sValueName"] = rValue;
                                 outMBO?.Dispose();
-                                outMBO = method.InvokeMethod("GetStringValue", inPutValues, null);
+                                outMBO = registryProvider.InvokeMethod("GetStringValue", inPutValues, null);
                                 try
                                 {
                                     if ((uint)outMBO["ReturnValue"] == 0)
@@ -200,7 +200,7 @@ namespace Business.SystemInfo {
             }
             finally
             {
-                method.Dispose();
+                registryProvider.Dispose();
             }
             return list;
         }
