@@ -146,7 +146,6 @@ namespace Business.SystemInfo
         /// </summary>
         private static void PopulateListWithRegistry(RegistryKey rk, List<Dictionary<string, string>> listSoftwares)
         {
-            string temp = "";
             foreach (string s in rk.GetValueNames())
             {
                 if (!String.IsNullOrEmpty(s))
@@ -155,7 +154,6 @@ Dictionary<string, string> d = new Dictionary<string, string>();
                     object value = rk.GetValue(s);
                     try
                     {
-                        temp = temp + " \n\r" + value.ToString();
                         string file = value.ToString();
                         int pos = 0;
                         // Scans drive letters A to Z. The position kept is that of the last letter
