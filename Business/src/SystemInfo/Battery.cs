@@ -94,7 +94,7 @@ namespace Business.SystemInfo
                 {
                     // Splits at the first colon only; the other two colons of the ":::" separator
                     // are removed below, leaving the Base64 text, which has no colons.
-                    arrayLine = lstAuxBatteryData[index].ToString().Split(div, 2);
+                    arrayLine = lstAuxBatteryData[index].Split(div, 2);
                     if (StringUtil.Equals(arrayLine[0], "DIV"))
                     {
                         brufferBatteryData.Add("DIV", "DIV");

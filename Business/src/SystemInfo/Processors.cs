@@ -70,15 +70,15 @@ namespace Business.SystemInfo
             {
                 // The association holds WMI object paths, so IDs are matched as substrings of
                 // those paths.
-                Dictionary<string, string> relation = memoryProcessorRelation.Where(x => x["Memory"].ToString().Contains(memory["MemoryID"])).FirstOrDefault();
-                Dictionary<string, string> processor = processors.Where(x => relation != null && relation["Processor"].ToString().Contains(x["ProcessorID"])).FirstOrDefault();
+                Dictionary<string, string> relation = memoryProcessorRelation.Where(x => x["Memory"].Contains(memory["MemoryID"])).FirstOrDefault();
+                Dictionary<string, string> processor = processors.Where(x => relation != null && relation["Processor"].Contains(x["ProcessorID"])).FirstOrDefault();
                 if (processor != null)
                 {
                     list.Add(processor.Concat(memory).ToDictionary(k => k.Key, v => v.Value));
                 }
             }
 
-            return list.OrderBy(x => x["ProcessorID"].ToString()).ToList();
+            return list.OrderBy(x => x["ProcessorID"]).ToList();
         }
 
         private static List<Dictionary<string, string>> GetMemoryProcessorRelation()

@@ -192,7 +192,7 @@ Dictionary<string, string> d = new Dictionary<string, string>();
                         }
                         else
                         {
-                            d.Add("Caption", s.ToString());
+                            d.Add("Caption", s);
                         }
                         
                         d.Add("Command", value.ToString());
