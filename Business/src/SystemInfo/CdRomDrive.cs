@@ -31,7 +31,7 @@ namespace Business.SystemInfo
                 properties["DriveSerialNumber"] = Util.GetValue(info["SerialNumber"]);                
                 properties["FirmwareRevision"] = Util.GetValue(info["MfrAssignedRevisionLevel"]);
                 properties["SupportedStandards"] = String.Empty;
-                properties["DriveLetter"] = Util.GetValue(Util.GetValue(info["Drive"]));
+                properties["DriveLetter"] = Util.GetValue(info["Drive"]);
                 properties["ReadableMedia"] = Util.GetValue(string.Empty);
                 properties["WritableMedia"] = Util.GetValue(string.Empty);
                 properties["WriteStrategy"] = Util.GetValue(string.Empty);

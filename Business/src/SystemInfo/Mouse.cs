@@ -24,7 +24,7 @@ namespace Business.SystemInfo {
                 // The device id is the key used to find this pointing device's driver record.
                 string deviceId = Util.GetValue(report["DeviceId"]);
 
-                outResult["Name"] = Util.GetValue(Util.GetValue(report["Name"]));
+                outResult["Name"] = Util.GetValue(report["Name"]);
                 outResult["Manufacturer"] = Util.GetValue(report["Manufacturer"]);
                 outResult["DeviceVersion"] = Util.GetValue(string.Empty);
 
