@@ -31,7 +31,7 @@ namespace Business.SystemInfo
                 properties["DriveSerialNumber"] = Util.GetValue(info["SerialNumber"]);                
                 properties["FirmwareRevision"] = Util.GetValue(info["MfrAssignedRevisionLevel"]);
                 properties["SupportedStandards"] = String.Empty;
-                properties["DriveLetter"] = Util.GetValue(Util.GetValue(info["Drive"]));
+                properties["DriveLetter"] = Util.GetValue(info["Drive"]);
                 properties["ReadableMedia"] = Util.GetValue(string.Empty);
                 properties["WritableMedia"] = Util.GetValue(string.Empty);
                 properties["WriteStrategy"] = Util.GetValue(string.Empty);
@@ -59,9 +59,9 @@ namespace Business.SystemInfo
                     // DriverDate is in CIM datetime form, whose first 8 characters are yyyyMMdd,
                     // for example "20150310000000.******+000" becomes 03-10-2015. A value of 8
                     // characters or fewer falls back to the current date.
-                    DateTime driver = (driverDate.Length > 8 ? DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US")) : DateTime.Now);
+                    DateTime dateTime = (driverDate.Length > 8 ? DateTime.ParseExact(driverDate.Substring(0, 8), "yyyyMMdd", new System.Globalization.CultureInfo("en-US")) : DateTime.Now);
 
-                    properties["SpecificationVersion"] = Util.GetValue(info["DriverVersion"]) + " " + driver.ToString("MM-dd-yyyy");                    
+                    properties["SpecificationVersion"] = Util.GetValue(info["DriverVersion"]) + " " + dateTime.ToString("MM-dd-yyyy");                    
                     break;
                 }
             }
