@@ -714,11 +714,11 @@ namespace LSCController
             {
                 if (rkey != null)
                 {
-                    var obj = rkey.GetValue(null);
+                    var value = rkey.GetValue(null);
 
-                    if (obj != null)
+                    if (value != null)
                     {
-                        path = obj.ToString();
+                        path = value.ToString();
                     }
 
                 }
