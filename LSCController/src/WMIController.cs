@@ -179,7 +179,7 @@ namespace LSCController
                     properties.Add("Capacity", Util.GetValue(win32_PhysicalMemory["Capacity"]));
                     properties.Add("Manufacturer", Util.GetValue(win32_PhysicalMemory["Manufacturer"]));
                     properties.Add("MemoryType", Util.GetValue(win32_PhysicalMemory["MemoryType"]));
-                    properties.Add("Speed", Util.GetValue(Util.GetValue(win32_PhysicalMemory["Speed"])));
+                    properties.Add("Speed", Util.GetValue(win32_PhysicalMemory["Speed"]));
                     properties.Add(DIV, DIV);
                     list.Add(properties);
                     properties = new Dictionary<string, string>();
@@ -299,7 +299,7 @@ namespace LSCController
             Dictionary<string, string> properties = new Dictionary<string, string>();
             try
             {
-                list = PrinterFolderSharedBusiness.PropertiesPrint("\\\\" + Environment.MachineName.ToString() + "\\" + ShareName);
+                list = PrinterFolderSharedBusiness.PropertiesPrint("\\\\" + Environment.MachineName + "\\" + ShareName);
                 return list;
             }
             catch (Exception e)
@@ -898,9 +898,7 @@ namespace LSCController
 
         private static string GetUsedSpaceFromPartition(LogicalDiskInfo lDisk)
         {
-            string usedSpace = "";
-            usedSpace = (lDisk.Size - lDisk.FreeSpace).ToString();
-            return usedSpace;
+            return (lDisk.Size - lDisk.FreeSpace).ToString();
         }
 
         public static List<Dictionary<string, string>> GetSystemInfoInstalledPrograms()
