@@ -150,8 +150,8 @@ namespace LSCService
         {
             string path = Util.LSCAppPath;
             path = System.IO.Path.Combine(path, "LSCController.dll");
-            Assembly a = Assembly.LoadFile(path);
-            var controllerType = a.GetTypes().Where(p => StringUtil.Equals(p.Name, args[0].ToString())).FirstOrDefault();
+            Assembly assembly = Assembly.LoadFile(path);
+            var controllerType = assembly.GetTypes().Where(p => StringUtil.Equals(p.Name, args[0].ToString())).FirstOrDefault();
 
             // With exactly two args classArgs stays null, which Invoke accepts for a parameterless
             // method.
@@ -350,8 +350,8 @@ namespace LSCService
             {
                 // Type is resolved from an assembly named after the namespace; any failure is
                 // logged and counts as no elevation needed.
-                Type y = Type.GetType(controllerNamespace + "." + controllerName + "," + controllerNamespace);
-                MethodInfo m = y.GetMethod(methodName);
+                Type controllerType = Type.GetType(controllerNamespace + "." + controllerName + "," + controllerNamespace);
+                MethodInfo m = controllerType.GetMethod(methodName);
                 var attributes = m.GetCustomAttributes(typeof(UacMethodAttribute), false);
                 privilegesRequired = attributes != null && attributes.Length > 0;
             }
