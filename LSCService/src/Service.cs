@@ -151,7 +151,7 @@ namespace LSCService
             string path = Util.LSCAppPath;
             path = System.IO.Path.Combine(path, "LSCController.dll");
             Assembly assembly = Assembly.LoadFile(path);
-            var controllerType = assembly.GetTypes().Where(p => StringUtil.Equals(p.Name, args[0].ToString())).FirstOrDefault();
+            var controllerType = assembly.GetTypes().Where(p => StringUtil.Equals(p.Name, args[0])).FirstOrDefault();
 
             // With exactly two args classArgs stays null, which Invoke accepts for a parameterless
             // method.
@@ -288,8 +288,7 @@ namespace LSCService
 
         public static string EncodeOutput(string output)
         {
-            string encodedOutput = Util.ConvertToBase64(output);
-            return encodedOutput;
+            return Util.ConvertToBase64(output);
         }
 
         public static void CallMethod(string namespaceName, string[] args)
