@@ -282,24 +282,24 @@ namespace TaskSchdlr
         {
 
 
-            ITaskFolder mftask = scheduler.GetFolder(PathFolder);
+            ITaskFolder taskFolder = scheduler.GetFolder(PathFolder);
             string currentPath = "";
-            foreach (var g in folderName.Split('\\'))
+            foreach (var segment in folderName.Split('\\'))
             {
                 try
                 {
-                    if (g != "")
+                    if (segment != "")
                     {
-                        mftask = mftask.GetFolder(g);
-                        currentPath = currentPath + @"\" + g;
+                        taskFolder = taskFolder.GetFolder(segment);
+                        currentPath = currentPath + @"\" + segment;
                     }
 
                 }
                 catch (FileNotFoundException)
                 {
-                    mftask = scheduler.GetFolder(currentPath).CreateFolder(g, null);
-                    currentPath = currentPath + @"\" + g;
-                    mftask = scheduler.GetFolder(currentPath);
+                    taskFolder = scheduler.GetFolder(currentPath).CreateFolder(segment, null);
+                    currentPath = currentPath + @"\" + segment;
+                    taskFolder = scheduler.GetFolder(currentPath);
                 }
                 catch
                 {
@@ -307,7 +307,7 @@ namespace TaskSchdlr
 
 
             }
-            return mftask;
+            return taskFolder;
         }
 
         #endregion
