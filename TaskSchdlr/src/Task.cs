@@ -477,16 +477,16 @@ namespace TaskSchdlr
         public static Dictionary<String, String> SetParameterTask(String Folder, String TaskName, ScheduleFrequency frequency, ScheduleType Type, DateTime Date)
         {
             Dictionary<String, String> tareaProgramada = new Dictionary<String, String>();
-            String XMLFREQUENCY, XMLDATE, XMLTIME, XMLDAY, XMLDAYOFWEEK, XMLLOGON;
+            String XMLENABLED, XMLDATE, XMLTIME, XMLDAY, XMLDAYOFWEEK, XMLFREQUENCYINDEX;
 
             try
             {
                 tareaProgramada = GetTaskInformation(Folder, TaskName);
 
                 String XMLNEXTRUN = String.Empty;
-                XMLFREQUENCY = String.Empty;
+                XMLENABLED = String.Empty;
                 XMLDATE = String.Empty;
-                XMLLOGON = String.Empty;
+                XMLFREQUENCYINDEX = String.Empty;
                 XMLTIME = String.Empty;
                 XMLDAY = String.Empty;
                 XMLDAYOFWEEK = String.Empty;
@@ -495,8 +495,8 @@ namespace TaskSchdlr
                 {
                     case ScheduleType.HARDWARESCAN:
                         XMLNEXTRUN = "HardwareCheckScheduleNextRun";
-                        XMLFREQUENCY = "HardwareCheckScheduleEnabled";
-                        XMLLOGON = "HardwareCheckScheduleFrequencyIndex";
+                        XMLENABLED = "HardwareCheckScheduleEnabled";
+                        XMLFREQUENCYINDEX = "HardwareCheckScheduleFrequencyIndex";
                         XMLTIME = "HardwareCheckScheduleTimeIndex";
                         XMLDAY = "HardwareCheckScheduleDayIndex";
                         XMLDAYOFWEEK = "HardwareCheckScheduleDayOfWeekIndex";
@@ -504,8 +504,8 @@ namespace TaskSchdlr
 
                     case ScheduleType.SOFTWAREUPDATE:
                         XMLNEXTRUN = "UpdateScheduleNextRun";
-                        XMLFREQUENCY = "UpdateScheduleEnabled";
-                        XMLLOGON = "UpdateScheduleFrequencyIndex";
+                        XMLENABLED = "UpdateScheduleEnabled";
+                        XMLFREQUENCYINDEX = "UpdateScheduleFrequencyIndex";
                         XMLTIME = "UpdateScheduleTimeIndex";
                         XMLDAY = "UpdateScheduleDayIndex";
                         XMLDAYOFWEEK = "UpdateScheduleDayOfWeekIndex";
@@ -521,8 +521,8 @@ namespace TaskSchdlr
                     // previously stored next-run value.
                     settings["config"][XMLNEXTRUN].InnerText = Convert.ToDateTime(Util.GetValue(tareaProgramada["NextRunTime"]), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 }
-                settings["config"][XMLFREQUENCY].InnerText = "1";
-                settings["config"][XMLLOGON].InnerText = GetFrequencyIndex(frequency, Type);
+                settings["config"][XMLENABLED].InnerText = "1";
+                settings["config"][XMLFREQUENCYINDEX].InnerText = GetFrequencyIndex(frequency, Type);
                 // Only the hour is stored, so minutes of the start time are not kept in settings.
                 settings["config"][XMLTIME].InnerText = Date.Hour.ToString();
                 // DayOfWeek numbering, so Sunday is stored as 0.
