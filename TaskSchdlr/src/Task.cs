@@ -614,8 +614,8 @@ namespace TaskSchdlr
                 DateTime firstOfThisMonth = new DateTime(currentDate.Year, currentDate.Month, 1, currentDate.Hour, currentDate.Minute, currentDate.Second);
                 DateTime firstOfNextMonth = firstOfThisMonth.AddMonths(1);
                 DateTime firstOfMonthAfter = firstOfNextMonth.AddMonths(1);
-                DateTime daysInFirstMonth = firstOfMonthAfter.AddDays(-1);
-                int daysInMonth = daysInFirstMonth.Day;
+                DateTime lastOfNextMonth = firstOfMonthAfter.AddDays(-1);
+                int daysInMonth = lastOfNextMonth.Day;
 
                 // Skips months too short for the stored day. With the 31st stored and a current
                 // date in January, February (28 days) is passed over and the result lands on 31
@@ -624,8 +624,8 @@ namespace TaskSchdlr
                 {
                     firstOfNextMonth = firstOfNextMonth.AddMonths(1);
                     firstOfMonthAfter = firstOfNextMonth.AddMonths(1);
-                    daysInFirstMonth = firstOfMonthAfter.AddDays(-1);
-                    daysInMonth = daysInFirstMonth.Day;
+                    lastOfNextMonth = firstOfMonthAfter.AddDays(-1);
+                    daysInMonth = lastOfNextMonth.Day;
                 }
 
                 currentDate = new DateTime(firstOfNextMonth.Year, firstOfNextMonth.Month, selectedDateInt, firstOfNextMonth.Hour, firstOfNextMonth.Minute, firstOfNextMonth.Second);
