@@ -282,24 +282,24 @@ namespace TaskSchdlr
         {
 
 
-            ITaskFolder mftask = scheduler.GetFolder(PathFolder);
+            ITaskFolder taskFolder = scheduler.GetFolder(PathFolder);
             string currentPath = "";
-            foreach (var g in folderName.Split('\\'))
+            foreach (var segment in folderName.Split('\\'))
             {
                 try
                 {
-                    if (g != "")
+                    if (segment != "")
                     {
-                        mftask = mftask.GetFolder(g);
-                        currentPath = currentPath + @"\" + g;
+                        taskFolder = taskFolder.GetFolder(segment);
+                        currentPath = currentPath + @"\" + segment;
                     }
 
                 }
                 catch (FileNotFoundException)
                 {
-                    mftask = scheduler.GetFolder(currentPath).CreateFolder(g, null);
-                    currentPath = currentPath + @"\" + g;
-                    mftask = scheduler.GetFolder(currentPath);
+                    taskFolder = scheduler.GetFolder(currentPath).CreateFolder(segment, null);
+                    currentPath = currentPath + @"\" + segment;
+                    taskFolder = scheduler.GetFolder(currentPath);
                 }
                 catch
                 {
@@ -307,7 +307,7 @@ namespace TaskSchdlr
 
 
             }
-            return mftask;
+            return taskFolder;
         }
 
         #endregion
@@ -477,16 +477,16 @@ namespace TaskSchdlr
         public static Dictionary<String, String> SetParameterTask(String Folder, String TaskName, ScheduleFrequency frequency, ScheduleType Type, DateTime Date)
         {
             Dictionary<String, String> tareaProgramada = new Dictionary<String, String>();
-            String XMLFREQUENCY, XMLDATE, XMLTIME, XMLDAY, XMLDAYOFWEEK, XMLLOGON;
+            String XMLENABLED, XMLDATE, XMLTIME, XMLDAY, XMLDAYOFWEEK, XMLFREQUENCYINDEX;
 
             try
             {
                 tareaProgramada = GetTaskInformation(Folder, TaskName);
 
                 String XMLNEXTRUN = String.Empty;
-                XMLFREQUENCY = String.Empty;
+                XMLENABLED = String.Empty;
                 XMLDATE = String.Empty;
-                XMLLOGON = String.Empty;
+                XMLFREQUENCYINDEX = String.Empty;
                 XMLTIME = String.Empty;
                 XMLDAY = String.Empty;
                 XMLDAYOFWEEK = String.Empty;
@@ -495,8 +495,8 @@ namespace TaskSchdlr
                 {
                     case ScheduleType.HARDWARESCAN:
                         XMLNEXTRUN = "HardwareCheckScheduleNextRun";
-                        XMLFREQUENCY = "HardwareCheckScheduleEnabled";
-                        XMLLOGON = "HardwareCheckScheduleFrequencyIndex";
+                        XMLENABLED = "HardwareCheckScheduleEnabled";
+                        XMLFREQUENCYINDEX = "HardwareCheckScheduleFrequencyIndex";
                         XMLTIME = "HardwareCheckScheduleTimeIndex";
                         XMLDAY = "HardwareCheckScheduleDayIndex";
                         XMLDAYOFWEEK = "HardwareCheckScheduleDayOfWeekIndex";
@@ -504,8 +504,8 @@ namespace TaskSchdlr
 
                     case ScheduleType.SOFTWAREUPDATE:
                         XMLNEXTRUN = "UpdateScheduleNextRun";
-                        XMLFREQUENCY = "UpdateScheduleEnabled";
-                        XMLLOGON = "UpdateScheduleFrequencyIndex";
+                        XMLENABLED = "UpdateScheduleEnabled";
+                        XMLFREQUENCYINDEX = "UpdateScheduleFrequencyIndex";
                         XMLTIME = "UpdateScheduleTimeIndex";
                         XMLDAY = "UpdateScheduleDayIndex";
                         XMLDAYOFWEEK = "UpdateScheduleDayOfWeekIndex";
@@ -521,8 +521,8 @@ namespace TaskSchdlr
                     // previously stored next-run value.
                     settings["config"][XMLNEXTRUN].InnerText = Convert.ToDateTime(Util.GetValue(tareaProgramada["NextRunTime"]), CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                 }
-                settings["config"][XMLFREQUENCY].InnerText = "1";
-                settings["config"][XMLLOGON].InnerText = GetFrequencyIndex(frequency, Type);
+                settings["config"][XMLENABLED].InnerText = "1";
+                settings["config"][XMLFREQUENCYINDEX].InnerText = GetFrequencyIndex(frequency, Type);
                 // Only the hour is stored, so minutes of the start time are not kept in settings.
                 settings["config"][XMLTIME].InnerText = Date.Hour.ToString();
                 // DayOfWeek numbering, so Sunday is stored as 0.
@@ -614,8 +614,8 @@ namespace TaskSchdlr
                 DateTime firstOfThisMonth = new DateTime(currentDate.Year, currentDate.Month, 1, currentDate.Hour, currentDate.Minute, currentDate.Second);
                 DateTime firstOfNextMonth = firstOfThisMonth.AddMonths(1);
                 DateTime firstOfMonthAfter = firstOfNextMonth.AddMonths(1);
-                DateTime daysInFirstMonth = firstOfMonthAfter.AddDays(-1);
-                int daysInMonth = daysInFirstMonth.Day;
+                DateTime lastOfNextMonth = firstOfMonthAfter.AddDays(-1);
+                int daysInMonth = lastOfNextMonth.Day;
 
                 // Skips months too short for the stored day. With the 31st stored and a current
                 // date in January, February (28 days) is passed over and the result lands on 31
@@ -624,8 +624,8 @@ namespace TaskSchdlr
                 {
                     firstOfNextMonth = firstOfNextMonth.AddMonths(1);
                     firstOfMonthAfter = firstOfNextMonth.AddMonths(1);
-                    daysInFirstMonth = firstOfMonthAfter.AddDays(-1);
-                    daysInMonth = daysInFirstMonth.Day;
+                    lastOfNextMonth = firstOfMonthAfter.AddDays(-1);
+                    daysInMonth = lastOfNextMonth.Day;
                 }
 
                 currentDate = new DateTime(firstOfNextMonth.Year, firstOfNextMonth.Month, selectedDateInt, firstOfNextMonth.Hour, firstOfNextMonth.Minute, firstOfNextMonth.Second);
