@@ -106,7 +106,6 @@ namespace Business
         private long GetMaxSlotMemory()
         {
             long maxSlotMemory = 0;
-            IMemoryData memoryData = DataFactory.GetMemoryData();
             IEnumerable<PhysicalMemoryArrayInfo> arrayInfo = Data.GetPhysicalMemoryArrays();
             try
             {

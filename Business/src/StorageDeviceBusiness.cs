@@ -42,8 +42,7 @@ namespace Business
         public override List<StorageDeviceInfo> GetInformation()
         {
             var systemVolumes = GetSystemVolumes();
-            var result = GetStorageDevices(systemVolumes);
-            return result;
+            return GetStorageDevices(systemVolumes);
         }
 
         public List<StorageDeviceInfo> CheckForVisibles(List<StorageDeviceInfo> list)
