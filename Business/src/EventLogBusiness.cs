@@ -48,7 +48,7 @@ namespace Business
             get
             {
                 // Total miliseconds from 24h
-                return (long)(24 * 60 * 60 * 1000);
+                return 24 * 60 * 60 * 1000;
             }
         }
 
