@@ -625,7 +625,7 @@ namespace Business
                         if (snapshotDeviceInfo == null)
                         {
                             snapshotDeviceInfo = new SnapshotDeviceInfo();
-                            snapshotDeviceInfo.DeviceId = videocard["Name"] + "|" + videocard["PNPDeviceID"];;
+                            snapshotDeviceInfo.DeviceId = videocard["Name"] + "|" + videocard["PNPDeviceID"];
                             snapshotDeviceInfo.DeviceTypeName = "SystemInfoVideoCard";
                             videoCardList.Add(snapshotDeviceInfo);
                         }
