@@ -51,11 +51,11 @@ namespace Business
 
         private static void CreateNode(string id, string label, string status)
         {
-            XmlElement timerNode = xmlDocument.CreateElement("item");
-            timerNode.SetAttribute("id", id);
-            timerNode.SetAttribute("label", label);
-            timerNode.SetAttribute("status", status);
-            itemElement.AppendChild(timerNode);
+            XmlElement itemNode = xmlDocument.CreateElement("item");
+            itemNode.SetAttribute("id", id);
+            itemNode.SetAttribute("label", label);
+            itemNode.SetAttribute("status", status);
+            itemElement.AppendChild(itemNode);
             // Appending the same element again only moves it, so the document keeps one "items"
             // root however many items are added.
             xmlDocument.AppendChild(itemElement);
