@@ -218,10 +218,10 @@ namespace Business
         /// <returns>If the module was customized by user</returns>
         public override bool IsValid()
         {
-            SettingsInfo _settingsBu = new SettingsMonitorBusiness(new Data.DataFactory()).GetInformation(true);
+            SettingsInfo settings = new SettingsMonitorBusiness(new Data.DataFactory()).GetInformation(true);
             // Valid only when the base rules pass and at least one of the two update alerts is
             // turned on in settings.
-            return base.IsValid() && (_settingsBu.AlertSoftwareUpdatePerformance_TVSU || _settingsBu.AlertSoftwareUpdatePerformance_WU);
+            return base.IsValid() && (settings.AlertSoftwareUpdatePerformance_TVSU || settings.AlertSoftwareUpdatePerformance_WU);
         }
 
         /// <summary>
