@@ -77,8 +77,8 @@ namespace Business
 
 			// With no usable modules the firmware maximum stays. Otherwise, only when every module
 			// is onboard with a size does the supported maximum become the soldered total.
-			bool physicalNotSuitable = info.lstPhysicalMemories.Count > 0 && info.lstPhysicalMemories.All(x => x.Onboard && x.Capacity > 0);
-			if (physicalNotSuitable)
+			bool allOnboard = info.lstPhysicalMemories.Count > 0 && info.lstPhysicalMemories.All(x => x.Onboard && x.Capacity > 0);
+			if (allOnboard)
 			{
 				info.maxMemory = info.lstPhysicalMemories.Sum(x => x.Capacity);
 			}
@@ -292,9 +292,9 @@ namespace Business
 				// 10:00:00 and 10:00:25 give 10:00:25 - 10:00:15 = 10 s, which is at most 15, so
 				// count increases.
 				previousEvent = previousEvent.AddSeconds(SAMPLE_INTERVAL_ALERTS);
-				TimeSpan test = (Convert.ToDateTime(erroDate)) - previousEvent;
+				TimeSpan sinceExpected = (Convert.ToDateTime(erroDate)) - previousEvent;
 
-				if (test.TotalSeconds <= SAMPLE_INTERVAL_ALERTS)
+				if (sinceExpected.TotalSeconds <= SAMPLE_INTERVAL_ALERTS)
 					count++;
 				else
 					count = 0;
