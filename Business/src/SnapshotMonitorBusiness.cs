@@ -615,9 +615,9 @@ namespace Business
             try
             {
                 videoCardList.ForEach(v => v.ClearCurrentValues());
-                List<Dictionary<string, string>> videocardList = SystemInfo.VideoCard.GetVideoCard();
+                List<Dictionary<string, string>> videoCards = SystemInfo.VideoCard.GetVideoCard();
 
-                foreach (Dictionary<string, string> videocard in videocardList)
+                foreach (Dictionary<string, string> videocard in videoCards)
                 {
                     try
                     {
