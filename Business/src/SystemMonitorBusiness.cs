@@ -285,7 +285,7 @@ namespace Business
                                 // Ticks / 10000 gives whole milliseconds, which ReadSIOCodeLog
                                 // multiplies back. Example: 12345678 ticks → 1234 ms → 12340000
                                 // ticks; sub-millisecond precision is lost.
-                                writer.WriteLine(codeInfo.Code + " " + date.Ticks / 10000L);
+                                writer.WriteLine(codeInfo.Code + " " + date.Ticks / TimeSpan.TicksPerMillisecond);
                             }
                             catch (IOException ex)
                             {
@@ -323,7 +323,7 @@ namespace Business
                             {
                                 var codeInfo = new SIOEvent();
                                 codeInfo.Code = sioCode[0];
-                                codeInfo.Timestamp = new DateTime(Convert.ToInt64(sioCode[1]) * 10000L);
+                                codeInfo.Timestamp = new DateTime(Convert.ToInt64(sioCode[1]) * TimeSpan.TicksPerMillisecond);
                                 codeInfoList.Add(codeInfo);
                             }
                         }
@@ -406,7 +406,7 @@ namespace Business
                         try
                         {
 
-                            writer.WriteLine(actualSIOCode + " " + yearDate.AddSeconds(random.Next(maxTimeInterval)).Ticks / 10000L);
+                            writer.WriteLine(actualSIOCode + " " + yearDate.AddSeconds(random.Next(maxTimeInterval)).Ticks / TimeSpan.TicksPerMillisecond);
                         }
                         catch (IOException ex)
                         {
@@ -436,7 +436,7 @@ namespace Business
                         {
                             var codeInfo = new SIOEvent();
                             codeInfo.Code = sioCode[0];
-                            codeInfo.Timestamp = new DateTime(Convert.ToInt64(sioCode[1]) * 10000L);
+                            codeInfo.Timestamp = new DateTime(Convert.ToInt64(sioCode[1]) * TimeSpan.TicksPerMillisecond);
                             allEvents.Add(codeInfo);
                         }
                     }
