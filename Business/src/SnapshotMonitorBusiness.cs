@@ -615,9 +615,9 @@ namespace Business
             try
             {
                 videoCardList.ForEach(v => v.ClearCurrentValues());
-                List<Dictionary<string, string>> videocardList = SystemInfo.VideoCard.GetVideoCard();
+                List<Dictionary<string, string>> videoCards = SystemInfo.VideoCard.GetVideoCard();
 
-                foreach (Dictionary<string, string> videocard in videocardList)
+                foreach (Dictionary<string, string> videocard in videoCards)
                 {
                     try
                     {
@@ -625,7 +625,7 @@ namespace Business
                         if (snapshotDeviceInfo == null)
                         {
                             snapshotDeviceInfo = new SnapshotDeviceInfo();
-                            snapshotDeviceInfo.DeviceId = videocard["Name"] + "|" + videocard["PNPDeviceID"];;
+                            snapshotDeviceInfo.DeviceId = videocard["Name"] + "|" + videocard["PNPDeviceID"];
                             snapshotDeviceInfo.DeviceTypeName = "SystemInfoVideoCard";
                             videoCardList.Add(snapshotDeviceInfo);
                         }
