@@ -6,12 +6,12 @@ namespace Business
     public abstract partial class Business<T, D>
     {
         /// <summary>
-        /// The data-access object under the name some subclasses use; the same field as cx.
+        /// The data-access object under the name some subclasses use; the same field as dataAccess.
         /// </summary>
         protected D Data
         {
-            get { return cx; }
-            set { cx = value; }
+            get { return dataAccess; }
+            set { dataAccess = value; }
         }
 
         /// <summary>

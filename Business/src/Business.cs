@@ -11,7 +11,7 @@ namespace Business
         /// Data-access object. The parameterless constructor leaves it null, so derived classes
         /// must assign it before use.
         /// </summary>
-        protected D cx;
+        protected D dataAccess;
 
         [CanExecute]
         public abstract T GetInformation();
@@ -22,7 +22,7 @@ namespace Business
 
         protected Business(D data)
         {
-            this.cx = data;
+            this.dataAccess = data;
         }
 
         public CPUArchitectureEnum GetCPUArchitecture()
@@ -33,27 +33,27 @@ namespace Business
 
         public bool IsThinkPad()
         {
-            return this.cx.IsThinkPad();
+            return this.dataAccess.IsThinkPad();
         }
 
         public bool IsIdea()
         {
-            return this.cx.IsIdea();
+            return this.dataAccess.IsIdea();
         }
 
         public bool IsNotebook()
         {
-            return this.cx.IsNotebook();
+            return this.dataAccess.IsNotebook();
         }
 
         public bool IsEdge()
         {
-            return this.cx.IsEdge();
+            return this.dataAccess.IsEdge();
         }
 
         public bool IsEvritra()
         {
-            return this.cx.IsEvritra();
+            return this.dataAccess.IsEvritra();
         }
 
         /// <summary>

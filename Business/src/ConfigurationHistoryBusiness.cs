@@ -13,7 +13,7 @@ namespace Business
     {
         public ConfigurationHistoryBusiness()
         {
-            this.cx = new DataAccess.ConfigurationHistoryData();
+            this.dataAccess = new DataAccess.ConfigurationHistoryData();
         }
 
         public ConfigurationHistoryBusiness(DataAccess.Interfaces.IConfigurationHistoryData data) : base(data)
@@ -29,7 +29,7 @@ namespace Business
             // processes get a fallback result.
             if (StaticFields.IsService)
             {
-                history.SystemRestoreDisabled = cx.IsSystemRestoreDisabled();
+                history.SystemRestoreDisabled = dataAccess.IsSystemRestoreDisabled();
                 GetConfHistoryForcedData();
             }
             else

@@ -23,7 +23,7 @@ namespace Business
 		/// </summary>
 		public DeviceManagerBusiness()
 		{
-            cx = new DeviceManagerData();
+            dataAccess = new DeviceManagerData();
 		}
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Business
 		public override List<DeviceManagerInfo> GetInformation()
 		{
             // Each returned row gets an alert before return codes are computed.
-            List<DeviceManagerInfo> results = ErrorHandler.getInstance().TryExecute<List<DeviceManagerInfo>>(cx.GetDeviceManager, new List<DeviceManagerInfo>());
+            List<DeviceManagerInfo> results = ErrorHandler.getInstance().TryExecute<List<DeviceManagerInfo>>(dataAccess.GetDeviceManager, new List<DeviceManagerInfo>());
 
             foreach (DeviceManagerInfo row in results)
             {

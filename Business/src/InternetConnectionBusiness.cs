@@ -19,7 +19,7 @@ namespace Business
 
         public InternetConnectionBusiness()
         {
-            cx = new InternetConnectionData();
+            dataAccess = new InternetConnectionData();
         }
 
         public InternetConnectionBusiness(IInternetConnectionData data)
@@ -52,7 +52,7 @@ namespace Business
 
         public List<InternetConnection> GetInternetConnections()
         {
-            return cx.GetInternetConnections();
+            return dataAccess.GetInternetConnections();
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Business
         {
             var list = new List<Dictionary<string, string>>();
             var properties = new Dictionary<string, string>();
-            properties.Add(IS_CONNECTED_TO_INTERNET, cx.IsConnectedToInternet().ToString());
+            properties.Add(IS_CONNECTED_TO_INTERNET, dataAccess.IsConnectedToInternet().ToString());
             list.Add(properties);
             return list;
         }

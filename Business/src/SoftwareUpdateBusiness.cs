@@ -40,7 +40,7 @@ namespace Business
 
         public SoftwareUpdateBusiness()
         {
-            cx = new SoftwareUpdateData();
+            dataAccess = new SoftwareUpdateData();
         }
 
         public SoftwareUpdateBusiness(ISoftwareUpdateData data) : base(data)
@@ -181,8 +181,8 @@ namespace Business
             {
                 // The tool data is layered onto the Windows Update result, so the order of these
                 // calls matters.
-                result = cx.GetWindowsUpdateInformation();
-                result = cx.GetTVSUInformation(result);
+                result = dataAccess.GetWindowsUpdateInformation();
+                result = dataAccess.GetTVSUInformation(result);
                 result.Alerts = GetAlert(result);
                 if (result.Alerts != null)
                 {
