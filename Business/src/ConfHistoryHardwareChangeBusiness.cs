@@ -72,7 +72,7 @@ namespace Business
         {
             List<Dictionary<string, string>> result = new List<Dictionary<string, string>>();
             Dictionary<string, string> item = new Dictionary<string, string>();
-            string query = "SELECT DeviceId, Manufacturer,  Status, Description, Name, Service FROM Win32_PnPEntity where ClassGuid != '{533c5b84-ec70-11d2-9505-00c04f79deaf}'";
+            string query = "SELECT DeviceId, Manufacturer,  Status, Description, Name, Service FROM Win32_PnPEntity where ClassGuid != " + GUID_DEVCLASS_VOLUMESNAPSHOT;
 
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
 
