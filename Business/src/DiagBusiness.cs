@@ -1134,11 +1134,10 @@ namespace Business
         private String GetLSCPath()
         {
             String result = string.Empty;
-            String APP_PATH_PATH = LSC_REG_KEY_PATH;
-            result = RegistryClass64.GetRegKey64(RegistryClass64.HKEY_LOCAL_MACHINE, APP_PATH_PATH, "Path");
+            result = RegistryClass64.GetRegKey64(RegistryClass64.HKEY_LOCAL_MACHINE, LSC_REG_KEY_PATH, "Path");
             if (string.IsNullOrEmpty(result))
             {
-                result = RegistryClass64.GetRegKey32(RegistryClass64.HKEY_LOCAL_MACHINE, APP_PATH_PATH, "Path");
+                result = RegistryClass64.GetRegKey32(RegistryClass64.HKEY_LOCAL_MACHINE, LSC_REG_KEY_PATH, "Path");
             }
 
             return result;
