@@ -37,7 +37,7 @@ namespace Business
             List<Dictionary<String, String>> lst = new List<Dictionary<String, String>>();
             List<Dictionary<String, String>> items = new List<Dictionary<String, String>>();
             Dictionary<String, String> listItem = new Dictionary<String, String>();
-            List<Dictionary<string, string>> listCritical = null;
+            List<Dictionary<string, string>> sourceRows = null;
 
             try
             {
@@ -45,76 +45,76 @@ namespace Business
                 // rest of the month is still returned.
                 try
                 {
-                    listCritical = ConfHistoryCriticalEvents.GetCriticalEventsDataByMonth(month, year);
-                    if (listCritical != null && listCritical.Count > 0)
+                    sourceRows = ConfHistoryCriticalEvents.GetCriticalEventsDataByMonth(month, year);
+                    if (sourceRows != null && sourceRows.Count > 0)
                     {
-                        items.AddRange(listCritical);
+                        items.AddRange(sourceRows);
                     }
                 }
                 catch (Exception e) { ErrorHandler.getInstance().Handle(e); }
 
                 // Reset between sources so a failing call cannot leave the previous source's rows
                 // to be added a second time.
-                listCritical = null;
+                sourceRows = null;
 
                 try
                 {
-                    listCritical = ConfHistorySoftwareChangeBusiness.GetProgramSoftwareChangeDataByMonth(month, year);
-                    if (listCritical != null && listCritical.Count > 0)
+                    sourceRows = ConfHistorySoftwareChangeBusiness.GetProgramSoftwareChangeDataByMonth(month, year);
+                    if (sourceRows != null && sourceRows.Count > 0)
                     {
-                        items.AddRange(listCritical);
+                        items.AddRange(sourceRows);
 
                     }
 
                 }
                 catch (Exception e) { ErrorHandler.getInstance().Handle(e); }
 
-                listCritical = null;
+                sourceRows = null;
                 try
                 {
-                    listCritical = ConfHistoryRestorePointBusiness.GetRestorePointDataByMonth(month, year);
-                    if (listCritical != null && listCritical.Count > 0)
+                    sourceRows = ConfHistoryRestorePointBusiness.GetRestorePointDataByMonth(month, year);
+                    if (sourceRows != null && sourceRows.Count > 0)
                     {
-                        items.AddRange(listCritical);
+                        items.AddRange(sourceRows);
 
                     }
                 }
                 catch (Exception e) { ErrorHandler.getInstance().Handle(e); }
 
-                listCritical = null;
+                sourceRows = null;
 
                 try
                 {
-                    listCritical = ConfHistoryStartupBusiness.GetProgramStartupDataByMonth(month, year);
-                    if (listCritical != null && listCritical.Count > 0)
+                    sourceRows = ConfHistoryStartupBusiness.GetProgramStartupDataByMonth(month, year);
+                    if (sourceRows != null && sourceRows.Count > 0)
                     {
-                        items.AddRange(listCritical);
+                        items.AddRange(sourceRows);
 
                     }
                 }
                 catch (Exception e) { ErrorHandler.getInstance().Handle(e); }
 
-                listCritical = null;
+                sourceRows = null;
 
                 try
                 {
-                    listCritical = ConfHistoryHardwareChangeBusiness.GetProgramHardwareChangeDataByMonth(month, year);
-                    if (listCritical != null && listCritical.Count > 0)
+                    sourceRows = ConfHistoryHardwareChangeBusiness.GetProgramHardwareChangeDataByMonth(month, year);
+                    if (sourceRows != null && sourceRows.Count > 0)
                     {
-                        items.AddRange(listCritical);
+                        items.AddRange(sourceRows);
 
                     }
                 }
                 catch (Exception e) { ErrorHandler.getInstance().Handle(e); }
 
-                listCritical = null;
+                sourceRows = null;
 
                 try
                 {
-                    listCritical = ConfHistoryInitServiceBusiness.GetProgramInitServiceDataByMonth(month, year);
-                    if (listCritical != null && listCritical.Count > 0)
+                    sourceRows = ConfHistoryInitServiceBusiness.GetProgramInitServiceDataByMonth(month, year);
+                    if (sourceRows != null && sourceRows.Count > 0)
                     {
-                        items.AddRange(listCritical);
+                        items.AddRange(sourceRows);
 
                     }
                 }

@@ -369,7 +369,7 @@ namespace Business
                 {
                     // Command holds the service's StartMode, such as "Manual" or "Auto", and
                     // Description holds its Caption.
-                    InitialServices lastinitserv = new InitialServices()
+                    InitialServices currentService = new InitialServices()
                     {
                         Name = Util.GetValue(service["Name"]),
                         Description = Util.GetValue(service["Caption"]),
@@ -379,7 +379,7 @@ namespace Business
                         Date = Convert.ToDateTime(DateTime.Now, ciDates),
 
                     };
-                    listCurrentDateInitService.Add(lastinitserv);
+                    listCurrentDateInitService.Add(currentService);
                     service.Dispose();
                 }
             }

@@ -33,7 +33,7 @@ namespace Business
 
         public DiagBusiness() { }
 
-        private object blocked = new object();
+        private object outputLock = new object();
 
         /// <summary>
         /// Static, so StopDiag or StopDiagCLI called on any instance reaches whichever scan process
@@ -969,7 +969,7 @@ namespace Business
         {
             // Output events come from a thread-pool thread. The lock stops lines from different
             // handlers from interleaving on a socket.
-            lock(blocked)
+            lock(outputLock)
             {
                 Logger.getInstance().info(e.Data);
                 if (proxy != null && !String.IsNullOrEmpty(e.Data))
@@ -981,7 +981,7 @@ namespace Business
 
         protected void cli_frontendOutput(object sender, DataReceivedEventArgs e)
         {
-            lock(blocked)
+            lock(outputLock)
             {
                 Logger.getInstance().info(e.Data);
                 frontendProxy.WriteLine(e.Data);
@@ -999,7 +999,7 @@ namespace Business
 
         protected void cliProcess_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {   
-            lock(blocked)
+            lock(outputLock)
             {
                 Logger.getInstance().info(e.Data);
 
@@ -1090,9 +1090,9 @@ namespace Business
             {
                 SelectQuery query = new SelectQuery("select Access from win32_logicaldisk where drivetype=5");
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-                foreach(ManagementObject useFull in searcher.Get())
+                foreach(ManagementObject drive in searcher.Get())
                 {
-                    if(useFull["Access"] != null)
+                    if(drive["Access"] != null)
                     {
                         result = true;
                     } 
