@@ -123,7 +123,6 @@ namespace Business
 
                 // Rows keep only the calendar fields; Description and other per-source keys are
                 // dropped here.
-                List<string> testList = new List<string>();
                 foreach (var item in items)
                 {
                     listItem = new Dictionary<String, String>();
@@ -269,14 +268,10 @@ namespace Business
         /// </summary>
         public static List<Dictionary<String, String>> GetCriticalEventsDataByDay(String day, String month, String year, int paging)
         {
-            List<Dictionary<String, String>> lst = new List<Dictionary<String, String>>();
-            Dictionary<String, String> listItem = new Dictionary<String, String>();
-
             DateTime dataParamI = new DateTime(int.Parse(year), int.Parse(month), int.Parse(day));
             DateTime dataParamF = dataParamI.AddDays(1);
 
-            lst = GetCriticalEventsData(dataParamI, dataParamF, paging);
-            return lst;
+            return GetCriticalEventsData(dataParamI, dataParamF, paging);
         }
 
         /// <summary>
@@ -285,14 +280,10 @@ namespace Business
         /// </summary>
         public static List<Dictionary<String, String>> GetCriticalEventsDataByMonth(String month, String year)
         {
-            List<Dictionary<String, String>> lst = new List<Dictionary<String, String>>();
-            Dictionary<String, String> listItem = new Dictionary<String, String>();
-
             DateTime dataParamI = new DateTime(int.Parse(year), int.Parse(month), 1);
             DateTime dataParamF = dataParamI.AddMonths(1);
 
-            lst = GetCriticalEventsData(dataParamI, dataParamF);
-            return lst;
+            return GetCriticalEventsData(dataParamI, dataParamF);
         }
 
         /// <summary>
@@ -301,17 +292,12 @@ namespace Business
         /// </summary>
         public static List<Dictionary<String, String>> GetCriticalEventsData()
         {
-            List<Dictionary<String, String>> lst = new List<Dictionary<String, String>>();
-            Dictionary<String, String> listItem = new Dictionary<String, String>();
-
-            lst = GetCriticalEventsData(DateTime.MinValue, DateTime.MinValue);
-            return lst;
+            return GetCriticalEventsData(DateTime.MinValue, DateTime.MinValue);
         }
 
         public static List<Dictionary<String, String>> GetCriticalEventsData(DateTime dataParamI, DateTime dataParamF)
         {
             List<Dictionary<String, String>> lst = new List<Dictionary<String, String>>();
-            Dictionary<String, String> listItem = new Dictionary<String, String>();
 
 
             string query_ = "SELECT * FROM Win32_NTLogEvent Where Logfile = 'Application' and (SourceName='Application Error' or SourceName='Windows Error Reporting') ";
@@ -409,8 +395,6 @@ namespace Business
         {
             if (listDiff.Count > 0)
             {
-                var differenceQueryAdd = lstCurrentCriticalEvents.Except(lstLastCriticalEvents).ToList();
-
                 XmlSerializer s = new XmlSerializer(lstCurrentCriticalEvents.GetType());
                 StringBuilder stringBuilder = new StringBuilder();
                 StringWriter writer = new StringWriter(stringBuilder);

@@ -39,39 +39,28 @@ namespace Business
 
         public static List<Dictionary<string, string>> GetProgramHardwareChangeDataByDay(string day, string month, string year)
         {
-            List<Dictionary<string, string>> result = new List<Dictionary<string, string>>();
-            Dictionary<string, string> item = new Dictionary<string, string>();
             // Throws FormatException on text that is not a number and ArgumentOutOfRangeException
             // on a date that does not exist, such as day 31 of month 2.
             DateTime dataParamI = new DateTime(int.Parse(year), int.Parse(month), int.Parse(day));
             DateTime dataParamF = dataParamI.AddDays(1);
-            result = GetProgramHardwareChangeData(dataParamI, dataParamF);
-            return result;
+            return GetProgramHardwareChangeData(dataParamI, dataParamF);
         }
 
         public static List<Dictionary<string, string>> GetProgramHardwareChangeDataByMonth(string month, string year)
         {
-            List<Dictionary<string, string>> result = new List<Dictionary<string, string>>();
-            Dictionary<string, string> item = new Dictionary<string, string>();
             DateTime dataParamI = new DateTime(int.Parse(year), int.Parse(month), 1);
             DateTime dataParamF = dataParamI.AddMonths(1);
-            result = GetProgramHardwareChangeData(dataParamI, dataParamF);
-            return result;
+            return GetProgramHardwareChangeData(dataParamI, dataParamF);
         }
 
         public static List<Dictionary<string, string>> GetProgramHardwareChangeData()
         {
-            List<Dictionary<string, string>> result = new List<Dictionary<string, string>>();
-            Dictionary<string, string> item = new Dictionary<string, string>();
-
-            result = GetProgramHardwareChangeData(DateTime.MinValue, DateTime.MinValue);
-            return result;
+            return GetProgramHardwareChangeData(DateTime.MinValue, DateTime.MinValue);
         }
 
         static List<Dictionary<string, string>> GetProgramHardwareChangeData(DateTime dataParamI, DateTime dataParamF)
         {
             List<Dictionary<string, string>> result = new List<Dictionary<string, string>>();
-            Dictionary<string, string> item = new Dictionary<string, string>();
             string query = "SELECT DeviceId, Manufacturer,  Status, Description, Name, Service FROM Win32_PnPEntity where ClassGuid != " + GUID_DEVCLASS_VOLUMESNAPSHOT;
 
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
@@ -234,7 +223,6 @@ namespace Business
             // last real change.
             if (listDiff.Count > 0)
             {
-                var NewList = lstCurrentHardwareChange.Except(lstLastHardwareChange).ToList();
                 XmlSerializer xs = new XmlSerializer(lstCurrentHardwareChange.GetType());
                 StringBuilder textBuilder = new StringBuilder();
                 StringWriter sw = new StringWriter(textBuilder);

@@ -38,39 +38,26 @@ namespace Business
 
         public static List<Dictionary<string, string>> GetProgramInitServiceDataByDay(string day, string month, string year)
         {
-            List<Dictionary<string, string>> lstData = new List<Dictionary<string, string>>();
-            Dictionary<string, string> dicData = new Dictionary<string, string>();
             // The parts must parse as integers and form a real date, or this throws. The end is
             // the next midnight, used as an exclusive bound.
             DateTime dataInicial = new DateTime(int.Parse(year), int.Parse(month), int.Parse(day));
             DateTime dataFinal = dataInicial.AddDays(1);
 
-            lstData = GetProgramInitServiceData(dataInicial, dataFinal);
-
-            return lstData;
+            return GetProgramInitServiceData(dataInicial, dataFinal);
         }
         public static List<Dictionary<string, string>> GetProgramInitServiceDataByMonth(string month, string year)
         {
-            List<Dictionary<string, string>> lstData = new List<Dictionary<string, string>>();
-            Dictionary<string, string> dicData = new Dictionary<string, string>();
             DateTime dataInicial = new DateTime(int.Parse(year), int.Parse(month), 1);
             // AddMonths rolls the year over, so month 12 ends at the first of January of the next
             // year.
             DateTime dataFinal = dataInicial.AddMonths(1);
 
-            lstData = GetProgramInitServiceData(dataInicial, dataFinal);
-
-            return lstData;
+            return GetProgramInitServiceData(dataInicial, dataFinal);
         }
 
         public static List<Dictionary<string, string>> GetProgramInitServiceData()
         {
-            List<Dictionary<string, string>> lstData = new List<Dictionary<string, string>>();
-            Dictionary<string, string> dicData = new Dictionary<string, string>();
-
-            lstData = GetProgramInitServiceData(DateTime.MinValue, DateTime.MinValue);
-
-            return lstData;
+            return GetProgramInitServiceData(DateTime.MinValue, DateTime.MinValue);
         }
 
         /// <summary>
@@ -80,7 +67,6 @@ namespace Business
         public static List<Dictionary<string, string>> GetProgramInitServiceData(DateTime dataParamI, DateTime dataParamF)
         {
             List<Dictionary<string, string>> lstData = new List<Dictionary<string, string>>();
-            Dictionary<string, string> dicData = new Dictionary<string, string>();
 
             string consultaSql = "SELECT Name, Caption, State, StartMode FROM Win32_Service";
 

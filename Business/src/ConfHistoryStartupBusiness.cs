@@ -37,15 +37,12 @@ namespace Business
         /// </summary>
         public static List<Dictionary<String, String>> GetProgramStartupDataByDay(string day, string month, string year)
         {
-            List<Dictionary<String, String>> list = new List<Dictionary<String, String>>();
-            var itemDictionary = new Dictionary<String, String>();
             // Throws on text that is not a number or on an invalid date such as day 31 of a month
             // with 30 days.
             var startDate = new DateTime(Int32.Parse(year), Int32.Parse(month), Int32.Parse(day));
             var endDate = startDate.AddDays(1);
 
-            list = GetProgramStartupData(startDate, endDate);
-            return list;
+            return GetProgramStartupData(startDate, endDate);
         }
 
         /// <summary>        
@@ -53,14 +50,10 @@ namespace Business
         /// </summary>
         public static List<Dictionary<String, String>> GetProgramStartupDataByMonth(string month, string year)
         {
-            List<Dictionary<String, String>> list = new List<Dictionary<String, String>>();
-            var itemDictionary = new Dictionary<String, String>();
-
             var startDate = new DateTime(Int32.Parse(year), Int32.Parse(month), 1);
             var endDate = startDate.AddMonths(1);
 
-            list = GetProgramStartupData(startDate, endDate);
-            return list;
+            return GetProgramStartupData(startDate, endDate);
         }
 
         /// <summary>        
@@ -68,11 +61,7 @@ namespace Business
         /// </summary>
         public static List<Dictionary<String, String>> GetProgramStartupData()
         {
-            List<Dictionary<String, String>> list = new List<Dictionary<String, String>>();
-            var itemDictionary = new Dictionary<String, String>();
-
-            list = GetProgramStartupData(DateTime.MinValue, DateTime.MinValue);
-            return list;
+            return GetProgramStartupData(DateTime.MinValue, DateTime.MinValue);
         }
 
         /// <summary>        
@@ -80,15 +69,11 @@ namespace Business
         /// </summary>
         private static List<Dictionary<String, String>> GetProgramStartupData(DateTime dataParamI, DateTime dataParamF)
         {
-            List<Dictionary<String, String>> list = new List<Dictionary<String, String>>();
-            var itemDictionary = new Dictionary<String, String>();
             // Both bounds equal to DateTime.MinValue is the signal for a full refresh: only then
             // is the registry compared with the saved snapshot and the snapshot rewritten.
             bool forcedData = dataParamI == DateTime.MinValue && dataParamF == DateTime.MinValue;
             var lstQueryResult = global::Business.SystemInfo.StartupPrograms.GetStartupProgramsFromRegistry();
-            list = CompareListStartup(lstQueryResult, dataParamI, dataParamF, forcedData);
-
-            return list;
+            return CompareListStartup(lstQueryResult, dataParamI, dataParamF, forcedData);
         }
 
         /// <summary>        
@@ -127,8 +112,7 @@ namespace Business
                 listLOG = listLOG.Where(o => o.Date >= dataParamI && o.Date < dataParamF).ToList();
             }
 
-            var list = ProcessLOG(listLOG);
-            return list;
+            return ProcessLOG(listLOG);
         }
 
         private static List<StartupLOG> GetProgramStartup(List<Startup> lstCurrentStartup, List<Startup> lstLastStartup, List<Startup> lstDifferences)
@@ -168,8 +152,7 @@ namespace Business
                 }
             }
             // Newest first, so the per-day cap in ProcessLOG keeps the latest entries of each day.
-            var sortedList = listLOG.OrderByDescending(l => l.Date).ToList();
-            return sortedList;
+            return listLOG.OrderByDescending(l => l.Date).ToList();
         }
 
         private static void SaveNewList(List<Startup> lstCurrentStartup, List<Startup> lstLastStartup, List<Startup> listDiff)
